@@ -1,0 +1,75 @@
+namespace TroubleShooter.Core
+{
+    /// <summary>
+    /// This enum contains the status options used throughout the toolkit.
+    /// </summary>
+    public enum STATUS
+    {
+        /// <summary>
+        /// Idle
+        /// </summary>
+        Idle = 0x0,
+
+        /// <summary>
+        /// In progress
+        /// </summary>
+        InProgress = 0x1,
+
+        /// <summary>
+        /// Compressing
+        /// </summary>
+        Compressing = 0x2,
+
+        /// <summary>
+        /// Uploading files
+        /// </summary>
+        Uploading = 0x3,
+
+        /// <summary>
+        /// Tasks Completed
+        /// </summary>
+        Completed = 0x4,
+
+        /// <summary>
+        /// Cancelled
+        /// </summary>
+        Cancelled = 0x5,
+
+        /// <summary>
+        /// Failed
+        /// </summary>
+        Failed = 0x6
+    }
+
+    /// <summary>
+    /// Task status
+    /// </summary>
+    [System.SerializableAttribute()]
+    public enum TASK_STATUS
+    {
+        /// <summary>
+        /// Idle
+        /// </summary>
+        Idle,
+
+        /// <summary>
+        /// In progress
+        /// </summary>
+        InProgress,
+        
+        /// <summary>
+        /// Done with task
+        /// </summary>
+        Done,
+
+        /// <summary>
+        /// Failed
+        /// </summary>
+        Failed,
+
+        /// <summary>
+        /// Cancelled
+        /// </summary>
+        Cancelled
+    }
+}

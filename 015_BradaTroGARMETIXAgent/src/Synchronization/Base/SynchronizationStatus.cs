@@ -1,0 +1,16 @@
+namespace BradaTro.GARMETIX.Agent.Synchronization.Base
+{
+    /// <summary>
+    /// Synchronization status.
+    /// </summary>
+    public enum SynchronizationStatus
+    {
+        /// <summary>
+        /// Stages of a synchronization run; each run ends as Completed or Failed.
+        /// </summary>
+        Started,
+        Running,
+        Completed,
+        Failed,
+    }
+}
