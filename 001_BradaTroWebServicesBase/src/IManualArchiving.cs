@@ -12,7 +12,7 @@ namespace BradaTro.Web.Services.Base
     [ServiceKnownType(typeof(MailboxFolder))]
     [ServiceKnownType(typeof(EmailDataByContent))]
     [ServiceKnownType(typeof(EmailDataByRefernce))]
-    public interface IManualArchiving
+    public interface ICheckVersion
     {
         /// <summary>
         /// Contract with only a version query, which agents can call before the handshake to check

@@ -37,8 +37,8 @@ namespace UpgradeConfigurationServices
             {
                 WriteToConsole("MA URL: " + args[1]);
 
-                // The second argument is only echoed and kept; nothing later in Main writes it
-                // into the configuration.
+                // The second argument is the add-in's server address, which HandleServerAddress
+                // writes into the configuration below.
                 arg2 = args[1];
 
                 arg2 = arg2.Replace("\"", "").Trim();
@@ -57,9 +57,11 @@ namespace UpgradeConfigurationServices
                 XmlDocument xmlBradatroSettings = new XmlDocument();
                 xmlBradatroSettings.Load(pathToAppSettings + "app.config");
 
-                // The file is saved only when a listener was added, so a run that finds one
-                // already present leaves the file untouched.
+                // The file is saved only when a listener was added or the server address was set,
+                // so a run that finds nothing to change leaves the file untouched.
                 bool update = HandleTextListener(xmlBradatroSettings, pathToAppSettings);
+                if (arg2 != string.Empty && HandleServerAddress(xmlBradatroSettings, arg2))
+                    update = true;
 
 
                 if (update)
