@@ -77,6 +77,12 @@ namespace BradaTro.Web.Services.Base {
         STORE_StoreFail = 6608,
 
         STORE_StoreNotFound = 6609,
+
+        QueryFailed = 6610,
+
+        QueryTaskFailed = 6611,
+
+        ServiceThrewException = 6612,
     }
     
     /// <summary>
