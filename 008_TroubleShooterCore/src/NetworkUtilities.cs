@@ -237,6 +237,7 @@ namespace TroubleShooter.Core
                 // With buffering off the body streams straight out; without a ContentLength the
                 // request uses chunked transfer encoding.
                 httpWebRequest.AllowWriteStreamBuffering = false;
+                httpWebRequest.SendChunked = true;
                 httpWebRequest.MaximumResponseHeadersLength = int.MaxValue;
                 // Credentials are sent only when a user name is given; PreAuthenticate then sends
                 // them at once rather than after a 401 challenge.

@@ -8,37 +8,37 @@ namespace TroubleShooter.Core
         /// <summary>
         /// Idle
         /// </summary>
-        Idle = 0x0,
+        NEW = 0x0,
 
         /// <summary>
         /// In progress
         /// </summary>
-        InProgress = 0x1,
+        ADD_TROUBLESHOOTING = 0x1,
 
         /// <summary>
         /// Compressing
         /// </summary>
-        Compressing = 0x2,
+        ADD_COMPRESSION = 0x2,
 
         /// <summary>
         /// Uploading files
         /// </summary>
-        Uploading = 0x3,
+        ADD_UPLOAD = 0x3,
 
         /// <summary>
         /// Tasks Completed
         /// </summary>
-        Completed = 0x4,
+        ADD_END = 0x4,
 
         /// <summary>
         /// Cancelled
         /// </summary>
-        Cancelled = 0x5,
+        CANCELLED = 0x5,
 
         /// <summary>
         /// Failed
         /// </summary>
-        Failed = 0x6
+        FAILED = 0x6
     }
 
     /// <summary>

@@ -1,0 +1,4 @@
+// Imported by the actions; holds no members of its own.
+namespace TroubleShooter.Core.Constants
+{
+}
