@@ -117,9 +117,9 @@ namespace BradaTro.ArchiveAssistant
                 UserStatus.Users[userPos].Message = user.Message ?? UserStatus.Users[userPos].Message;
                 UserStatus.Users[userPos].ProcessedMbxs = user.ProcessedMbxs ?? UserStatus.Users[userPos].ProcessedMbxs;
                 UserStatus.Users[userPos].Settings = user.Settings ?? UserStatus.Users[userPos].Settings;
-                // Unknown means "not reported", so it keeps the stored status instead of
+                // None means "not reported", so it keeps the stored status instead of
                 // overwriting it; every other value replaces it.
-                UserStatus.Users[userPos].CurrentStatus = user.CurrentStatus == ArchiveStatus.Unknown ? UserStatus.Users[userPos].CurrentStatus : user.CurrentStatus;
+                UserStatus.Users[userPos].CurrentStatus = user.CurrentStatus == ArchiveStatus.None ? UserStatus.Users[userPos].CurrentStatus : user.CurrentStatus;
                 UserStatus.Users[userPos].TotalImported = user.TotalImported ?? UserStatus.Users[userPos].TotalImported;
                 UserStatus.Users[userPos].TotalMbxs = user.TotalMbxs ?? UserStatus.Users[userPos].TotalMbxs;
                 UserStatus.Users[userPos].LastClientAccess = DateTime.Now;
