@@ -95,6 +95,7 @@ namespace TroubleShooter.Core
                     catch (Exception e)
                     {
                         task.Key.Status = TASK_STATUS.Failed;
+                        task.Key.Message = e.Message;
                         Log.Error(string.Format("Generator task failed with error: {0}", e));
                     }
 

@@ -1,31 +1,33 @@
-using LANDETRO.Common.WPF.Navigation;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using TroubleShooter.Core;
+using System.Windows.Threading;
+using LANDETRO.Common.WPF.Navigation;
+using System.Resources;
+
 
 namespace TroubleShooter.UI.Pages
 {
-    public partial class SuccessFinishPage : Page, INavigateable, IDisposable
+    /// <summary>
+    /// Interaction logic for CancelledFinishPage.xaml
+    /// </summary>
+    public partial class CancelledFinishPage : Page, INavigateable, IDisposable
     {
         /// <summary>
-        /// Set once in the constructor and also used as the DataContext, so bindings and Navigated
-        /// share one instance.
+        /// No view model; the page shows only static content.
         /// </summary>
-        private SuccessFinishPageViewModel vm = null;
-
-        public SuccessFinishPage()
+        public CancelledFinishPage()
             : base()
         {
             InitializeComponent();
-            this.DataContext = this.vm = new SuccessFinishPageViewModel();
-        }
+        }              
 
         #region INavigateable Members
 
         public bool CanNavigate(NavigationViewModel vmm)
         {
-            return true;
+            // A terminal page: no navigation away from it is allowed.
+            return false;
         }
 
         public FrameworkElement GetUIElement()
@@ -35,14 +37,8 @@ namespace TroubleShooter.UI.Pages
 
         public void Navigated(NavigationViewModel vmm)
         {
-            // Deferred to the dispatcher so the view refresh and navigator lock run after
-            // navigation has finished.
-            this.Dispatcher.BeginInvoke(new Action(() =>
-            {
-                this.vm.UpdateView();
-                // A finish page is the end of the wizard, so the navigator is locked.
-                WizardStatics.MAINREGION_VM.DisableNavigator = true;
-            }));
+            // Runs directly rather than through the dispatcher, unlike the success page.
+            WizardStatics.MAINREGION_VM.DisableNavigator = true;
         }
 
         #endregion

@@ -1,33 +1,31 @@
+using LANDETRO.Common.WPF.Navigation;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Threading;
-using LANDETRO.Common.WPF.Navigation;
-using System.Resources;
-
+using TroubleShooter.Core;
 
 namespace TroubleShooter.UI.Pages
 {
-    /// <summary>
-    /// Interaction logic for CancelledFinishPage.xaml
-    /// </summary>
-    public partial class CancelledFinishPage : Page, INavigateable, IDisposable
+    public partial class SuccessFinishPage : Page, INavigateable, IDisposable
     {
         /// <summary>
-        /// No view model; the page shows only static content.
+        /// Set once in the constructor and also used as the DataContext, so bindings and Navigated
+        /// share one instance.
         /// </summary>
-        public CancelledFinishPage()
+        private SuccessFinishPageViewModel vm = null;
+
+        public SuccessFinishPage()
             : base()
         {
             InitializeComponent();
-        }              
+            this.DataContext = this.vm = new SuccessFinishPageViewModel();
+        }
 
         #region INavigateable Members
 
         public bool CanNavigate(NavigationViewModel vmm)
         {
-            // A terminal page: no navigation away from it is allowed.
-            return false;
+            return true;
         }
 
         public FrameworkElement GetUIElement()
@@ -37,8 +35,14 @@ namespace TroubleShooter.UI.Pages
 
         public void Navigated(NavigationViewModel vmm)
         {
-            // Runs directly rather than through the dispatcher, unlike the success page.
-            WizardStatics.MAINREGION_VM.DisableNavigator = true;
+            // Deferred to the dispatcher so the view refresh and navigator lock run after
+            // navigation has finished.
+            this.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                this.vm.UpdateView();
+                // A finish page is the end of the wizard, so the navigator is locked.
+                WizardStatics.MAINREGION_VM.DisableNavigator = true;
+            }));
         }
 
         #endregion
