@@ -111,7 +111,7 @@ namespace BradaTro.Outlook.Addon.Core
 
             switch (initData.ImportSettings.ArchivingMode)
             {
-                case BradaTro.Web.Services.Base.ArchiveAssistant_ArchivingMode.AllEmailsAndAppointments:
+                case BradaTro.Web.Services.Base.ArchiveAssistant_ArchivingMode.All:
 
                     // Emails are restricted by ReceivedTime and appointments by Start, each with
                     // the same min and max dates.
@@ -131,7 +131,7 @@ namespace BradaTro.Outlook.Addon.Core
                             return whereClause;
                         }));
                     break;
-                case BradaTro.Web.Services.Base.ArchiveAssistant_ArchivingMode.Appointments:
+                case BradaTro.Web.Services.Base.ArchiveAssistant_ArchivingMode.CalendarItemsOnly:
                     sb.Append(GenerateFilter(disableProperties,
                          () =>
                          {
@@ -149,7 +149,7 @@ namespace BradaTro.Outlook.Addon.Core
 
                          }));
                     break;
-                case BradaTro.Web.Services.Base.ArchiveAssistant_ArchivingMode.AllEmails:
+                case BradaTro.Web.Services.Base.ArchiveAssistant_ArchivingMode.EmailsOnly:
                     sb.Append(GenerateFilter(disableProperties,
                         () =>
                         {
@@ -357,7 +357,7 @@ namespace BradaTro.Outlook.Addon.Core
                         mail = store.GetMessageFromID(item.EntryID);
                         mail.UsingComObject(mailItem => UpdateFlags.SetDateTimeUserProperty("LANDETRO Archived On", DateTime.Now, mailItem));
                         mail = store.GetMessageFromID(item.EntryID);
-                        mail.UsingComObject(mailItem => mailItem.DeleteMailItem());
+                        mail.UsingComObject(mailItem => ProcessDeletion.DeleteMailItem(mailItem));
                         MarshalHelper.ReleaseComObject(item);
                         isStoreUpdatable = true;
                     });

@@ -255,7 +255,7 @@ namespace BradaTro.Outlook.Addon.Core
                 // Init data is refetched after the server reset, so the next start sees re-import
                 // cleared.
                 this.initData = this.archivingCoordinator.ClientProxyArchiveAssistant
-                    .Initialize(true) as ArchiveAssistantInitData;
+                    .Initialize(true, null) as ArchiveAssistantInitData;
                 System.Diagnostics.Trace.WriteLine("Start: Completed <<", traceCat);
                 return;
             }
@@ -358,7 +358,7 @@ namespace BradaTro.Outlook.Addon.Core
              (obj) =>
              {
                  this.initData = this.archivingCoordinator.ClientProxyArchiveAssistant
-                        .Initialize(true) as ArchiveAssistantInitData;
+                        .Initialize(true, null) as ArchiveAssistantInitData;
              },
              null,
              interval,
@@ -367,7 +367,7 @@ namespace BradaTro.Outlook.Addon.Core
 
         private void Initialize()
         {
-            this.initData = (BradaTro.Web.Services.Base.ArchiveAssistantInitData)this.archivingCoordinator.ClientProxy.Initialize();
+            this.initData = (BradaTro.Web.Services.Base.ArchiveAssistantInitData)this.archivingCoordinator.ClientProxy.Initialize(null);
         }
         
     }

@@ -51,7 +51,7 @@ namespace BradaTro.Outlook.Addon.Core
         protected override void SetServerStartStatus(ArchiveAssistantInitData initData,
             BradaTro.Web.Services.Base.User userStatus)
         {
-            userStatus.CurrentStatus = BradaTro.Web.Services.Base.User.ArchiveStatus.RunningOnGoing;
+            userStatus.CurrentStatus = BradaTro.Web.Services.Base.User.ArchiveStatus.InProgressOnGoing;
             StatusCoordinator.Instance.UpdateStatus(userStatus);
         }
 

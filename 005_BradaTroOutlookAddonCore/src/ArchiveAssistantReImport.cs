@@ -57,7 +57,7 @@ namespace BradaTro.Outlook.Addon.Core
         protected override void SetServerStartStatus(ArchiveAssistantInitData initData,
             BradaTro.Web.Services.Base.User userStatus)
         {
-            userStatus.CurrentStatus = BradaTro.Web.Services.Base.User.ArchiveStatus.RunningReImport;
+            userStatus.CurrentStatus = BradaTro.Web.Services.Base.User.ArchiveStatus.InProgressReImport;
             StatusCoordinator.Instance.UpdateStatus(userStatus);
         }
 
@@ -69,7 +69,7 @@ namespace BradaTro.Outlook.Addon.Core
         public override string GenerateFilter(bool disableProperties = false)
         {
             StringBuilder filter = new StringBuilder(string.Format("SELECT ReceivedTime, Size, EntryId, MessageClass FROM Folder WHERE \"{0}\" = 1 ",
-                ArchiveAssistantBase.MetadataFieldName));
+                LANDETROPropertyNames.LANDETROArchived));
 
             string appPattern = string.Format(" MESSAGECLASS LIKE '{0}%'", BradaTro.Web.Services.Base.ScanEmailsCriteria.MessageClass.Appointments);
             string mailPattern = string.Format(" (MESSAGECLASS LIKE '%{0}%' OR MESSAGECLASS LIKE '{1}%' OR MESSAGECLASS LIKE '{2}%')",
@@ -110,7 +110,7 @@ namespace BradaTro.Outlook.Addon.Core
                         appPattern, GenerateWhereClauseWithDateRestriction(constants.Field_Start)));
                     }
                     break;
-                case ArchiveAssistant_ArchivingMode.Calendar:
+                case ArchiveAssistant_ArchivingMode.CalendarItemsOnly:
                     if (noDatesSpecified) // simple case
                     {
                         filter.Append(string.Format(" AND ({0})", appPattern));
@@ -121,7 +121,7 @@ namespace BradaTro.Outlook.Addon.Core
                             GenerateWhereClauseWithDateRestriction(constants.Field_Start)));
                     }
                     break;
-                case ArchiveAssistant_ArchivingMode.Mail:
+                case ArchiveAssistant_ArchivingMode.EmailsOnly:
                     if (noDatesSpecified) // simple case
                     {
                         filter.Append(string.Format(" AND ({0})", mailPattern));
@@ -154,14 +154,14 @@ namespace BradaTro.Outlook.Addon.Core
                     // single Save, so an item is never saved half reset.
                     MarshalHelper.UsingComObject(mail.UserProperties, props =>
                     {
-                        props.UsingProperty(ArchiveAssistantBase.MetadataFieldName2, archivedOnProp =>
+                        props.UsingProperty(LANDETROPropertyNames.LANDETROArchivedOn, archivedOnProp =>
                         {
                             if (archivedOnProp != null)
                             {
                                 archivedOnProp.Value = null;
                             }
                         });
-                        props.UsingProperty(ArchiveAssistantBase.MetadataFieldName, archivedProp =>
+                        props.UsingProperty(LANDETROPropertyNames.LANDETROArchived, archivedProp =>
                         {
                             if (archivedProp != null)
                             {

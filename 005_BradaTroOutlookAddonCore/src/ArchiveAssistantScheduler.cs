@@ -191,7 +191,7 @@ namespace BradaTro.Outlook.Addon.Core
         public virtual void ReinitializeSettings()
         {
             this.initData = this.archivingCoordinator.ClientProxyArchiveAssistant
-                .Initialize(true) as ArchiveAssistantInitData;
+                .Initialize(true, null) as ArchiveAssistantInitData;
         }
         
         /// <summary>
@@ -270,7 +270,7 @@ namespace BradaTro.Outlook.Addon.Core
         {
             this.archivingCoordinator = archivingCoordinator;
             this.archiveAssistantBase = archiveAssistantBase;
-            this.initData = this.archivingCoordinator.ClientProxy.Initialize() 
+            this.initData = this.archivingCoordinator.ClientProxy.Initialize(null) 
                 as BradaTro.Web.Services.Base.ArchiveAssistantInitData;
             if (this.initData == null)
             {

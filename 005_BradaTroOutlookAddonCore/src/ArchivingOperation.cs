@@ -13,7 +13,6 @@ namespace BradaTro.Outlook.Addon.Core
     using System.Windows.Forms;
     using BradaTro.Hash;
     using BradaTro.Outlook.Addon.Core.Properties;
-    using BradaTro.Utilities.Compression;
 
     using BradaTro.Web.Services.Base;
 
@@ -566,7 +565,7 @@ namespace BradaTro.Outlook.Addon.Core
                     // Entries that pass validation are the only ones queued for hashing. Invalid
                     // calendar items are logged and skipped without being recorded as processing
                     // errors, so they do not make the run fail.
-                    archivingEntry.VerifyEntryValidity(required: true);
+                    archivingEntry.VerifyEntryValidity(isThorough: true);
                     this.ArchivingEntriesForMessageHashGeneration.Add(archivingEntry);
                 }
                 catch (CalendarInvalidException invalidEx)
@@ -1245,7 +1244,7 @@ namespace BradaTro.Outlook.Addon.Core
                 throw new ServiceResultException(string.Format("{0} element was returned as null by the service.", typeof(ReturnResult).Name));
             }
 
-            if (uploadResult.ReturnCode != ReturnCode.Success)
+            if (uploadResult.ReturnCode != ReturnCode.OK)
             {
                 throw new ServiceUploadException(uploadResult);
             }

@@ -364,13 +364,13 @@ namespace BradaTro.Outlook.Addon.Core
 
             switch (serverDeletionPolicy)
             {
-                case ArchiveAssistant_DeletionPolicyType.DeleteMessageAfterSpecifiedNumberOfDays:
+                case ArchiveAssistant_DeletionPolicyType.DeleteAfterDays:
                     resultLocalPolicy.DeletionPolicy = DeletionPolicies.DeleteAfterDays;
                     break;
-                case ArchiveAssistant_DeletionPolicyType.DeleteMessageImmediately:
+                case ArchiveAssistant_DeletionPolicyType.DeleteImmediately:
                     resultLocalPolicy.DeletionPolicy = DeletionPolicies.DeleteImmediately;
                     break;
-                case ArchiveAssistant_DeletionPolicyType.DontDelete:
+                case ArchiveAssistant_DeletionPolicyType.DeleteNever:
                     resultLocalPolicy.DeletionPolicy = DeletionPolicies.DeleteNever;
                     break;
             }

@@ -50,3 +50,21 @@ namespace BradaTro.Outlook.Addon.Core
         void ResetReimport(IOwnerDialog ownerDialog);
     }
 }
+
+namespace BradaTro.Outlook.Addon.Core
+{
+    /// <summary>
+    /// A pooled client of one of the archive server's contracts (implemented by the WCF client).
+    /// </summary>
+    public interface IClientWrapperCheckVersion : IClientWrapper, ICheckVersion
+    {
+    }
+
+    public interface IClientWrapperManualArchiving : IClientWrapper, IManualArchive
+    {
+    }
+
+    public interface IClientWrapperArchiveAssistant : IClientWrapper, IArchiveAssistant
+    {
+    }
+}

@@ -62,5 +62,43 @@ namespace BradaTro.Outlook.Addon.Core
                 }
             }
         }
+    
+
+        /// <summary>
+        /// The sequence as an array: an array is returned as it is, anything else is copied.
+        /// </summary>
+        public static T[] AsArray<T>(this IEnumerable<T> source)
+        {
+            return source as T[] ?? source.ToArray();
+        }
+
+        /// <summary>
+        /// The sequence as a collection: a collection is returned as it is, anything else is copied.
+        /// </summary>
+        public static ICollection<T> AsCollection<T>(this IEnumerable<T> source)
+        {
+            return source as ICollection<T> ?? source.ToList();
+        }
+
+        /// <summary>
+        /// Splits the sequence, in order, into collections of at most partitionSize items.
+        /// </summary>
+        public static IEnumerable<ICollection<T>> Partition<T>(this IEnumerable<T> source, int partitionSize)
+        {
+            if (partitionSize < 1)
+                throw new ArgumentOutOfRangeException("partitionSize");
+            var partition = new List<T>(partitionSize);
+            foreach (T item in source)
+            {
+                partition.Add(item);
+                if (partition.Count == partitionSize)
+                {
+                    yield return partition;
+                    partition = new List<T>(partitionSize);
+                }
+            }
+            if (partition.Count > 0)
+                yield return partition;
+        }
     }
 }

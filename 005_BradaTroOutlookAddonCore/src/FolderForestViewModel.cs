@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using BradaTro.Web.Services.Base;
 using BradaTro.Hash;
-using BradaTro.Utilities.ContractUtilities;
 
 namespace BradaTro.Outlook.Addon.Core
 {

@@ -142,7 +142,7 @@ namespace BradaTro.Outlook.Addon.Core
                 if (string.IsNullOrWhiteSpace(searchText))
                 {
                     var searchMode = GetMailboxSearchMode(ownerDialog);
-                    if (searchMode == ADSearchMode.DefinedAddressList)
+                    if (searchMode == ADSearchMode.list)
                     {
                         ArchivingCoordinator.ClientProxy.TryGetAllAllowedMailboxes(out mailboxes, ownerDialog);
                     }

@@ -166,9 +166,9 @@ namespace BradaTro.Outlook.Addon.Core
                     }
                 }
                 // Returning false here skips the remaining stores once Stop has set the state;
-                // throwErrors:false is passed so a failing store does not end the walk.
+                // Foreach traces a failing store and goes on, so it does not end the walk.
                 return (currentState != ProcessState.Stopped);
-            }, throwErrors:false);
+            }, reportArchiveAssistantError: false);
         }
 
         #endregion

@@ -17,7 +17,7 @@ namespace BradaTro.Outlook.Addon.Core
         /// otherwise only for an exact match.
         /// </param>
         /// <returns><c>true</c> if the specified message type is an <c>IPM.Note</c> or derived; <c>false</c> otherwise.</returns>
-        public static bool IsNote(string messageClass, bool allowDerived = true)
+        public static bool IsNote(this string messageClass, bool allowDerived = true)
         {
             return IsCompatible("IPM.Note", messageClass, allowDerived);
         }
@@ -31,7 +31,7 @@ namespace BradaTro.Outlook.Addon.Core
         /// otherwise only for an exact match.
         /// </param>
         /// <returns><c>true</c> if the specified message type is an <c>IPM.Document</c> or derived; <c>false</c> otherwise.</returns>
-        public static bool IsDocument(string messageClass, bool allowDerived = true)
+        public static bool IsDocument(this string messageClass, bool allowDerived = true)
         {
             return IsCompatible("IPM.Document", messageClass, allowDerived);
         }
@@ -45,7 +45,7 @@ namespace BradaTro.Outlook.Addon.Core
         /// otherwise only for an exact match.
         /// </param>
         /// <returns><c>true</c> if the specified message type is an <c>IPM.Appointment</c> or derived; <c>false</c> otherwise.</returns>
-        public static bool IsAppointment(string messageClass, bool allowDerived = true)
+        public static bool IsAppointment(this string messageClass, bool allowDerived = true)
         {
             // Items of class IPM.OLE.Class and its derivatives also count as appointments.
             return IsCompatible("IPM.Appointment", messageClass, allowDerived)
@@ -61,7 +61,7 @@ namespace BradaTro.Outlook.Addon.Core
         /// otherwise only for an exact match.
         /// </param>
         /// <returns><c>true</c> if the specified message type is an <c>IPM.Schedule</c> or derived; <c>false</c> otherwise.</returns>
-        public static bool IsMeetingRequest(string messageClass, bool allowDerived = true)
+        public static bool IsMeetingRequest(this string messageClass, bool allowDerived = true)
         {
             return IsCompatible("IPM.Schedule", messageClass, allowDerived);
         }

@@ -86,7 +86,7 @@ namespace BradaTro.Outlook.Addon.Core
         
         private static string[] GetMessageRecipients(RDOMail rdoMail)
         {
-            var recipients = rdoMail.GetEmailAddresses(includeFrom: true, includeTo: true, includeCC: true);
+            var recipients = rdoMail.GetEmailAddresses(includeRecipients: true, includeSender: true, includeSentOnBehalfOf: false);
 
             // A document-class item with a single address gets it doubled, matching the two-entry
             // recipient list used for files.

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-using DeletionPolicies = BradaTro.Outlook.Addon.Configuration.Address.DeletionPolicies;
+using DeletionPolicies = BradaTro.Outlook.Addon.Core.DeletionPolicies;
 using BradaTro.Outlook.Addon.Core.Properties;
 
 namespace BradaTro.Outlook.Addon.Core

@@ -33,6 +33,8 @@ namespace BradaTro.Outlook.Addon.Core
      ***************************************************************************** */
 }
 
+// Built from the stand-ins instead: Mono has no type equivalence for [TypeIdentifier] copies.
+#if TYPE_EQUIVALENCE
 namespace Microsoft.Office.Interop.Outlook
 {
     /// <summary>
@@ -156,3 +158,4 @@ namespace Redemption
         }
     }
 }
+#endif

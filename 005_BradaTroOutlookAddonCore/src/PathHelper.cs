@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Security.AccessControl;
 using Microsoft.Win32;
-using BradaTro.Outlook.Addon.Core.Logging;
 
 
 

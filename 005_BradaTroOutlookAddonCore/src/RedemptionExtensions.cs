@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BradaTro.Web.Services.Base.User;
+using static BradaTro.Web.Services.Base.User;
 using System.Reflection;
 using Redemption;
 using System.Runtime.InteropServices;
@@ -158,7 +158,7 @@ namespace BradaTro.Outlook.Addon.Core
                         if (reportArchiveAssistantError)
                         {
                             // When asked, the status is raised once for each failing store.
-                            StatusCoordinator.Instance.UpdateStatus(ArchiveStatus.ArchiveAssistantError); 
+                            StatusCoordinator.Instance.UpdateStatus(ArchiveStatus.ErrorGeneral); 
                         }
                         
                         // A failed store counts as success, so the overall result can be true even

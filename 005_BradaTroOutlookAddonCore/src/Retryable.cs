@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using BradaTro.Outlook.Addon.Core.Properties;
-using BradaTro.Web.Services.Base.User;
+using static BradaTro.Web.Services.Base.User;
 
 namespace BradaTro.Outlook.Addon.Core
 {
@@ -164,7 +164,7 @@ namespace BradaTro.Outlook.Addon.Core
                 {
                     // Archive Assistant does not reach ReportErrorRetrying; update status to reflect any errors:
                     Trace.WriteLine(String.Format("Archive Assistant retry {0}", RetryCount), traceCat);
-                    StatusCoordinator.Instance.UpdateStatus(ArchiveStatus.Error);
+                    StatusCoordinator.Instance.UpdateStatus(ArchiveStatus.ErrorGeneral);
                 }
                 // Must come before Sleep. The first retry then sleeps with RetryCount 1, giving
                 // exponent 0 and exactly the initial delay.

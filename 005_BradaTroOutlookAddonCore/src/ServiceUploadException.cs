@@ -79,7 +79,7 @@ namespace BradaTro.Outlook.Addon.Core
                 var result = this.ReturnResult;
                 // A full service queue adds an extra sentence to the localized text; other return
                 // codes keep only the generic text.
-                if (result != null && result.ReturnCode == ReturnCode.ServiceQueueFull)
+                if (result != null && result.ReturnCode == ReturnCode.CORE_QueueFull)
                 {
                     message += " " + Properties.ErrorResources.ServiceUploadException_QueueFull;
                 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using Microsoft.Office.Interop.Outlook;
 using BradaTro.Utilities;
+using BradaTro.Hash;
 using BradaTro.Outlook.Addon.Core.Properties; 
 
 namespace BradaTro.Outlook.Addon.Core

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 
 using BradaTro.Web.Services.Base;
 
-using DeletionPolicies = BradaTro.Outlook.Addon.Configuration.Address.DeletionPolicies;
+using DeletionPolicies = BradaTro.Outlook.Addon.Core.DeletionPolicies;
 using BradaTro.Outlook.Addon.Core.Properties;
 
 namespace BradaTro.Outlook.Addon.Core
