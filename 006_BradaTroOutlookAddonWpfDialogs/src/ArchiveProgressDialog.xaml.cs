@@ -266,7 +266,7 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
         {
             string description = DialogResources.ArchiveProgressDialog_ReportErrorRetrying;
             errorPanel.CanDismiss = true;
-            errorPanel.ReportError(error, description, showIcon: true);
+            errorPanel.ReportError(error, description, isWarning: true);
         }
 
         /// <summary>
@@ -286,7 +286,7 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
             SetPauseState(true);
             string description = string.Format(DialogResources.ArchiveProgressDialog_ReportErrorBlocking, DialogResources.AnyDialog_Resume, DialogResources.AnyDialog_Stop);
             errorPanel.CanDismiss = true;
-            errorPanel.ReportError(error, description, showIcon: false);
+            errorPanel.ReportError(error, description, isWarning: false);
         }
 
         private void ReportErrorBlockingPostResume()
@@ -305,7 +305,7 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
             // be dismissed, so the error stays visible.
             IsConcluded = true;
             errorPanel.CanDismiss = false;
-            errorPanel.ReportError(error, null, showIcon: false);
+            errorPanel.ReportError(error, null, isWarning: false);
         }
 
         public void SuppressError()

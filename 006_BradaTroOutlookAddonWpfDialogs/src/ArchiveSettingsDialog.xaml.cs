@@ -65,26 +65,26 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
             // unchecked.
             switch (this.PendingArchiveSettings.LocalDeletionPolicyEmails.DeletionPolicy)
             {
-                case DeletionPolicies.Never:
+                case DeletionPolicies.DeleteNever:
                     this.localDeleteNeverRadioButton.IsChecked = true;
                     break;
-                case DeletionPolicies.Immediately:
+                case DeletionPolicies.DeleteImmediately:
                     this.localDeleteImmediatelyRadioButton.IsChecked = true;
                     break;
-                case DeletionPolicies.AfterDays:
+                case DeletionPolicies.DeleteAfterDays:
                     this.localDeleteAfterDaysRadioButton.IsChecked = true;
                     break;
             }
             
             switch (this.PendingArchiveSettings.LocalDeletionPolicyCalendar.DeletionPolicy)
             {
-                case DeletionPolicies.Never:
+                case DeletionPolicies.DeleteNever:
                     this.localDeleteNeverRadioButtonCalendar.IsChecked = true;
                     break;
-                case DeletionPolicies.Immediately:
+                case DeletionPolicies.DeleteImmediately:
                     this.localDeleteImmediatelyRadioButtonCalendar.IsChecked = true;
                     break;
-                case DeletionPolicies.AfterDays:
+                case DeletionPolicies.DeleteAfterDays:
                     this.localDeleteAfterDaysRadioButtonCalendar.IsChecked = true;
                     break;
             }
@@ -205,7 +205,7 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
                     // modes keeps the entered day count.
                     this.PendingArchiveSettings.LocalDeletionPolicyEmails = new LocalDeletionPolicy
                         {
-                            DeletionPolicy = DeletionPolicies.Never,
+                            DeletionPolicy = DeletionPolicies.DeleteNever,
                             DeleteAfter = this.PendingArchiveSettings.LocalDeletionPolicyEmails.DeleteAfter
                         };
                 }, "Outlook.Addon");
@@ -217,7 +217,7 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
                 {
                     this.PendingArchiveSettings.LocalDeletionPolicyEmails = new LocalDeletionPolicy
                         {
-                            DeletionPolicy = DeletionPolicies.Immediately,
+                            DeletionPolicy = DeletionPolicies.DeleteImmediately,
                             DeleteAfter = this.PendingArchiveSettings.LocalDeletionPolicyEmails.DeleteAfter
                         };
                 }, "Outlook.Addon");
@@ -229,7 +229,7 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
                 {
                     this.PendingArchiveSettings.LocalDeletionPolicyEmails = new LocalDeletionPolicy
                         {
-                            DeletionPolicy = DeletionPolicies.AfterDays,
+                            DeletionPolicy = DeletionPolicies.DeleteAfterDays,
                             DeleteAfter = this.PendingArchiveSettings.LocalDeletionPolicyEmails.DeleteAfter
                         };
                 }, "Outlook.Addon");
@@ -243,7 +243,7 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
                 // notification and keep the calendar's day count.
                 this.PendingArchiveSettings.LocalDeletionPolicyCalendar = new LocalDeletionPolicy
                     {
-                        DeletionPolicy = DeletionPolicies.Never,
+                        DeletionPolicy = DeletionPolicies.DeleteNever,
                         DeleteAfter = this.PendingArchiveSettings.LocalDeletionPolicyCalendar.DeleteAfter
                     };
             }, "Outlook.Addon");
@@ -255,7 +255,7 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
             {
                 this.PendingArchiveSettings.LocalDeletionPolicyCalendar = new LocalDeletionPolicy
                     {
-                        DeletionPolicy = DeletionPolicies.Immediately,
+                        DeletionPolicy = DeletionPolicies.DeleteImmediately,
                         DeleteAfter = this.PendingArchiveSettings.LocalDeletionPolicyCalendar.DeleteAfter
                     };
             }, "Outlook.Addon");
@@ -267,7 +267,7 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
             {
                 this.PendingArchiveSettings.LocalDeletionPolicyCalendar = new LocalDeletionPolicy
                     {
-                        DeletionPolicy = DeletionPolicies.AfterDays,
+                        DeletionPolicy = DeletionPolicies.DeleteAfterDays,
                         DeleteAfter = this.PendingArchiveSettings.LocalDeletionPolicyCalendar.DeleteAfter
                     };
             }, "Outlook.Addon");

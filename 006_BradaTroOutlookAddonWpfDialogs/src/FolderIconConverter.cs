@@ -19,12 +19,12 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
             new Lazy<Dictionary<FolderKind, BitmapSource>>(() =>
             new Dictionary<FolderKind, BitmapSource>()
             {
-                {FolderKind.Sub, LoadFolderIcon("mailbox_sub_folder16.gif")},
-                {FolderKind.Mailbox, LoadFolderIcon("mailbox_folder16.gif")},
+                {FolderKind.Folder, LoadFolderIcon("mailbox_sub_folder16.gif")},
+                {FolderKind.Root, LoadFolderIcon("mailbox_folder16.gif")},
                 {FolderKind.Inbox, LoadFolderIcon("mailbox_inbox_folder16.gif")},
-                {FolderKind.Sentbox, LoadFolderIcon("mailbox_sent_folder16.gif")},
-                {FolderKind.Deletebox, LoadFolderIcon("mailbox_del_folder16.gif")},
-                {FolderKind.Calendar, LoadFolderIcon("calendar16.png")}
+                {FolderKind.SentItems, LoadFolderIcon("mailbox_sent_folder16.gif")},
+                {FolderKind.DeletedItems, LoadFolderIcon("mailbox_del_folder16.gif")},
+                {FolderKind.CalendarItems, LoadFolderIcon("calendar16.png")}
             });
 
         internal Dictionary<FolderKind, BitmapSource> FolderIcons
@@ -58,8 +58,8 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
                 BitmapSource icon;
                 if (FolderIcons.TryGetValue(folderKind, out icon))
                     return icon;
-                // Any kind without its own icon falls back to the Sub folder icon.
-                return FolderIcons[FolderKind.Sub];
+                // Any kind without its own icon falls back to the plain folder icon.
+                return FolderIcons[FolderKind.Folder];
             }, Constants.DefaultTraceCategory, false);
         }
 

@@ -10,7 +10,7 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
     public partial class IncludeSubfoldersDialog : AffirmDialogWindow, IIncludeSubfoldersDialog
     {
         /// <summary>
-        /// This stays None unless Yes or No is clicked.
+        /// This stays Cancel unless Yes or No is clicked.
         /// </summary>
         private IncludeSubfoldersResult includeSubfoldersResult;
 
@@ -23,14 +23,14 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
         }
 
         /// <summary>
-        /// Returns None whenever the dialog is not affirmed, whether by Cancel, Escape or the close
+        /// Returns Cancel whenever the dialog is not affirmed, whether by Cancel, Escape or the close
         /// box. Otherwise returns the Yes/No value set by the button.
         /// </summary>
         public IncludeSubfoldersResult LaunchDialog()
         {
             var result = this.LaunchAffirmDialog();
             if(!result)
-                return IncludeSubfoldersResult.None;
+                return IncludeSubfoldersResult.Cancel;
 
             return this.includeSubfoldersResult;
         }
@@ -63,7 +63,7 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
         {
             ErrorCatcher.Execute(() =>
             {
-                this.includeSubfoldersResult = IncludeSubfoldersResult.None;
+                this.includeSubfoldersResult = IncludeSubfoldersResult.Cancel;
 
                 this.Close();
             }, Constants.DefaultTraceCategory);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -23,6 +24,14 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
         }
 
         public FilePath[] Files { get; set; }
+
+        /// <summary>
+        /// The paths of the filled slots, read by the coordinator once the dialog is affirmed.
+        /// </summary>
+        public IList<string> SourceFilePaths
+        {
+            get { return this.Files.Where(f => !string.IsNullOrEmpty(f.Path)).Select(f => f.Path).ToList(); }
+        }
 
         private void loadButton_Click(object sender, RoutedEventArgs e)
         {
