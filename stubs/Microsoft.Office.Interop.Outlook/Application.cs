@@ -19,6 +19,15 @@ namespace Microsoft.Office.Interop.Outlook
         olApptException
     }
 
+    /// <summary>Named by the add-in's imports only.</summary>
+    public enum OlObjectClass
+    {
+    }
+
+    public enum OlExchangeConnectionMode
+    {
+    }
+
     public interface _Application
     {
         NameSpace Session { get; }
@@ -31,7 +40,7 @@ namespace Microsoft.Office.Interop.Outlook
     public class Application : _Application
     {
         private readonly Explorer explorer = new Explorer();
-        internal Inspector Inspector;
+        private Inspector inspector;
 
         public Application(string mailboxFolder)
         {
@@ -40,6 +49,15 @@ namespace Microsoft.Office.Interop.Outlook
 
         public NameSpace Session { get; private set; }
 
+        /// <summary>Raised when Display() opens an item in its own window.</summary>
+        public event Action<Inspector> NewInspector;
+
+        internal void Open(Inspector inspector)
+        {
+            this.inspector = inspector;
+            NewInspector?.Invoke(inspector);
+        }
+
         public string Version
         {
             get { return "16.0.0.0"; }
@@ -47,7 +65,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public object ActiveWindow()
         {
-            return (object)Inspector ?? explorer;
+            return (object)inspector ?? explorer;
         }
 
         public Explorer ActiveExplorer()
@@ -58,7 +76,7 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>The window of the item last shown with Display(), or null.</summary>
         public Inspector ActiveInspector()
         {
-            return Inspector;
+            return inspector;
         }
     }
 

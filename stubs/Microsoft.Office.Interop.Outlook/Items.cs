@@ -161,7 +161,7 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>Opens the item in its own window, which becomes the active inspector.</summary>
         public void Display()
         {
-            session.Application.Inspector = new Inspector(this);
+            session.Application.Open(new Inspector(this));
         }
     }
 
