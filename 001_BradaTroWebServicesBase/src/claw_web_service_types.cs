@@ -3,7 +3,12 @@ namespace BradaTro.Web.Services.Base
     using System.Runtime.Serialization;
     using System;
 
+    /// <summary>
+    /// The known types stand on the data contract too, as Mono's WCF formatter reads no ServiceKnownType.
+    /// </summary>
     [DataContract()]
+    [KnownType(typeof(EmailDataByRefernce))]
+    [KnownType(typeof(EmailDataByContent))]
     public class EmailData
     {
         string _id = string.Empty;
