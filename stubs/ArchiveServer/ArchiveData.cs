@@ -8,7 +8,7 @@
 // and what the server writes itself:
 //   database.txt    the Guid of the one archive database
 //   messages.txt    the archive's log, one event a line, its line number being its timestamp:
-//                   N|D, MailboxID, MsgId, Hash, FolderPath, FileName (the Subject header), archive date (UTC)
+//                   N|D, MailboxID, MsgId, Hash, FolderPath, FileName (the Subject), archive date (UTC)
 //   <MailboxID>/messages/<MsgId>.eml   the messages held; <MailboxID>/folders.txt its folder paths ('|' separated);
 //   <MailboxID>/status.xml the user's status (SaveUserStatus); <MailboxID>/synccount.txt; chunks/<sequence>/<part>
 using System;
@@ -17,8 +17,10 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
 using System.Text;
 using BradaTro.Web.Services.Base;
+using MimeKit;
 
 namespace ArchiveServer
 {
@@ -79,7 +81,11 @@ namespace ArchiveServer
                 .Select(line => line.Split('\t'))
                 .Select(f => new MailboxAccount
                 {
-                    Mailbox = new Mailbox { MailboxID = f[0], UserName = f[1], DisplayName = f[3], MailboxEmail = f[4] },
+                    Mailbox = new Mailbox
+                    {
+                        MailboxID = f[0], UserName = f[1], DisplayName = f[3], MailboxEmail = f[4],
+                        UserHash = BitConverter.ToInt64(Sha1(Encoding.UTF8.GetBytes(f[0])), 0) & long.MaxValue
+                    },
                     Password = f[2],
                     OtherMailboxes = f.Length > 5 ? f[5].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries) : new string[0]
                 }).ToList();
@@ -124,9 +130,12 @@ namespace ArchiveServer
             File.WriteAllLines(Combine(mailboxId, "folders.txt"), folders);
         }
 
-        public bool Holds(string mailboxId, string hash)
+        /// <summary>
+        /// Whether the mailbox's folder holds the message (a file in another folder is another item).
+        /// </summary>
+        public bool Holds(string mailboxId, string folderPath, string hash)
         {
-            return messages.Any(m => m.DeletedTimeStamp == 0 && m.MailboxID == mailboxId && m.Hash == hash);
+            return messages.Any(m => m.DeletedTimeStamp == 0 && m.MailboxID == mailboxId && m.Folder == folderPath && m.Hash == hash);
         }
 
         /// <summary>
@@ -136,8 +145,8 @@ namespace ArchiveServer
         {
             var message = new ArchivedMessage
             {
-                MailboxID = mailboxId, MsgId = messages.Count + 1, Hash = hash, Folder = folderPath ?? string.Empty,
-                FileName = ReadSubject(data), ArchiveDate = DateTime.UtcNow
+                MailboxID = mailboxId, MsgId = messages.Count + 1, Hash = hash, Folder = folderPath,
+                FileName = Read(data).Subject ?? string.Empty, ArchiveDate = DateTime.UtcNow
             };
             Directory.CreateDirectory(Combine(mailboxId, "messages"));
             File.WriteAllBytes(Combine(mailboxId, "messages", message.MsgId + ".eml"), data);
@@ -177,15 +186,16 @@ namespace ArchiveServer
             });
         }
 
-        /// <summary>
-        /// The unfolded Subject header of a MIME message, the name a stored file goes by; empty if it has none.
-        /// </summary>
-        private static string ReadSubject(byte[] data)
+        public static byte[] Sha1(byte[] data)
         {
-            var headers = Encoding.UTF8.GetString(data).Replace("\r\n", "\n").Split(new[] { "\n\n" }, 2, StringSplitOptions.None)[0];
-            var unfolded = headers.Replace("\n ", " ").Replace("\n\t", " ").Split('\n');
-            var subject = unfolded.FirstOrDefault(l => l.StartsWith("Subject:", StringComparison.OrdinalIgnoreCase));
-            return subject == null ? string.Empty : subject.Substring("Subject:".Length).Trim();
+            using (var sha1 = SHA1.Create())
+                return sha1.ComputeHash(data);
+        }
+
+        public static MimeMessage Read(byte[] data)
+        {
+            using (var stream = new MemoryStream(data))
+                return MimeMessage.Load(stream);
         }
     }
 }

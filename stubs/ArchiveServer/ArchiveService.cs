@@ -1,5 +1,5 @@
 // Stand-in for the archive server's service implementation (part of stubs/ArchiveServer, see Program.cs): the operations
-// the add-in and the agent call, working on the data folder (ArchiveData); the others refuse with a NotImplemented fault.
+// the add-in and the agent call, working on the data folder (ArchiveData).
 // Its licence state stays "expired" (LicensingExpired, LicenseExpiredOrNotValid faults) unless a test's own call sets
 // Licensed: nothing in the program's start or data folder does.
 using System;
@@ -56,36 +56,42 @@ namespace ArchiveServer
 
         InitialisationData IManualArchive.PerformHandShaking(Credentials c)
         {
-            return Handshake(c, null);
+            var account = Authenticate(c);
+            return SetSession(ReadInitialisationData(), account);
         }
 
+        /// <summary>
+        /// The token stays the same while the user's assistant settings do: the add-in takes a new token for new
+        /// settings and restarts its assistant (which is how a pause or a changed setting reaches it).
+        /// </summary>
         ArchiveAssistantInitData IArchiveAssistant.PerformHandShaking(Credentials c)
         {
             var account = Authenticate(c);
-            var settings = data.ReadXml<ArchiveAssistant_ImportSettings>(account.Mailbox.MailboxID, "assistant.xml")
-                ?? data.ReadXml<ArchiveAssistant_ImportSettings>("assistant.xml");
-            if (settings == null)
-                throw Fault(Error_Constants.ArchiveAssistantDisabled);
-            var initData = new ArchiveAssistantInitData(Handshake(c, account)) { ImportSettings = settings };
-            return SetSession(initData, account);
+            var path = AssistantSettingsPath(account.Mailbox.MailboxID);
+            var settings = data.ReadXml<ArchiveAssistant_ImportSettings>(path) ?? throw Fault(Error_Constants.ArchiveAssistantDisabled);
+            var initData = new ArchiveAssistantInitData(ReadInitialisationData()) { ImportSettings = settings };
+            var settingsHash = BitConverter.ToString(ArchiveData.Sha1(File.ReadAllBytes(data.Combine(path)))).Replace("-", "");
+            return SetSession(initData, account, account.Mailbox.MailboxID + "-" + settingsHash);
         }
 
         public FileArchiveAssistantInitData Handshake(FileSettings c)
         {
             var account = Authenticate(c);
-            var settings = data.ReadXml<FileArchiveAssistant_Settings>("files.xml");
-            if (settings == null)
-                throw Fault(Error_Constants.GARMETIXConfigNotSet);
-            var initData = new FileArchiveAssistantInitData(Handshake(c, account)) { FileSettings = settings };
-            return SetSession(initData, account);
+            var settings = data.ReadXml<FileArchiveAssistant_Settings>("files.xml") ?? throw Fault(Error_Constants.GARMETIXConfigNotSet);
+            return SetSession(new FileArchiveAssistantInitData(ReadInitialisationData()) { FileSettings = settings }, account);
+        }
+
+        private string[] AssistantSettingsPath(string mailboxId)
+        {
+            var own = new[] { mailboxId, "assistant.xml" };
+            return File.Exists(data.Combine(own)) ? own : new[] { "assistant.xml" };
         }
 
         /// <summary>
-        /// The handshake's data from server.txt for the authenticated user, with a new token and the licence state.
+        /// The handshake's data as server.txt sets it.
         /// </summary>
-        private InitialisationData Handshake(Credentials c, MailboxAccount account)
+        private InitialisationData ReadInitialisationData()
         {
-            account = account ?? Authenticate(c);
             var initData = new InitialisationData();
             foreach (var setting in data.ReadServerSettings())
             {
@@ -96,12 +102,15 @@ namespace ArchiveServer
                     ? Enum.Parse(property.PropertyType, setting.Value)
                     : Convert.ChangeType(setting.Value, property.PropertyType, CultureInfo.InvariantCulture));
             }
-            return SetSession(initData, account);
+            return initData;
         }
 
-        private T SetSession<T>(T initData, MailboxAccount account) where T : InitialisationData
+        /// <summary>
+        /// Gives the handshake's data its token (a new one unless given), the user's mailbox and the licence state.
+        /// </summary>
+        private T SetSession<T>(T initData, MailboxAccount account, string tokenId = null) where T : InitialisationData
         {
-            initData.TokenID = Guid.NewGuid().ToString("N");
+            initData.TokenID = tokenId ?? Guid.NewGuid().ToString("N");
             initData.CurrentUserMailbox = account.Mailbox;
             initData.LicensingExpired = !Licensed;
             sessions[initData.TokenID] = account;
@@ -177,11 +186,15 @@ namespace ArchiveServer
             return root;
         }
 
+        /// <summary>
+        /// Removes the folder and its subfolders from the mailbox unless they hold messages.
+        /// </summary>
         public void DeleteFolder(string pathToFolder, string userId, Tokenized token)
         {
             var mailbox = AllowedMailbox(Session(token), userId);
-            data.WriteFolders(mailbox.MailboxID, data.ReadFolders(mailbox.MailboxID)
-                .Where(f => f != pathToFolder && !f.StartsWith(pathToFolder + "|")).ToList());
+            Func<string, bool> isUnder = folder => folder == pathToFolder || folder.StartsWith(pathToFolder + "|");
+            if (!data.Messages.Any(m => m.DeletedTimeStamp == 0 && m.MailboxID == mailbox.MailboxID && isUnder(m.Folder)))
+                data.WriteFolders(mailbox.MailboxID, data.ReadFolders(mailbox.MailboxID).Where(f => !isUnder(f)).ToList());
         }
 
         #endregion
@@ -197,7 +210,15 @@ namespace ArchiveServer
         }
 
         /// <summary>
-        /// Answers the messages whose hash the owner's mailbox does not hold, and remembers them for the upload of their
+        /// The folder path of a message: the agent appends a tab and the file's local path.
+        /// </summary>
+        private static string FolderOf(HashData hash)
+        {
+            return (hash.FolderData ?? string.Empty).Split('\t')[0];
+        }
+
+        /// <summary>
+        /// Answers the messages whose hash the owner's mailbox folder does not hold, and remembers them for the upload of their
         /// content, which comes under the same ID.
         /// </summary>
         public NotUploadedEmail[] HashArchive(HashData[] hashList, Tokenized token)
@@ -207,7 +228,7 @@ namespace ArchiveServer
             foreach (var hash in hashList)
             {
                 var mailbox = AllowedMailbox(account, hash.EmailOwner == null ? account.Mailbox.MailboxID : hash.EmailOwner.Guid);
-                if (data.Holds(mailbox.MailboxID, hash.MsgHash))
+                if (data.Holds(mailbox.MailboxID, FolderOf(hash), hash.MsgHash))
                     continue;
                 HashesChecked(token)[hash.MsgId] = hash;
                 notHeld.Add(new NotUploadedEmail
@@ -252,8 +273,8 @@ namespace ArchiveServer
                     continue;
                 }
                 var mailboxId = hash.EmailOwner == null ? account.Mailbox.MailboxID : hash.EmailOwner.Guid;
-                if (!data.Holds(mailboxId, hash.MsgHash))
-                    data.Store(mailboxId, hash.MsgHash, hash.FolderData, content);
+                if (!data.Holds(mailboxId, FolderOf(hash), hash.MsgHash))
+                    data.Store(mailboxId, hash.MsgHash, FolderOf(hash), content);
                 HashesChecked(token).Remove(email.ID);
             }
             return notUploaded.ToArray();
@@ -294,8 +315,7 @@ namespace ArchiveServer
         public void ResetReImportState(Tokenized token)
         {
             var mailboxId = Session(token).Mailbox.MailboxID;
-            var settings = data.ReadXml<ArchiveAssistant_ImportSettings>(mailboxId, "assistant.xml")
-                ?? data.ReadXml<ArchiveAssistant_ImportSettings>("assistant.xml")
+            var settings = data.ReadXml<ArchiveAssistant_ImportSettings>(AssistantSettingsPath(mailboxId))
                 ?? throw Fault(Error_Constants.ArchiveAssistantDisabled);
             settings.ReImportEnabled = false;
             data.WriteXml(settings, mailboxId, "assistant.xml");
@@ -368,9 +388,23 @@ namespace ArchiveServer
             sessions.Remove(token.TokenID);
         }
 
+        /// <summary>
+        /// The decoded bytes of the stored message's attachment, from offset, at most size of them (size says how many).
+        /// </summary>
         public byte[] GetAttachment(Guid databaseId, int messageId, int attachmentId, int offset, ref int size, out string filename, Tokenized token)
         {
-            throw Fault(Error_Constants.NotImplemented);
+            var account = Session(token);
+            var message = data.Messages.FirstOrDefault(m => databaseId == data.DatabaseId && m.MsgId == messageId && m.DeletedTimeStamp == 0)
+                ?? throw Fault(Error_Constants.GeneralError, "Message not found");
+            AllowedMailbox(account, message.MailboxID);
+            var attachment = ArchiveData.Read(File.ReadAllBytes(data.Combine(message.MailboxID, "messages", messageId + ".eml")))
+                .Attachments.OfType<MimeKit.MimePart>().ElementAt(attachmentId);
+            var content = new MemoryStream();
+            attachment.Content.DecodeTo(content);
+            var bytes = content.ToArray().Skip(offset).Take(size).ToArray();
+            size = bytes.Length;
+            filename = attachment.FileName;
+            return bytes;
         }
 
         #endregion
