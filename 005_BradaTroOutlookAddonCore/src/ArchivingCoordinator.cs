@@ -80,7 +80,7 @@ namespace BradaTro.Outlook.Addon.Core
             bool runningOnBattery = false;
 
             if (Core.Properties.Settings.Default.ArchiveAssistantMaxThreadsPerCore < 1) {
-                runningOnBattery = System.Windows.Forms.SystemInformation.PowerStatus
+                runningOnBattery = PowerStatusHelper
                     .PowerLineStatus == System.Windows.Forms.PowerLineStatus
                     .Offline;
                 processors = Environment.ProcessorCount;

@@ -938,7 +938,7 @@ namespace BradaTro.Outlook.Addon.Core
             // condition that the machine is on mains power. This spares CPU work on battery, so
             // the same item may be sent compressed or uncompressed depending on power state.
             var compress = archivingEntry.MimeTempFileSize > clientConfigData.CompressIfGreaterThanBytes;
-            compress &= SystemInformation.PowerStatus.PowerLineStatus == PowerLineStatus.Online;
+            compress &= PowerStatusHelper.PowerLineStatus == PowerLineStatus.Online;
             try
             {
                 // The stream is built from the temp file plus the X-headers. Any intermediate file
