@@ -11,7 +11,6 @@ using System.Security.Cryptography.X509Certificates;
 using BradaTro.Outlook.Addon.Core;
 using BradaTro.Outlook.Addon.WcfClient.Properties;
 using BradaTro.Web.Services.Base;
-using BradaTro.Web.Services.Base.DataContracts;
 
 namespace BradaTro.Outlook.Addon.WcfClient
 {

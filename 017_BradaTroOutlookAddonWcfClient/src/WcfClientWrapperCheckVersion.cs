@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.ServiceModel;
 using BradaTro.Outlook.Addon.Core;
 using BradaTro.Web.Services.Base;
-using BradaTro.Web.Services.Base.DataContracts;
 
 namespace BradaTro.Outlook.Addon.WcfClient
 {
