@@ -1,13 +1,14 @@
 using System;
 using System.Diagnostics;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace BradaTro.Outlook.Addon.Core
 {
     /// <summary>
     /// Runs add-in code so that no exception leaves it: every error is traced under the caller's
-    /// category; unless traceOnly is set, the user is told as well. Background work (tasks, timers)
-    /// passes traceOnly, so nobody is asked to click away a message from a thread without a window.
+    /// category; unless traceOnly is set, the user is told in a message box as well. Background
+    /// work (tasks, timers) passes traceOnly, so its errors only go to the trace.
     /// </summary>
     public static class ErrorCatcher
     {
@@ -69,15 +70,22 @@ namespace BradaTro.Outlook.Addon.Core
             Trace.WriteLine("Error caught." + Environment.NewLine + exception, traceCategory);
             if (traceOnly)
                 return;
-            try
+            // Shown from a thread of its own, so the host's thread goes on while the message is up.
+            var localizable = exception as ILocalizableException;
+            var message = localizable != null ? localizable.LocalizedMessage : exception.Message;
+            var messageThread = new Thread(() =>
             {
-                var localizable = exception as ILocalizableException;
-                MessageBox.Show(localizable != null ? localizable.LocalizedMessage : exception.Message, "Archive", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
-            catch (Exception messageException)
-            {
-                Trace.WriteLine("Error message could not be shown." + Environment.NewLine + messageException, traceCategory);
-            }
+                try
+                {
+                    MessageBox.Show(message, "Archive", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                catch (Exception messageException)
+                {
+                    Trace.WriteLine("Error message could not be shown." + Environment.NewLine + messageException, traceCategory);
+                }
+            }) { IsBackground = true };
+            messageThread.SetApartmentState(ApartmentState.STA);
+            messageThread.Start();
         }
     }
 }

@@ -42,6 +42,29 @@ namespace AddinCore.Tests
         }
 
         [Fact]
+        public void ReImportSelectsArchivedMailsAndAppointments()
+        {
+            using (var mailbox = new TestMailbox())
+            {
+                var june = new DateTime(2020, 6, 1, 12, 0, 0, DateTimeKind.Utc);
+                mailbox.Write("Inbox", "a", "archived mail", june);
+                mailbox.Write("Inbox", "b", "archived appointment", june, "IPM.Appointment");
+                mailbox.Write("Inbox", "c", "archived contact", june, "IPM.Contact");
+                mailbox.Write("Inbox", "d", "not archived", june);
+                for (int i = 1; i <= 3; i++)
+                    UpdateFlags.SetArchivedUserProperty(LANDETROPropertyNames.LANDETROArchived, true, mailbox.Folder(mailbox.OpenSession(), "Inbox").Items[i]);
+
+                var server = new TestServer();
+                server.ImportSettings.EmailSettings = new ArchiveAssistant_EmailImportSettings();
+                var reImport = ArchiveAssistantReImport.CreateInstance(server.CreateCoordinator(mailbox), ArchiveAssistantManager.GetInstance());
+
+                var found = new List<string>();
+                mailbox.Folder(mailbox.OpenSession(), "Inbox").Items.FindAll(reImport.GenerateFilter(), mail => found.Add(mail.Subject));
+                Assert.Equal(new[] { "archived mail", "archived appointment" }, found);
+            }
+        }
+
+        [Fact]
         public void HousekeepingDeletesWhatIsPastItsDeleteDateOnly()
         {
             using (var mailbox = new TestMailbox())
