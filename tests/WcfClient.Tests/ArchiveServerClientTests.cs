@@ -112,6 +112,19 @@ namespace WcfClient.Tests
         }
 
         [Fact]
+        public void ServerInWindowsModeIsReachedAtItsWindowsEndpointAsTheLoggedOnUser()
+        {
+            StartServer(true, "--windows");
+            File.AppendAllText(Path.Combine(dataFolder, "mailboxes.txt"), "mbx-2\t" + Environment.UserName + "\t-\tMe\tme@example.test\n");
+            var proxy = CreateCoordinator(true).ClientProxy;
+
+            var initialisation = proxy.Initialize(null);
+
+            Assert.Equal("me@example.test", initialisation.CurrentUserMailbox.MailboxEmail);
+            Assert.EndsWith("/Archiver_Services/ManualArchive.svc/Windows", proxy.ServiceEndpointAddress);
+        }
+
+        [Fact]
         public void ExpiredServerLicenceStopsTheHandshake()
         {
             StartServer(false);
