@@ -304,11 +304,23 @@ namespace ArchiveServer
 
         #region Archive assistant
 
+        /// <summary>
+        /// Merges the report into the user's stored status as the archive assistant's status service does: a member the
+        /// report leaves null, or a status of None, keeps the stored value (reports come in parts from parallel tasks).
+        /// </summary>
         public bool SaveUserStatus(User usr, Tokenized token)
         {
             var mailbox = AllowedMailbox(Session(token), usr.Guid);
-            usr.LastClientAccess = DateTime.Now;
-            data.WriteXml(usr, mailbox.MailboxID, "status.xml");
+            var status = data.ReadXml<User>(mailbox.MailboxID, "status.xml") ?? new User(usr.Guid, null);
+            status.DisplayName = usr.DisplayName ?? status.DisplayName;
+            status.Message = usr.Message ?? status.Message;
+            status.Settings = usr.Settings ?? status.Settings;
+            status.ProcessedMbxs = usr.ProcessedMbxs ?? status.ProcessedMbxs;
+            status.TotalMbxs = usr.TotalMbxs ?? status.TotalMbxs;
+            status.TotalImported = usr.TotalImported ?? status.TotalImported;
+            status.CurrentStatus = usr.CurrentStatus == User.ArchiveStatus.None ? status.CurrentStatus : usr.CurrentStatus;
+            status.LastClientAccess = DateTime.Now;
+            data.WriteXml(status, mailbox.MailboxID, "status.xml");
             return true;
         }
 
