@@ -12,6 +12,7 @@ namespace BradaTro.GARMETIX.Agent.Core
         Info,
         Warning,
         Conflict,
-        Critical
+        Critical,
+        Error
     }
 }

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BradaTro.GARMETIX.Agent.LocalCache;
-using BradaTro.GARMETIX.Agent.SyncEngine.Relationships.Operations.FullSync;
 using BradaTro.GARMETIX.Agent.LocalCache.Base;
-using BradaTro.GARMETIX.Agent.Core.Services;
-using BradaTro.GARMETIX.Agent.LocalCache.Update;
 
 namespace BradaTro.GARMETIX.Agent.Core
 {

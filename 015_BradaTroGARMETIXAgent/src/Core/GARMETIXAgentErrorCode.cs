@@ -131,5 +131,13 @@ namespace BradaTro.GARMETIX.Agent.Core
         /// Indicates that the GARMETIX Agent - BradaTro Server handshake process failed because the GARMETIX Agent has  a wrong minor version of the protocol.
         /// </summary>
         ServiceProtocolVersionWarning = 4523,
+        /// <summary>
+        /// A local path holds characters the archive does not accept.
+        /// </summary>
+        PathInvalidCharacterException = 4524,
+        /// <summary>
+        /// A folder name holds characters the archive does not accept.
+        /// </summary>
+        FolderNameInvalidCharacterException = 4525,
     }
 }

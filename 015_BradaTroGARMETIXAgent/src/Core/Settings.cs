@@ -7,8 +7,7 @@ using System.Security.Cryptography;
 using System.Reflection;
 using System.Security;
 using System.Xml;
-using BradaTro.GARMETIX.Agent.Core.Services;
-using BradaTro.GARMETIX.Agent.Core.Install;
+using BradaTro.Outlook.Addon.Core;
 
 namespace BradaTro.GARMETIX.Agent.Core
 {

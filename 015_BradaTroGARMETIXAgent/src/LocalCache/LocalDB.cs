@@ -1029,7 +1029,7 @@ namespace BradaTro.GARMETIX.Agent.LocalCache
 				{
 					if (propertyValue2 != null)
 					{
-						DbParameter param_value2 = SqlHelper.CreateParamString(metaDbFactory, "@VALUEPARAM2", property == StringProperty.FileName ? 350 : 100, propertyValue2);
+						DbParameter param_value2 = SqlHelper.CreateParamString(metaDbFactory, "@VALUEPARAM2", property2 == StringProperty.FileName ? 350 : 100, propertyValue2);
 						cmd.Parameters.Add(param_value2);	
 					}
 

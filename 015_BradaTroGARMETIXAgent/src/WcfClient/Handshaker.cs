@@ -7,6 +7,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using BradaTro.Common.Utilities.Logging;
 using BradaTro.GARMETIX.Agent.Core;
+using BradaTro.Outlook.Addon.Core;
 using BradaTro.Utilities;
 using Network = System.Net.NetworkInformation;
 using WebService = BradaTro.Web.Services.Base;

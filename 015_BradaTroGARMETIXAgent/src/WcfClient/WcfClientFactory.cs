@@ -54,16 +54,16 @@ namespace BradaTro.GARMETIX.Agent.WcfClient
             new Dictionary<ServiceEndpointOption, string>
             {
                 { 
-                    ServiceEndpointOption.AnonymousHttp, "BasicHttpContextBinding_IFileArchiveAssistantAnonymousHttp"
+                    ServiceEndpointOption.AnonymousHttp, "BasicHttpContextBinding_" + typeof(T).Name + "AnonymousHttp"
                 },
                 { 
-                    ServiceEndpointOption.AnonymousHttps, "BasicHttpContextBinding_IFileArchiveAssistantAnonymousHttps"
+                    ServiceEndpointOption.AnonymousHttps, "BasicHttpContextBinding_" + typeof(T).Name + "AnonymousHttps"
                 },
                 { 
-                    ServiceEndpointOption.WindowsHttp, "BasicHttpContextBinding_IFileArchiveAssistantWindowsHttp"
+                    ServiceEndpointOption.WindowsHttp, "BasicHttpContextBinding_" + typeof(T).Name + "WindowsHttp"
                 },
                 { 
-                    ServiceEndpointOption.WindowsHttps, "BasicHttpContextBinding_IFileArchiveAssistantWindowsHttps"
+                    ServiceEndpointOption.WindowsHttps, "BasicHttpContextBinding_" + typeof(T).Name + "WindowsHttps"
                 }
             };
 
@@ -93,7 +93,7 @@ namespace BradaTro.GARMETIX.Agent.WcfClient
                 // the DefaultValue is used, so values changed in user or application settings at
                 // run time are not picked up here.
                 ServiceRelativeAddresses.Add(endpointOption,
-                        Settings.Default.Properties[
+                        Properties.Settings.Default.Properties[
                             String.Format("ServiceAddress_{0}{1}", serviceTypeName, endpointOption.ToString())]
                             .DefaultValue.ToString());
             }

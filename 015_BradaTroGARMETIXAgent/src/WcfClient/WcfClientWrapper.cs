@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.Net;
+using Cookie = BradaTro.Web.Services.Base.Cookie;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using BradaTro.Web.Services.Base;

@@ -6,11 +6,13 @@ namespace BradaTro.GARMETIX.Agent.Synchronization.Base
     public enum SynchronizationStatus
     {
         /// <summary>
-        /// Stages of a synchronization run; each run ends as Completed or Failed.
+        /// Stages of a synchronization run; each run ends as Completed, NoUpdates (nothing changed
+        /// on either side) or Failed.
         /// </summary>
         Started,
         Running,
         Completed,
         Failed,
+        NoUpdates,
     }
 }
