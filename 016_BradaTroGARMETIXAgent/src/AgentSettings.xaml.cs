@@ -11,6 +11,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using BradaTro.Web.Services.Base;
 using System.Windows.Input;
+using BradaTro.Outlook.Addon.Core;
+using Settings = BradaTro.GARMETIX.Agent.Core.Settings;
 namespace BradaTro.GARMETIX.Agent
 {
     /// <summary>

@@ -184,14 +184,14 @@ namespace BradaTro.GARMETIX.Agent
                     }
                     catch (GARMETIXAgentException fex)
                     {
-                        // FileNotFound only warns and startup goes on. ServerUpdateIsRequired
-                        // stops the agent. Any other code from the version check is ignored.
-                        if (fex.Code == GARMETIXAgentExceptionCode.FileNotFound || fex.Code == GARMETIXAgentExceptionCode.ServerUpdateIsRequired)
+                        // A newer server minor version only warns and startup goes on. A major
+                        // mismatch stops the agent. Any other code from the version check is ignored.
+                        if (fex.Code == GARMETIXAgentErrorCode.ServiceProtocolVersionWarning || fex.Code == GARMETIXAgentErrorCode.ServiceProtocolVersionException)
                         {
                             Utilities.DisplayGARMETIXException("CheckVersion", fex, CAT, Properties.Resources.MainAgent_Title, MessageBoxImage.Warning);
 
                             // ensure that the UA shuts down if server update is required
-                            if (fex.Code == GARMETIXAgentExceptionCode.ServerUpdateIsRequired)
+                            if (fex.Code == GARMETIXAgentErrorCode.ServiceProtocolVersionException)
                             {
                                 shutdown = true;
                                 return;
