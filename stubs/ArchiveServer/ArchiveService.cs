@@ -6,8 +6,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.ServiceModel;
+using System.Text;
 using BradaTro.Web.Services.Base;
 
 namespace ArchiveServer
@@ -262,7 +264,7 @@ namespace ArchiveServer
             foreach (var email in lstEmails)
             {
                 HashData hash;
-                var content = ReadContent(email);
+                var content = Decode(ReadContent(email));
                 if (!HashesChecked(token).TryGetValue(email.ID, out hash) || content == null)
                 {
                     notUploaded.Add(new NotUploadedEmail
@@ -278,6 +280,24 @@ namespace ArchiveServer
                 HashesChecked(token).Remove(email.ID);
             }
             return notUploaded.ToArray();
+        }
+
+        /// <summary>
+        /// The message as the client wrote it: Base64 when the handshake asks for encoded messages, holding gzip when the
+        /// client compressed it.
+        /// </summary>
+        private byte[] Decode(byte[] content)
+        {
+            if (content != null && ReadInitialisationData().EncodeMessages)
+                content = Convert.FromBase64String(Encoding.ASCII.GetString(content));
+            if (content == null || content.Length < 2 || content[0] != 0x1F || content[1] != 0x8B)
+                return content;
+            using (var unzipped = new MemoryStream())
+            using (var zip = new GZipStream(new MemoryStream(content), CompressionMode.Decompress))
+            {
+                zip.CopyTo(unzipped);
+                return unzipped.ToArray();
+            }
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace WcfClient.Tests
         {
             Directory.CreateDirectory(dataFolder);
             File.WriteAllText(Path.Combine(dataFolder, "mailboxes.txt"), "mbx-1\talice\tsecret\tAlice\talice@example.test\n");
-            File.WriteAllText(Path.Combine(dataFolder, "server.txt"), "HashEvaluationOnAttributes=63\nBytesThresholdForChunking=1048576\n");
+            File.WriteAllText(Path.Combine(dataFolder, "server.txt"), "HashEvaluationOnAttributes=63\nBytesThresholdForChunking=1048576\nEncodeMessages=false\n");
             File.WriteAllText(Path.Combine(dataFolder, "assistant.xml"),
                 "<ArchiveAssistant_ImportSettings xmlns=\"http://schemas.datacontract.org/2004/07/BradaTro.Web.Services.Base\" />");
             var listener = new TcpListener(IPAddress.Loopback, 0);
