@@ -57,7 +57,7 @@ namespace BradaTro.GARMETIX.Agent
 
         public string FullPath { get { return IsRoot ? FolderName : ParentFolder.FullPath + "\\" + FolderName; } }
 
-        public string FullPathView { get { return new SynchronizationFolder { DestinationFolder = FullPath }.DestinationFolderView; } }
+        public string FullPathView { get { return IsRoot ? FolderName : new SynchronizationFolder { DestinationFolder = FullPath }.DestinationFolderView; } }
 
         private void OnPropertyChanged(string name)
         {
