@@ -43,6 +43,7 @@ namespace BradaTro.Outlook.Addon.Core
             ClientFactoryVersionCheck = clientFactoryVersionCheck;
             ShouldCloseFactories = shouldCloseFactories;
             clientFactory.Initialize(this);
+            clientFactoryVersionCheck.Initialize(this);
             ArchiveSettings = Core.ArchiveSettings.Load();
             ArchiveSettings.PropertyChanged += archiveSettings_PropertyChanged;
             this.isManualArchiving = isManualArchiving;
@@ -413,10 +414,14 @@ namespace BradaTro.Outlook.Addon.Core
                         ClientProxy.Dispose();
                     if (this.ClientProxyArchiveAssistant != null)
                         this.ClientProxyArchiveAssistant.Dispose();
+                    if (ClientProxyCheckVersion != null)
+                        ClientProxyCheckVersion.Dispose();
                     if (ShouldCloseFactories)
                     {
                         if (ClientFactory != null)
                             ClientFactory.Dispose();
+                        if (ClientFactoryVersionCheck != null)
+                            ClientFactoryVersionCheck.Dispose();
                         if (DialogFactory != null)
                             DialogFactory.Dispose();
                     }
