@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using BradaTro.GARMETIX.Agent.Core;
 using BradaTro.Hash;
 using BradaTro.Web.Services.Base;
@@ -57,7 +59,7 @@ namespace BradaTro.GARMETIX.Agent.FileUploading
                 return true;
             }
 
-            byte[] message = CreateMessage(fileName, content, email, serverPath, lastModified);
+            byte[] message = Encode(CreateMessage(fileName, content, email, serverPath, lastModified), initData);
             EmailData emailData;
             long threshold = initData.BytesThresholdForChunking;
             if (threshold <= 0 || message.Length <= threshold)
@@ -140,13 +142,34 @@ namespace BradaTro.GARMETIX.Agent.FileUploading
             message.Headers.Add("X-LANDETRO-Folder", serverPath);
             message.Headers.Add("X-LANDETRO-FileArchiving", "True");
             var body = new BodyBuilder();
-            body.Attachments.Add(fileName, content);
+            // Base64 keeps the file byte for byte, whatever its type.
+            ((MimePart)body.Attachments.Add(fileName, content)).ContentTransferEncoding = ContentEncoding.Base64;
             message.Body = body.ToMessageBody();
             using (var stream = new MemoryStream())
             {
                 message.WriteTo(stream);
                 return stream.ToArray();
             }
+        }
+
+        /// <summary>
+        /// The message as the server's handshake asks for it, like the add-in's uploads: gzip above
+        /// CompressIfGreaterThanBytes, inside Base64 when EncodeMessages is set.
+        /// </summary>
+        private static byte[] Encode(byte[] message, InitialisationData initData)
+        {
+            if (message.Length > initData.CompressIfGreaterThanBytes)
+            {
+                using (var compressed = new MemoryStream())
+                {
+                    using (var zip = new GZipStream(compressed, CompressionMode.Compress))
+                    {
+                        zip.Write(message, 0, message.Length);
+                    }
+                    message = compressed.ToArray();
+                }
+            }
+            return initData.EncodeMessages ? Encoding.ASCII.GetBytes(Convert.ToBase64String(message)) : message;
         }
 
         public void Dispose()

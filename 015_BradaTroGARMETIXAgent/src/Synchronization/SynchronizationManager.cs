@@ -127,9 +127,10 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
                     }
                     IClientWrapper client = clientCacheContainer.Client;
                     FileArchiveAssistantInitData initData = client.Initialize();
-                    if (initData.FileSettings != null && initData.FileSettings.PollingIntervalMins > 0)
+                    ProcessingThread current = thread;
+                    if (current != null && initData.FileSettings != null && initData.FileSettings.PollingIntervalMins > 0)
                     {
-                        thread.SetPeriod(TimeSpan.FromMinutes(initData.FileSettings.PollingIntervalMins));
+                        current.SetPeriod(TimeSpan.FromMinutes(initData.FileSettings.PollingIntervalMins));
                     }
                     List<SyncFolder> syncFolders = GetSyncFolders(client, initData.CurrentUserMailbox, activities);
                     if (syncStatus == null)
@@ -288,6 +289,7 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
 
             var activity = new ActivityInformationDataItem { DateTimeActivity = DateTime.Now, Status = ActivityInformationStatus.Info, ItemName = path.Filename, DestinationFolder = newFile.Path.Replace('|', '\\'), MailboxActivity = path.MailboxEmail };
             GARMETIXStatus status = GARMETIXStatus.Synced;
+            bool downloaded = false;
             if (sameContent || (entry != null && !localExists))
             {
                 // This agent's own upload, or a file deleted here since: only the server copy is recorded.
@@ -305,6 +307,7 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
             else
             {
                 Download(client, dbGuid, newFile.MsgId, path, path.LocalPath);
+                downloaded = true;
                 activity.Code = ActivityCode.FileDownloaded;
                 activities.Add(activity);
             }
@@ -312,18 +315,14 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
             if (entry == null)
             {
                 entry = new GARMETIXFile(path.Path, path.Filename, status == GARMETIXStatus.Conflicted ? string.Empty : newFile.Hash, status,
-                    status == GARMETIXStatus.Conflicted || !File.Exists(path.LocalPath) ? DateTime.MinValue : File.GetLastWriteTime(path.LocalPath),
-                    string.Empty, 0, DateTime.MinValue, string.Empty);
+                    status == GARMETIXStatus.Conflicted ? DateTime.MinValue : File.GetLastWriteTime(path.LocalPath), string.Empty, 0, DateTime.MinValue, string.Empty);
                 localCache.AddFile(entry);
                 cache.Add(entry);
             }
-            else if (status != GARMETIXStatus.Conflicted)
+            else if (downloaded)
             {
                 entry.Hash = newFile.Hash;
-                if (File.Exists(path.LocalPath))
-                {
-                    entry.LastModified = File.GetLastWriteTime(path.LocalPath);
-                }
+                entry.LastModified = File.GetLastWriteTime(path.LocalPath);
             }
             entry.Status = status;
             entry.LocalStatus = GARMETIXLocalStatus.Normal;
