@@ -336,7 +336,7 @@ namespace BradaTro.Outlook.Addon
             ErrorCatcher.Execute(() =>
                 {
                     Trace.WriteLine("Clicked on “Archive To…” button in toolbar of Meeting Response window.", traceCatButtons);
-                    ArchiveActiveExplorerSelectionTo();
+                    ArchiveActiveInspectorCurrentItemTo();
                 },
                  traceCat);
         }
@@ -366,7 +366,7 @@ namespace BradaTro.Outlook.Addon
             ErrorCatcher.Execute(() =>
                 {
                     Trace.WriteLine("Clicked on “Archive To…” button in toolbar of Outlook Read Calendar window.", traceCatButtons);
-                    ArchiveActiveExplorerSelectionTo();
+                    ArchiveActiveInspectorCurrentItemTo();
                 },
                  traceCat);
         }

@@ -7,11 +7,10 @@ namespace BradaTro.Outlook.Addon
     using AddinExpress.MSO;
 
     using BradaTro.Outlook.Addon.Core;
-    using BradaTro.Outlook.WpfDialogs.Business;
+    using BradaTro.Outlook.Addon.WpfDialogs;
 
     using Microsoft.Office.Interop.Outlook;
 
-    using LANDETRO.Common.Tracing;
 
     using Office = Microsoft.Office.Interop.Outlook;
 

@@ -1,7 +1,5 @@
 namespace BradaTro.Outlook.Addon
 {
-    [global::System.Runtime.InteropServices.ProgId("BradaTro.Outlook.Addon.AddinModule")]
-    [global::System.Runtime.InteropServices.Guid("8650FBF1-F592-423D-8524-16B6AA7EA6DA")]
     public partial class AddinModule : AddinExpress.MSO.ADXAddinModule
     {
         #region Component Designer generated code

@@ -15,10 +15,9 @@ namespace BradaTro.Outlook.Addon
     using System.Reflection;
     using System.Linq;
     using Core;
+    using WcfClient;
     using Microsoft.Win32;
     using LANDETRO.Common;
-    using LANDETRO.Common.Tracing;
-    using LANDETRO.Common.Identities;
 
     /// <summary>
     /// Represents the entry point for the BradaTro.Outlook.Addon add-in implemented using the Add-in Express Add-in Module
@@ -86,6 +85,14 @@ namespace BradaTro.Outlook.Addon
                 // The "as" cast gives null if the host object does not implement Application.
                 return OutlookApp as Application;
             }
+        }
+
+        /// <summary>
+        /// The host Outlook's version, read once.
+        /// </summary>
+        private Version OutlookVersion
+        {
+            get { return outlookVersion ?? (outlookVersion = OutlookApp.GetVersion()); }
         }
 
         public ArchivingCoordinator ArchivingCoordinator { get; private set; }
@@ -169,6 +176,16 @@ namespace BradaTro.Outlook.Addon
                 Properties.MenuResources.archiveExplorerMainMenuPopup_Caption_ConnectorMenuSeparate;
         }
 
+        private static void LogCurrentCulture()
+        {
+            Trace.WriteLine("Current culture: " + Thread.CurrentThread.CurrentCulture.Name, traceCat);
+        }
+
+        private static void LogCurrentUICulture()
+        {
+            Trace.WriteLine("Current UI culture: " + Thread.CurrentThread.CurrentUICulture.Name, traceCat);
+        }
+
         private static AssemblyMetadata LoadAssemblyMetadata()
         {
             try
@@ -243,7 +260,7 @@ namespace BradaTro.Outlook.Addon
             // below calls the overload without that argument.
             OutlookApplication.UsingActiveExplorerSelection(selection =>
             {
-                ArchivingCoordinator.ArchiveSelection(selection, null);
+                ArchivingCoordinator.ArchiveSelection(FactoryOutlookArchivingEntry.CreateFrom(selection).ToList<ArchivingEntry>(), null);
             });
         }
 
@@ -262,7 +279,7 @@ namespace BradaTro.Outlook.Addon
         {
             OutlookApplication.UsingActiveExplorerSelection(selection =>
             {
-                ArchivingCoordinator.ArchiveSelection(selection);
+                ArchivingCoordinator.ArchiveSelectionTo(FactoryOutlookArchivingEntry.CreateFrom(selection).ToList<ArchivingEntry>());
             });
         }
 
@@ -279,7 +296,7 @@ namespace BradaTro.Outlook.Addon
         {
             OutlookApplication.UsingActiveExplorerCurrentFolder(folder =>
             {
-                ArchivingCoordinator.ArchiveFolder(folder, null);
+                ArchivingCoordinator.ArchiveFolder(ArchivingFolder.CreateFrom(folder), null);
             });
         }
 
@@ -287,13 +304,36 @@ namespace BradaTro.Outlook.Addon
         {
             OutlookApplication.UsingActiveExplorerCurrentFolder(folder =>
             {
-                ArchivingCoordinator.ArchiveFolderTo(folder);
+                ArchivingCoordinator.ArchiveFolderTo(ArchivingFolder.CreateFrom(folder));
             });
         }
 
         #endregion
 
         #region Context Menu Methods
+
+        /// <summary>
+        /// Visible when the selection holds an item that can be archived; the target is the
+        /// selection's entries.
+        /// </summary>
+        private bool DetermineArchiveItemContextMenuButtonsVisible(Outlook.Selection selection, out IList<ArchivingEntry> contextMenuTarget)
+        {
+            contextMenuTarget = null;
+            if ((selection == null) || (selection.Count == 0))
+            {
+                return false;
+            }
+            bool completed;
+            var entries = FactoryOutlookArchivingEntry.CreateFrom(selection, ItemContextMenuTimeout, out completed);
+            contextMenuTarget = (completed ? entries : FactoryOutlookArchivingEntry.CreateFrom(selection)).ToList<ArchivingEntry>();
+            return !completed || entries.Any(entry => entry.CheckEntryValidity(false));
+        }
+
+        private bool DetermineArchiveFolderContextMenuButtonsVisible(MAPIFolder folder, out ArchivingFolder contextMenuTarget)
+        {
+            contextMenuTarget = (folder == null) ? null : ArchivingFolder.CreateFrom(folder);
+            return contextMenuTarget != null;
+        }
 
         private bool DetermineArchiveStoreContextMenuButtonsVisible(dynamic store, out ArchivingFolder contextMenuTarget)
         {
@@ -326,6 +366,17 @@ namespace BradaTro.Outlook.Addon
         #endregion
 
         #region Toolbar Button Methods
+
+        /// <summary>
+        /// True when an item of the selection can be archived, or when the selection is too large
+        /// to look through in time.
+        /// </summary>
+        private bool IsArchivableSelection(Outlook.Selection selection)
+        {
+            bool completed;
+            var entries = FactoryOutlookArchivingEntry.CreateFrom(selection, ItemSelectionChangeTimeout, out completed);
+            return !completed || entries.Any(entry => entry.CheckEntryValidity(false));
+        }
 
         private bool? DetermineArchiveExplorerSelectionButtonsEnabled(Outlook.Explorer explorer)
         {
@@ -571,10 +622,13 @@ namespace BradaTro.Outlook.Addon
                 SetCulture();
                 InitializeMenuCaptions();
                 AssemblyMetadata assemblyMetadata = LoadAssemblyMetadata();
-                ArchivingCoordinator = new ArchivingCoordinator(assemblyMetadata);
-                ArchivingCoordinatorArchiveAssistant = new ArchivingCoordinator(assemblyMetadata, isArchiveAssistantMode: true);
-                var color = BradaTro.Outlook.Addon.Properties.Settings.Default.ExcelLogOutput;
-                ArchiveAssistantManager = ArchiveAssistantManager.CreateInstance(color);
+                ArchivingCoordinator = new ArchivingCoordinator(OutlookApplication, assemblyMetadata, new DeferredDialogFactory(), new WcfClientFactory(), new WcfClientFactoryCheckVersion());
+                ArchivingCoordinatorArchiveAssistant = new ArchivingCoordinator(OutlookApplication, assemblyMetadata, new DeferredDialogFactory(), new WcfClientFactoryArchiveAssistant(), new WcfClientFactoryCheckVersion(), isManualArchiving: false);
+                if (Properties.Settings.Default.ArchiveAssistantEnabled)
+                {
+                    ArchiveAssistantManager = ArchiveAssistantManager.CreateInstance(ArchivingCoordinatorArchiveAssistant);
+                    ArchiveAssistantManager.Init();
+                }
                 InitializeMaintenanceHousekeeping();
             }, traceCat);
         }
@@ -608,7 +662,7 @@ namespace BradaTro.Outlook.Addon
                     {
                         // Stop is only called for an assistant that is still running. A manager
                         // that was never started, or has already stopped, is left alone.
-                        if (ArchiveAssistantManager.CurrentState == Core.ProcessState.Running)
+                        if (ArchiveAssistantManager.CurrentState == Core.ProcessState.Started)
                         {
                             ArchiveAssistantManager.Stop(3);
                         }
