@@ -24,8 +24,8 @@ namespace ManualArchiving.Tests
         public void Initialize(ArchivingCoordinator archivingCoordinator) { Coordinator = archivingCoordinator; }
         public IArchiveProgressDialog CreateArchiveProgressDialog() { return Progress = new TestProgressDialog(); }
         public IArchiveToDialog CreateArchiveToDialog() { return new TestArchiveToDialog(this); }
-        public bool CreateOrActivateArchiveSettingsDialog(out IArchiveSettingsDialog d) { d = new TestDialog(this, "Settings"); return true; }
-        public bool CreateOrActivateAboutAddonDialog(out IAboutAddonDialog d) { d = new TestDialog(this, "About"); return true; }
+        public bool CreateOrActivateArchiveSettingsDialog(out IArchiveSettingsDialog d) { throw new NotSupportedException(); }
+        public bool CreateOrActivateAboutAddonDialog(out IAboutAddonDialog d) { throw new NotSupportedException(); }
         public INewFolderDialog CreateNewFolderDialog(IOwnerDialog ownerDialog) { throw new NotSupportedException(); }
         public IFormsCredentialsDialog CreateFormsCredentialsDialog(IOwnerDialog ownerDialog) { return new TestDialog(this, "FormsCredentials"); }
         public IIncludeSubfoldersDialog CreateIncludeSubfoldersDialog(IOwnerDialog ownerDialog) { return new TestDialog(this, "IncludeSubfolders"); }
@@ -33,7 +33,7 @@ namespace ManualArchiving.Tests
         public void Dispose() { }
     }
 
-    public class TestDialog : IArchiveSettingsDialog, IAboutAddonDialog, IFormsCredentialsDialog, IIncludeSubfoldersDialog, ISelectFilesDialog
+    public class TestDialog : IFormsCredentialsDialog, IIncludeSubfoldersDialog, ISelectFilesDialog
     {
         private readonly TestDialogFactory factory;
         private readonly string name;
@@ -49,12 +49,13 @@ namespace ManualArchiving.Tests
             Closed?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>The forms credentials dialog copies what the user typed into the coordinator's settings.</summary>
+        /// <summary>
+        /// The forms credentials dialog copies what the user typed into the coordinator's settings, as the real one
+        /// does (which then also saves them: that needs the password entropy the code keeps redacted, so not here).
+        /// </summary>
         public bool LaunchDialog()
         {
             factory.Launched.Add(name);
-            if (name != "FormsCredentials")
-                return false;
             var pending = factory.Coordinator.ArchiveSettings.Clone();
             pending.FormsUsername = factory.FormsUsername;
             var password = new System.Security.SecureString();

@@ -44,14 +44,16 @@ namespace ManualArchiving.Tests
             Coordinator.ArchiveSettings.ServerAddressCustom = "http://127.0.0.1:" + port + "/Archiver";
         }
 
-        /// <summary>Writes a message into a folder of the mailbox (made if missing); returns its file.</summary>
-        public string WriteMessage(string folder, string subject, string to = "alice@example.org")
+        /// <summary>Writes a message (content: its remaining headers and body) into a folder of the mailbox; returns its file.</summary>
+        public string WriteMessage(string folder, string subject, string to = "alice@example.org",
+            string content = null)
         {
             var folderPath = Path.Combine(new[] { Root, "mailbox", StoreName }.Concat(folder.Split('/')).ToArray());
             Directory.CreateDirectory(folderPath);
             var path = Path.Combine(folderPath, subject.Replace(' ', '_') + ".eml");
             File.WriteAllText(path, "From: carol@example.org\r\nTo: " + to + "\r\nSubject: " + subject +
-                "\r\nDate: Mon, 07 Dec 2026 10:00:00 +0000\r\nContent-Type: text/plain; charset=utf-8\r\n\r\nBody of " + subject + "\r\n");
+                "\r\nDate: Mon, 07 Dec 2026 10:00:00 +0000\r\n" +
+                (content ?? "Content-Type: text/plain; charset=utf-8\r\n\r\nBody of " + subject) + "\r\n");
             return path;
         }
 

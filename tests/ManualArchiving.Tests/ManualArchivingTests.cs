@@ -77,6 +77,23 @@ namespace ManualArchiving.Tests
         }
 
         [Fact]
+        public void ArchivingAStoreArchivesTheFoldersBelowItsRoot()
+        {
+            using (var f = new Fixture())
+            {
+                var report = f.WriteMessage("Inbox", "Quarterly report");
+                var budget = f.WriteMessage("Projects/2026", "Budget");
+
+                f.Coordinator.ArchiveFolder(ArchivingFolder.CreateFrom(f.Outlook.Session.Folders[Fixture.StoreName]));
+                var progress = f.Wait();
+
+                Assert.True(progress.Completed, string.Join("\n", progress.Errors));
+                Assert.Equal(new[] { "Inbox / Quarterly report", "Projects|2026 / Budget" }, f.Archived().OrderBy(a => a));
+                Assert.True(Fixture.IsStamped(report) && Fixture.IsStamped(budget));
+            }
+        }
+
+        [Fact]
         public void ArchivingAFolderToAnotherMailboxKeepsItsSubfoldersBelowTheChosenFolder()
         {
             using (var f = new Fixture())
@@ -132,6 +149,43 @@ namespace ManualArchiving.Tests
                 var stored = f.Stored("mbx-alice", 1);
                 Assert.Contains("X-LANDETRO-FileArchiving: True", stored);
                 Assert.Contains(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("meeting notes")), stored);
+            }
+        }
+
+        [Fact]
+        public void ArchivingAPastAppointmentFromTheCalendarUploadsItAsACalendarItem()
+        {
+            using (var f = new Fixture())
+            {
+                var appointment = f.WriteMessage("Calendar", "Review meeting", content: "X-Mapi-MessageClass: IPM.Appointment\r\n" +
+                    "Content-Type: text/calendar; charset=utf-8\r\n\r\nBEGIN:VCALENDAR\r\nBEGIN:VEVENT\r\nUID:review-1\r\n" +
+                    "DTSTART:20200601T090000Z\r\nSUMMARY:Review meeting\r\nEND:VEVENT\r\nEND:VCALENDAR");
+
+                f.Coordinator.ArchiveSelection(f.Select("Calendar", 1));
+                var progress = f.Wait();
+
+                Assert.True(progress.Completed, string.Join("\n", progress.Errors));
+                Assert.Equal(new[] { "Calendar / Review meeting" }, f.Archived());
+                Assert.Contains("X-LANDETRO-CalendarArchiving: CalendarItem", f.Stored("mbx-alice", 1));
+                Assert.True(Fixture.IsStamped(appointment));
+            }
+        }
+
+        [Fact]
+        public void AMessageLargerThanTheServersChunkSizeIsUploadedInParts()
+        {
+            using (var f = new Fixture("BytesThresholdForChunking=2048"))
+            {
+                var message = f.WriteMessage("Inbox", "Scanned contract");
+                File.AppendAllText(message, new string('x', 6000) + "\r\n");
+
+                f.Coordinator.ArchiveSelection(f.Select("Inbox", 1));
+                var progress = f.Wait();
+
+                Assert.True(progress.Completed, string.Join("\n", progress.Errors));
+                Assert.Equal(new[] { "Inbox / Scanned contract" }, f.Archived());
+                Assert.Contains(new string('x', 6000), f.Stored("mbx-alice", 1));
+                Assert.True(Fixture.IsStamped(message));
             }
         }
 
