@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using BradaTro.Outlook.Addon.Core;
 using BradaTro.Web.Services.Base;
@@ -13,7 +14,7 @@ namespace ManualArchiving.Tests
     public class TestDialogFactory : IDialogFactory
     {
         public ArchivingCoordinator Coordinator;
-        public string FriendlyTargetPath;
+        public string FriendlyTargetPath, NewFolderName;
         public IList<string> SourceFilePaths;
         public IncludeSubfoldersResult IncludeSubfolders = IncludeSubfoldersResult.Yes;
         public string FormsUsername, FormsPassword;
@@ -73,8 +74,10 @@ namespace ManualArchiving.Tests
     }
 
     /// <summary>
-    /// The "archive to" dialog: the typed path is resolved by the coordinator's mailbox manager,
-    /// as the real dialog's OK button does; a path it refuses is shown and nothing is affirmed.
+    /// The "archive to" dialog as its code runs it: on opening, the tree of the user's and the allowed mailboxes is
+    /// read from the server into the coordinator's folder forest; the user clicks the folder named by the test's path
+    /// (and makes a new folder below it when the test names one) or, when the tree holds no such folder, types the
+    /// path; OK resolves it through the coordinator's mailbox manager. A refused path is shown and nothing affirmed.
     /// </summary>
     public class TestArchiveToDialog : IArchiveToDialog
     {
@@ -91,13 +94,30 @@ namespace ManualArchiving.Tests
         public void Launch(ArchiveWhat archiveWhat)
         {
             factory.Launched.Add("ArchiveTo " + archiveWhat);
+            var manager = factory.Coordinator.MailboxManager;
             try
             {
-                Mailbox mailbox;
+                var currentUserMailbox = manager.GetCurrentUserMailbox(this);
+                var mailboxes = new List<Mailbox> { currentUserMailbox };
+                mailboxes.AddRange(manager.GetMailboxes(this).Where(mailbox => mailbox.MailboxID != currentUserMailbox.MailboxID));
+                foreach (var mailbox in mailboxes)
+                    manager.CurrentFolderForest.Merge(manager.GetMailboxFolders(mailbox, this));
+
+                var path = factory.FriendlyTargetPath;
+                var selected = Flatten(manager.CurrentFolderForest.Roots)
+                    .FirstOrDefault(folder => string.Equals(folder.GetFriendlyFolderPath(), path, StringComparison.OrdinalIgnoreCase));
+                if (selected != null && factory.NewFolderName != null)
+                {
+                    selected = selected.CreateChild(factory.NewFolderName, true);
+                    path = selected.GetFriendlyFolderPath();
+                }
+
+                Mailbox mailboxChosen;
                 string folderPath;
-                factory.Coordinator.MailboxManager.DetermineTargetFolder(null, factory.FriendlyTargetPath, out mailbox, out folderPath, this);
-                TargetMailbox = mailbox;
+                manager.DetermineTargetFolder(selected, path, out mailboxChosen, out folderPath, this);
+                TargetMailbox = mailboxChosen;
                 TargetFolderPath = folderPath;
+                manager.CurrentFriendlyFolderPath = path;
             }
             catch (Exception ex)
             {
@@ -107,6 +127,11 @@ namespace ManualArchiving.Tests
             }
             Affirmed?.Invoke(this, EventArgs.Empty);
             Closed?.Invoke(this, EventArgs.Empty);
+        }
+
+        private static IEnumerable<FolderViewModel> Flatten(IEnumerable<FolderViewModel> folders)
+        {
+            return folders.SelectMany(folder => new[] { folder }.Concat(Flatten(folder.Children)));
         }
     }
 

@@ -113,12 +113,13 @@ namespace ManualArchiving.Tests
         }
 
         [Fact]
-        public void ArchivingTheSelectionToAMailboxWithAccessUploadsItThere()
+        public void ArchivingTheSelectionToANewFolderOfAMailboxWithAccessUploadsItThere()
         {
-            using (var f = new Fixture())
+            using (var f = new Fixture("SearchMode=list"))
             {
                 var message = f.WriteMessage("Inbox", "Quarterly report");
-                f.Dialogs.FriendlyTargetPath = @"bob@example.org\Inbox\From Alice";
+                f.Dialogs.FriendlyTargetPath = @"bob@example.org\Inbox";
+                f.Dialogs.NewFolderName = "From Alice";
 
                 f.Coordinator.ArchiveSelectionTo(f.Select("Inbox", 1));
                 var progress = f.Wait();
