@@ -35,6 +35,23 @@ namespace ManualArchiving.Tests
         }
 
         [Fact]
+        public void UnderTheDeleteImmediatelyPolicyAnArchivedMessageLeavesItsFolder()
+        {
+            using (var f = new Fixture())
+            {
+                var message = f.WriteMessage("Inbox", "Quarterly report");
+                f.Coordinator.ArchiveSettings.LocalDeletionPolicyEmails = new LocalDeletionPolicy { DeletionPolicy = DeletionPolicies.DeleteImmediately };
+
+                f.Coordinator.ArchiveSelection(f.Select("Inbox", 1));
+                var progress = f.Wait();
+
+                Assert.True(progress.Completed, string.Join("\n", progress.Errors));
+                Assert.Equal(new[] { "Inbox / Quarterly report" }, f.Archived());
+                Assert.False(File.Exists(message));
+            }
+        }
+
+        [Fact]
         public void ArchivingTheOpenItemUploadsItAndStampsIt()
         {
             using (var f = new Fixture())
