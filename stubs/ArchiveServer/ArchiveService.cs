@@ -21,8 +21,7 @@ namespace ArchiveServer
         private readonly string version;
         private readonly bool windows;
         private readonly Dictionary<string, MailboxAccount> sessions = new Dictionary<string, MailboxAccount>();
-        private readonly Dictionary<string, Dictionary<string, HashData>> hashesChecked =
-            new Dictionary<string, Dictionary<string, HashData>>();
+        private readonly Dictionary<string, List<HashData>> hashesChecked = new Dictionary<string, List<HashData>>();
 
         public ArchiveService(ArchiveData data, string version, bool windows)
         {
@@ -203,12 +202,25 @@ namespace ArchiveServer
 
         #region Hashes and uploads
 
-        private Dictionary<string, HashData> HashesChecked(Tokenized token)
+        private List<HashData> HashesChecked(Tokenized token)
         {
-            Dictionary<string, HashData> hashes;
+            List<HashData> hashes;
             if (!hashesChecked.TryGetValue(token.TokenID, out hashes))
-                hashesChecked[token.TokenID] = hashes = new Dictionary<string, HashData>();
+                hashesChecked[token.TokenID] = hashes = new List<HashData>();
             return hashes;
+        }
+
+        /// <summary>
+        /// Takes the checked hash of an uploaded message. Batches sent at once may number their messages alike, so of the
+        /// hashes checked under its ID the one of the folder its content names (X-LANDETRO-Folder) goes first, else the oldest.
+        /// </summary>
+        private HashData TakeCheckedHash(Tokenized token, string id, byte[] content)
+        {
+            var folder = ArchiveData.Read(content).Headers["X-LANDETRO-Folder"];
+            var hashes = HashesChecked(token).Where(h => h.MsgId == id).ToList();
+            var hash = hashes.FirstOrDefault(h => h.FolderData == folder) ?? hashes.FirstOrDefault();
+            HashesChecked(token).Remove(hash);
+            return hash;
         }
 
         /// <summary>
@@ -232,7 +244,7 @@ namespace ArchiveServer
                 var mailbox = AllowedMailbox(account, hash.EmailOwner == null ? account.Mailbox.MailboxID : hash.EmailOwner.Guid);
                 if (data.Holds(mailbox.MailboxID, FolderOf(hash), hash.MsgHash))
                     continue;
-                HashesChecked(token)[hash.MsgId] = hash;
+                HashesChecked(token).Add(hash);
                 notHeld.Add(new NotUploadedEmail
                 {
                     MsgId = hash.MsgId, Hash = hash.MsgHash, ReturnCode = ReturnCode.QueryTaskFailed, ReturnMsg = "Not archived"
@@ -263,9 +275,9 @@ namespace ArchiveServer
             var notUploaded = new List<NotUploadedEmail>();
             foreach (var email in lstEmails)
             {
-                HashData hash;
                 var content = Decode(ReadContent(email));
-                if (!HashesChecked(token).TryGetValue(email.ID, out hash) || content == null)
+                var hash = content == null ? null : TakeCheckedHash(token, email.ID, content);
+                if (hash == null)
                 {
                     notUploaded.Add(new NotUploadedEmail
                     {
@@ -277,7 +289,6 @@ namespace ArchiveServer
                 var mailboxId = hash.EmailOwner == null ? account.Mailbox.MailboxID : hash.EmailOwner.Guid;
                 if (!data.Holds(mailboxId, FolderOf(hash), hash.MsgHash))
                     data.Store(mailboxId, hash.MsgHash, FolderOf(hash), content);
-                HashesChecked(token).Remove(email.ID);
             }
             return notUploaded.ToArray();
         }
@@ -363,7 +374,7 @@ namespace ArchiveServer
             var events = data.Messages.Where(m => m.MailboxID == mailbox.MailboxID && databaseId == data.DatabaseId
                     && (startDate == null || m.ArchiveDate >= startDate) && (endDate == null || m.ArchiveDate <= endDate))
                 .SelectMany(m => new[] { Tuple.Create(m.TimeStamp, m), Tuple.Create(m.DeletedTimeStamp, m) })
-                .Where(e => e.Item1 > startTS).OrderBy(e => e.Item1).Take(maxCount).ToList();
+                .Where(e => e.Item1 > startTS && e.Item1 != 0).OrderBy(e => e.Item1).Take(maxCount).ToList();
             Func<GenericFile, ArchivedMessage, long, GenericFile> fill = (file, m, ts) =>
             {
                 file.MsgId = m.MsgId; file.Path = m.Folder; file.Filename = m.FileName; file.TimeStamp = ts;
