@@ -287,7 +287,8 @@ namespace Redemption
                 var deletedItems = ((RDOFolder)Store.GetDefaultFolder(rdoDefaultFolders.olFolderDeletedItems)).FullPath;
                 if (Path.GetDirectoryName(path) != deletedItems)
                 {
-                    File.Move(path, Path.Combine(deletedItems, Path.GetFileName(path)));
+                    var target = Path.Combine(deletedItems, Path.GetFileName(path));
+                    File.Move(path, File.Exists(target) ? Path.Combine(deletedItems, Guid.NewGuid().ToString("N") + ".eml") : target);
                     return;
                 }
             }
