@@ -40,8 +40,15 @@ namespace ManualArchiving.Tests
             Outlook = new Application(Path.Combine(Root, "mailbox"));
             Coordinator = new ArchivingCoordinator(Outlook, AssemblyMetadata.Load(Assembly.GetExecutingAssembly()),
                 Dialogs, new WcfClientFactory(), new WcfClientFactoryCheckVersion());
-            Coordinator.ArchiveSettings.UseServerAddressGpo = false;
-            Coordinator.ArchiveSettings.ServerAddressCustom = "http://127.0.0.1:" + port + "/Archiver";
+            var settings = Coordinator.ArchiveSettings;
+            settings.UseServerAddressGpo = false;
+            settings.ServerAddressCustom = "http://127.0.0.1:" + port + "/Archiver";
+            // What other tests may have saved for this user is set back as a new installation has it.
+            settings.AllowFormsAuthentication = true;
+            settings.FormsUsername = "";
+            settings.FormsPassword = new System.Security.SecureString();
+            settings.LocalDeletionPolicyEmails = new LocalDeletionPolicy { DeletionPolicy = DeletionPolicies.DeleteNever };
+            settings.LocalDeletionPolicyCalendar = new LocalDeletionPolicy { DeletionPolicy = DeletionPolicies.DeleteNever };
         }
 
         /// <summary>Writes a message (content: its remaining headers and body) into a folder of the mailbox; returns its file.</summary>
