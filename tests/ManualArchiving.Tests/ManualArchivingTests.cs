@@ -74,6 +74,7 @@ namespace ManualArchiving.Tests
         [Theory]
         [InlineData(IncludeSubfoldersResult.No, new[] { "Projects / Plan" })]
         [InlineData(IncludeSubfoldersResult.Yes, new[] { "Projects / Plan", "Projects|2026 / Budget" })]
+        [InlineData(IncludeSubfoldersResult.Cancel, new string[0])]
         public void ArchivingAFolderAsksWhetherToIncludeItsSubfolders(IncludeSubfoldersResult answer, string[] archived)
         {
             using (var f = new Fixture())
@@ -85,10 +86,11 @@ namespace ManualArchiving.Tests
                 f.Coordinator.ArchiveFolder(ArchivingFolder.CreateFrom(f.Folder("Projects")));
                 var progress = f.Wait();
 
-                Assert.True(progress.Completed, string.Join("\n", progress.Errors));
+                Assert.Equal(answer != IncludeSubfoldersResult.Cancel, progress.Completed);
+                Assert.Empty(progress.Errors);
                 Assert.Contains("IncludeSubfolders", f.Dialogs.Launched);
                 Assert.Equal(archived, f.Archived().OrderBy(a => a));
-                Assert.True(Fixture.IsStamped(plan));
+                Assert.Equal(answer != IncludeSubfoldersResult.Cancel, Fixture.IsStamped(plan));
                 Assert.Equal(answer == IncludeSubfoldersResult.Yes, Fixture.IsStamped(budget));
             }
         }
