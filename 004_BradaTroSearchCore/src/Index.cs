@@ -12,7 +12,7 @@ using Store.Core;
 using Store.Dal.Elements.Email;
 using BradaTro.WCF.Base;
 using BradaTro.Common.Utilities;
-using BradaTro.Common.Utilities.Logging;
+using Logger = BradaTro.Common.Utilities.Logging.DebugLogger;
 using BradaTro.Common.Utilities.Threading;
 using BradaTro.Search.Base;
 using BradaTro.Search.Base.Utilities;

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using BradaTro.Common.Utilities.Logging;
+using Logger = BradaTro.Common.Utilities.Logging.DebugLogger;
 using BradaTro.WCF.Base;
 using Store.Dal.Elements.Email;
 using Store.Core;

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.IO;
 using Store.Dal.Elements.Email;
-using BradaTro.Common.Utilities.Logging;
+using Logger = BradaTro.Common.Utilities.Logging.DebugLogger;
 using System.Runtime.InteropServices;
 
 namespace BradaTro.Search.Core
@@ -139,11 +139,11 @@ namespace BradaTro.Search.Core
                             using ( FileStream tempReader = File.OpenRead( converter.OutputFile ) )
                             {
                                 // At most 400 bytes are read for language detection; the reader is
-                                // left past them, so WriteInChunks continues from byte 400 and
-                                // those first bytes are not in the CDATA text.
+                                // then rewound, so the CDATA text holds the whole body.
                                 byte [] buffer = new byte[tempReader.Length > 400 ? 400 : tempReader.Length];
                                 tempReader.Read( buffer, 0, buffer.Length );
                                 WriteLanguage( body.Charset, buffer, writer );
+                                tempReader.Seek( 0, SeekOrigin.Begin );
 
                                 writer.Write( "<messagebody><![CDATA[ " );
                                 StreamHelper.Instance.WriteInChunks( tempReader, writer, body.Charset, true );
@@ -181,11 +181,11 @@ namespace BradaTro.Search.Core
             }
             else
             {
-                // Same 400-byte sample as the file path above, with the same effect on where the
-                // copied body text starts.
+                // Same 400-byte sample as the file path above, rewound the same way.
                 byte[] buffer = new byte[bodyStream.Length > 400 ? 400 : bodyStream.Length];
                 bodyStream.Read( buffer, 0, buffer.Length );
                 WriteLanguage( body.Charset, buffer, writer );
+                bodyStream.Seek( 0, SeekOrigin.Begin );
 
                 writer.Write( "<messagebody><![CDATA[ " );
 

@@ -8,7 +8,7 @@ namespace BradaTro.Search.Core
     using System.Text;
     using System.Xml;
     using dtSearch.Engine;
-    using BradaTro.Common.Utilities.Logging;
+    using Logger = BradaTro.Common.Utilities.Logging.DebugLogger;
     using BradaTro.WCF.Base;
     using BradaTro.Search.Base;
     using BradaTro.Search.Base.Fields;

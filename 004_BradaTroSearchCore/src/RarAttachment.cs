@@ -5,7 +5,7 @@ using BradaTro.Search.Core.Rar;
 using Store.Dal.Elements.Email;
 using Store.Core;
 using BradaTro.WCF.Base;
-using BradaTro.Common.Utilities.Logging;
+using Logger = BradaTro.Common.Utilities.Logging.DebugLogger;
 
 namespace BradaTro.Search.Core
 {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
-using BradaTro.Common.Utilities.Logging;
+using Logger = BradaTro.Common.Utilities.Logging.DebugLogger;
 using BradaTro.WCF.Base;
 using Store.Dal.Elements.Email;
 using Store.Core;

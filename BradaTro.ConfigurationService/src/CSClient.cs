@@ -1,21 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
-using System.ServiceModel;
 using BradaTro.ConfigurationService.Base;
+using BradaTro.WCF.Base;
 
 namespace BradaTro.ConfigurationService
 {
     /// <summary>
-    /// Client of the configuration service, at the address of the appSettings key
-    /// ConfigurationServiceAddress, read from the configuration file each time a client is made.
+    /// Client of the configuration service, at the address of the setting IConfigurationService.
     /// </summary>
     public class CSClient : IDisposable
     {
-        public const string AddressKey = "ConfigurationServiceAddress";
-
-        private readonly ChannelFactory<IConfigurationService> factory;
-        private readonly IConfigurationService channel;
+        private readonly WCFClient<IConfigurationService> client = new WCFClient<IConfigurationService>();
 
         public event SettingsChangedEventHandler SettingsChanged;
 
@@ -25,38 +20,18 @@ namespace BradaTro.ConfigurationService
 
         public ImportUser[] Import
         {
-            get { return channel.Import(); }
+            get { return client.Client.Import(); }
         }
 
         public CSClient()
         {
-            ExeConfigurationFileMap map = new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
-            KeyValueConfigurationElement address = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None).AppSettings.Settings[AddressKey];
-            if (address == null || string.IsNullOrEmpty(address.Value))
-            {
-                throw new ConfigurationErrorsException("Setting " + AddressKey + " is missing");
-            }
-
-            factory = new ChannelFactory<IConfigurationService>(new BasicHttpBinding(), new EndpointAddress(address.Value));
-            channel = factory.CreateChannel();
-            Store = new StoreSettings(channel);
-            Search = new SearchSettings(channel);
+            Store = new StoreSettings(client.Client);
+            Search = new SearchSettings(client.Client);
         }
 
         public void Dispose()
         {
-            try
-            {
-                factory.Close();
-            }
-            catch (CommunicationException)
-            {
-                factory.Abort();
-            }
-            catch (TimeoutException)
-            {
-                factory.Abort();
-            }
+            client.Dispose();
         }
 
         public class StoreSettings

@@ -19,10 +19,14 @@ namespace StatusHost
         /// </summary>
         public static ServiceHost Open(Status status, int port)
         {
-            ServiceHost host = new ServiceHost(status, new Uri("http://127.0.0.1:" + port + "/ArchiveAssistant/Status"));
+            Uri address = new Uri("http://127.0.0.1:" + port + "/ArchiveAssistant/Status");
+            ServiceHost host = new ServiceHost(status, address);
             host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
-            host.AddServiceEndpoint(typeof(IStatus), new BasicHttpBinding(), "");
-            host.AddServiceEndpoint(typeof(IServiceBaseCommon), new BasicHttpBinding(), "common");
+            // Under Mono only the first of several HTTP listeners of a host answers: both endpoints
+            // share one, and a message goes to the endpoint its address names.
+            BasicHttpBinding binding = new BasicHttpBinding();
+            host.AddServiceEndpoint(typeof(IStatus), binding, "", address);
+            host.AddServiceEndpoint(typeof(IServiceBaseCommon), binding, "common", address);
             host.Open();
             return host;
         }

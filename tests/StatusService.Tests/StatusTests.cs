@@ -1,14 +1,11 @@
 using System;
-using System.Configuration;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using BradaTro.ArchiveAssistant;
 using BradaTro.ArchiveAssistant.Base;
 using BradaTro.ArchiveAssistant.Elements;
-using BradaTro.ConfigurationService;
 using LANDETRO.VSS;
+using Tests.Shared;
 using Xunit;
 
 namespace StatusService.Tests
@@ -27,9 +24,9 @@ namespace StatusService.Tests
 
         public StatusTests()
         {
-            int port = FreePort();
+            int port = LocalSettings.FreePort();
             configurationHost = ConfigurationServer.ConfigurationServer.Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "configuration.xml"), port);
-            SetAppSetting(CSClient.AddressKey, "http://127.0.0.1:" + port + "/ConfigurationService");
+            LocalSettings.SetAppSetting("IConfigurationService", "http://127.0.0.1:" + port + "/ConfigurationService");
         }
 
         public void Dispose()
@@ -97,7 +94,7 @@ namespace StatusService.Tests
         {
             status = new Status();
             status.Init(dataFolder);
-            int port = FreePort();
+            int port = LocalSettings.FreePort();
             statusHost = StatusHost.StatusHost.Open(status, port);
             factory = new ChannelFactory<IStatus>(new BasicHttpBinding(), "http://127.0.0.1:" + port + "/ArchiveAssistant/Status");
             return factory.CreateChannel();
@@ -118,24 +115,6 @@ namespace StatusService.Tests
                 status.UnInit();
                 statusHost = null;
             }
-        }
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private static void SetAppSetting(string key, string value)
-        {
-            ExeConfigurationFileMap map = new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
-            Configuration config = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
-            config.AppSettings.Settings.Remove(key);
-            config.AppSettings.Settings.Add(key, value);
-            config.Save();
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.IO;
-using BradaTro.Common.Utilities.Logging;
+using Logger = BradaTro.Common.Utilities.Logging.DebugLogger;
 
 namespace BradaTro.Search.Core.Rar
 {
@@ -56,7 +56,7 @@ namespace BradaTro.Search.Core.Rar
             // them as C strings.
             raroad.ArcName = filePath + "\0";
             raroad.ArcNameW = filePath + "\0";
-            raroad.OpenMode = (uint)RarArchiveMode.RAR_OM_EXTRACT;
+            raroad.OpenMode = (uint)OpenMode.Extract;
             raroad.CmtBuf = new String('\0', 65536);// VOLS-4918 from UNRAR manual: (Important) Comment must have size not less than 64Kb. If you do not allocate the required size, unpredictable program crash can occur.
             raroad.CmtBufSize = 65536; // VOLS-4918 if CmtBufSize = 0, sometime it also cause unpredictable behavior.
             // A non-zero OpenResult is checked before the handle, so a known failure surfaces as
@@ -140,7 +140,7 @@ namespace BradaTro.Search.Core.Rar
                 {
                     // An empty destination name lets the library use the entry's own name under
                     // the destination folder.
-                    if ((retCode = RARProcessFile(handle, (int)RarOperation.Extract, destinationFolderPath, string.Empty)) == 0)
+                    if ((retCode = RARProcessFile(handle, (int)Operation.Extract, destinationFolderPath, string.Empty)) == 0)
                     {
                         logger.Info("Extracted {0}", filenameInRar);
                     }
@@ -155,7 +155,7 @@ namespace BradaTro.Search.Core.Rar
             }
             // Skipped entries still have to be processed with Skip; otherwise the next header read
             // would not advance.
-            if ((retCode = RARProcessFile(handle, (int)RarOperation.Skip, string.Empty, string.Empty)) == 0)
+            if ((retCode = RARProcessFile(handle, (int)Operation.Skip, string.Empty, string.Empty)) == 0)
             {
                 string skipReason = string.Empty;
                 // Only the first matching reason is logged, in this order, even when several

@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.ServiceModel;
+using BradaTro.Search.Core;
+using Lucene.Net.Index;
+using Lucene.Net.Search;
+using MimeKit;
+using Tests.Shared;
+using Xunit;
+
+namespace Search.Tests
+{
+    /// <summary>
+    /// Runs Index against the store stand-in, with messages written as .eml files into its
+    /// database folder.
+    /// </summary>
+    public class IndexTests : IDisposable
+    {
+        private static readonly Guid DbGuid = new Guid("6f1c2a4e-0b7d-4c55-9a51-2d3c1e0f9a10");
+        private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string databaseFolder;
+        private readonly ServiceHost store;
+
+        public IndexTests()
+        {
+            databaseFolder = Directory.CreateDirectory(Path.Combine(folder, "store", DbGuid.ToString())).FullName;
+            int port = LocalSettings.FreePort();
+            store = StoreServer.StoreServer.Open(Path.Combine(folder, "store"), port);
+            foreach (string contract in new[] { "ISync", "IUpdates", "IEmailMessageRetrieval", "IEmailRetrieval" })
+            {
+                LocalSettings.SetAppSetting(contract, "http://127.0.0.1:" + port + "/Store/" + contract);
+            }
+            LocalSettings.SetAppSetting("WCFUserName", "indexer");
+            LocalSettings.SetAppSetting("WCFPassword", "indexer");
+        }
+
+        public void Dispose()
+        {
+            store.Close();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void RebuildIndexesEveryMessage()
+        {
+            WriteMessage(1, "Budget", "The pelican budget is approved.");
+            WriteMessage(2, "Travel", "Booked the heron trip.");
+            WriteMessage(3, "Lunch", "Meet at noon.");
+
+            Index index = RebuiltIndex();
+
+            Assert.Equal(3u, index.Statistics.ItemCount);
+            Assert.Equal(1, Hits(index, "pelican"));
+            Assert.Equal(1, Hits(index, "heron"));
+        }
+
+        [Fact]
+        public void SynchroniseAddsNewMessage()
+        {
+            WriteMessage(1, "Budget", "The pelican budget is approved.");
+            Index index = RebuiltIndex();
+
+            WriteMessage(2, "Travel", "Booked the heron trip.");
+            Assert.True(index.Synchronise());
+
+            Assert.Equal(2u, index.Statistics.ItemCount);
+            Assert.Equal(1, Hits(index, "heron"));
+        }
+
+        [Fact]
+        public void ZipAttachmentTextIsIndexed()
+        {
+            MemoryStream zip = new MemoryStream();
+            using (ZipArchive archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            using (StreamWriter entry = new StreamWriter(archive.CreateEntry("minutes.txt").Open()))
+            {
+                entry.Write("The flamingo committee met twice.");
+            }
+            WriteMessage(1, "Minutes", "See attached.", "minutes.zip", zip.ToArray());
+
+            Assert.Equal(1, Hits(RebuiltIndex(), "flamingo"));
+        }
+
+        private Index RebuiltIndex()
+        {
+            Index index = new Index(DbGuid.ToString(), "Archive", Path.Combine(folder, "index"), false);
+            index.Initialise(false);
+            Assert.True(index.Rebuild());
+            // The first pass indexes the messages into the rebuilding index, the second finds
+            // nothing left and swaps it in.
+            Assert.False(index.Synchronise());
+            Assert.True(index.Synchronise());
+            return index;
+        }
+
+        private void WriteMessage(int id, string subject, string text, string attachmentName = null, byte[] attachment = null)
+        {
+            MimeMessage message = new MimeMessage();
+            message.From.Add(new MailboxAddress("Alice", "alice@example.com"));
+            message.To.Add(new MailboxAddress("Bob", "bob@example.com"));
+            message.Subject = subject;
+            BodyBuilder body = new BodyBuilder { TextBody = text };
+            if (attachment != null)
+            {
+                body.Attachments.Add(attachmentName, attachment);
+            }
+            message.Body = body.ToMessageBody();
+            string path = Path.Combine(databaseFolder, id + ".eml");
+            message.WriteTo(path);
+            // Each message is a later change than the ones before it.
+            File.SetLastWriteTimeUtc(path, new DateTime(2026, 1, 1).AddMinutes(id));
+        }
+
+        private static int Hits(Index index, string word)
+        {
+            int hits = 0;
+            foreach (string indexFolder in index.AllIndexFolders)
+            {
+                using (DirectoryReader reader = DirectoryReader.Open(Lucene.Net.Store.FSDirectory.Open(indexFolder)))
+                {
+                    hits += new IndexSearcher(reader).Search(new TermQuery(new Term("text", word)), 10).TotalHits;
+                }
+            }
+            return hits;
+        }
+    }
+}
