@@ -1,6 +1,7 @@
 // Stand-in for the support site's upload server that the troubleshooter sends its archive to: an
-// HTTP listener on 127.0.0.1 that keeps the "fileToUpload" part of a multipart/form-data POST in a
-// folder and answers 201 Created; a HEAD request (the WebClient upload's probe) is answered 200.
+// HTTP listener on 127.0.0.1 that keeps the file part of a multipart/form-data POST ("fileToUpload" from
+// the HTTP upload, "file" from the WebClient upload) in a folder and answers 201 Created; a HEAD
+// request (the WebClient upload's probe) is answered 200.
 // Start: mono UploadServer.exe <port> <folder>
 using System;
 using System.IO;
@@ -71,7 +72,7 @@ namespace UploadServer
         private int Keep(HttpListenerRequest request)
         {
             var body = (Multipart)MimeEntity.Load(ContentType.Parse(request.ContentType), request.InputStream);
-            MimePart file = body.OfType<MimePart>().FirstOrDefault(p => p.ContentDisposition?.Parameters["name"] == "fileToUpload");
+            MimePart file = body.OfType<MimePart>().FirstOrDefault(p => p.ContentDisposition?.Parameters["name"] is "fileToUpload" or "file");
             if (file == null)
             {
                 return 400;

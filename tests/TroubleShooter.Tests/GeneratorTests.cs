@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
 using TroubleShooter.Core;
+using Tests.Shared;
 using Xunit;
 using Action = TroubleShooter.Core.Actions.Action;
 
@@ -44,22 +43,13 @@ namespace TroubleShooter.Tests
             return generator;
         }
 
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         [Fact]
         public void RunCollectsPacksAndUploadsAndGoesOnPastAFailedTask()
         {
             string source = Path.Combine(work, "source");
             Directory.CreateDirectory(source);
             File.WriteAllText(Path.Combine(work, "source", "app.log"), "log line");
-            int port = FreePort();
+            int port = LocalSettings.FreePort();
             var server = new UploadServer.UploadServer(port, Path.Combine(work, "uploaded"));
             server.Start();
             var model = new ProductModel
@@ -109,6 +99,32 @@ namespace TroubleShooter.Tests
                     Assert.Contains("Logs/app.log", names);
                     Assert.Contains("info.xml", names);
                 }
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void AnAltPathUploadsThroughWebClient()
+        {
+            int port = LocalSettings.FreePort();
+            var server = new UploadServer.UploadServer(port, Path.Combine(work, "uploaded"));
+            server.Start();
+            try
+            {
+                Generator generator = Start(new ProductModel
+                {
+                    ExternalProcesses = new List<ExternalProcess>(),
+                    Upload = new Upload { HTTP = new HTTP { Scheme = "http", Server = "127.0.0.1", Port = port, Path = "/upload", AltPath = "/" } },
+                });
+                Archive.UPLOAD = true;
+                generator.AllowCompressUpload();
+                generator.Launch();
+
+                Assert.Equal(STATUS.ADD_END, Statics.GLOBAL_STATUS);
+                Assert.Single(Directory.GetFiles(Path.Combine(work, "uploaded"), "Test_*.zip"));
             }
             finally
             {
