@@ -552,7 +552,7 @@ namespace BradaTro.Search.Core
                                 if (retrievedMessages == null || retrievedMessages.Length == 0)
                                 {
                                     this.logger.Info("Message ID [{0}] will be removed from the failed message list as it does not exist in database.", fm.MessageId);
-                                    BradaTro.Search.Base.FailedMessages.RemoveFailedMessage(this.MainIndexPath, new BradaTro.Search.Base.FailedMessage(fm.MessageId));
+                                    BradaTro.Search.Base.FailedMessages.RemoveFailedMessage(failedMessagesPath, new BradaTro.Search.Base.FailedMessage(fm.MessageId));
                                 }
                                 else
                                 {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.ServiceModel;
+using BradaTro.Search.Base;
 using BradaTro.Search.Core;
 using Lucene.Net.Index;
 using Lucene.Net.Search;
@@ -80,6 +81,21 @@ namespace Search.Tests
             WriteMessage(1, "Minutes", "See attached.", "minutes.zip", zip.ToArray());
 
             Assert.Equal(1, Hits(RebuiltIndex(), "flamingo"));
+        }
+
+        [Fact]
+        public void SynchroniseRetriesFailedMessagesAndDropsThoseGoneFromStore()
+        {
+            WriteMessage(1, "Budget", "The pelican budget is approved.");
+            Index index = RebuiltIndex();
+            string root = Path.Combine(folder, "index");
+            FailedMessages.AddFailedMessage(root, new FailedMessage(1));
+            FailedMessages.AddFailedMessage(root, new FailedMessage(7));
+
+            index.Synchronise();
+
+            Assert.Empty(FailedMessages.LoadData(root).Messages);
+            Assert.Equal(1, Hits(index, "pelican"));
         }
 
         private Index RebuiltIndex()
