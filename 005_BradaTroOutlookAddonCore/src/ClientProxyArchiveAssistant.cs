@@ -442,7 +442,7 @@ namespace BradaTro.Outlook.Addon.Core
 
             // Only the ArchiveAssistantDisabled fault keeps this loop going. It waits the
             // configured interval and tries again with no upper limit, which blocks the calling
-            // thread. Any other exception leaves the loop.
+            // thread. Any other exception, an expired licence among them, is rethrown.
             while (true)
             {
                 Trace.WriteLine("Handshaking ...",traceCat);
@@ -508,7 +508,7 @@ namespace BradaTro.Outlook.Addon.Core
                     }
                     else
                     {
-                        break;
+                        throw;
                     }
                 }
 
