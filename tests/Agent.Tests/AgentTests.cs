@@ -143,8 +143,12 @@ namespace Agent.Tests
         {
             SynchronizationProgressEventArgs end = null;
             var done = new ManualResetEventSlim();
+            // The main window adds each report's activities and conflicts to its lists.
+            var reported = new List<object>();
             EventHandler<SynchronizationProgressEventArgs> handler = (sender, e) =>
             {
+                reported.AddRange(e.Activities);
+                reported.AddRange(e.Conflicts);
                 if (e.Status != SynchronizationStatus.Started && e.Status != SynchronizationStatus.Running)
                 {
                     end = e;
@@ -157,6 +161,7 @@ namespace Agent.Tests
             synchronization.Stop();
             synchronization.SynchronizationProgress -= handler;
             Assert.NotEqual(SynchronizationStatus.Failed, end.Status);
+            Assert.Equal(reported.Count, reported.Distinct().Count());
             return end;
         }
 

@@ -47,8 +47,6 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
             this.clientCacheContainer = clientCacheContainer;
             this.foldersManager = foldersManager;
             Settings.SettingsSaved += (sender, e) => this.settings = ((Settings)sender).Clone();
-            // Edited folders or new server settings are taken at once rather than at the next period.
-            SynchronizationFolderCollection.SynchronizationFolderSettingsSaved += (sender, e) => Wake();
             handshaker.ServerSettingsChanged += (sender, e) => foldersManager.InvalidateCache();
         }
 
@@ -88,8 +86,7 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
         }
 
         /// <summary>
-        /// Forgets the cache and the server positions, so the next pass, started at once, compares
-        /// every file again.
+        /// Forgets the cache and the server positions, so the next pass compares every file again.
         /// </summary>
         public void ResetState()
         {
@@ -98,16 +95,6 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
                 localCache.Reset();
                 syncStatus = new SyncStatus();
                 syncStatus.Save();
-            }
-            Wake();
-        }
-
-        private void Wake()
-        {
-            ProcessingThread current = thread;
-            if (current != null)
-            {
-                current.Period = current.Period;
             }
         }
 
@@ -139,7 +126,8 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
                     }
                     List<GARMETIXFile> cache = GetCachedFiles();
                     ApplyServerUpdates(client, syncFolders, cache, activities, conflicts);
-                    Raise(SynchronizationStatus.Running, counters, activities, conflicts);
+                    // The main window adds each report's lists to its own: what this pass found is reported once, at its end.
+                    Raise(SynchronizationStatus.Running, counters, new List<ActivityInformationDataItem>(), new List<ConflictsDataItem>());
 
                     foreach (SyncFolder syncFolder in syncFolders)
                     {

@@ -54,16 +54,16 @@ namespace BradaTro.GARMETIX.Agent.WcfClient
             new Dictionary<ServiceEndpointOption, string>
             {
                 { 
-                    ServiceEndpointOption.AnonymousHttp, "BasicHttpContextBinding_" + typeof(T).Name + "AnonymousHttp"
+                    ServiceEndpointOption.AnonymousHttp, "BasicHttpContextBinding_IFileArchiveAssistantAnonymousHttp"
                 },
                 { 
-                    ServiceEndpointOption.AnonymousHttps, "BasicHttpContextBinding_" + typeof(T).Name + "AnonymousHttps"
+                    ServiceEndpointOption.AnonymousHttps, "BasicHttpContextBinding_IFileArchiveAssistantAnonymousHttps"
                 },
                 { 
-                    ServiceEndpointOption.WindowsHttp, "BasicHttpContextBinding_" + typeof(T).Name + "WindowsHttp"
+                    ServiceEndpointOption.WindowsHttp, "BasicHttpContextBinding_IFileArchiveAssistantWindowsHttp"
                 },
                 { 
-                    ServiceEndpointOption.WindowsHttps, "BasicHttpContextBinding_" + typeof(T).Name + "WindowsHttps"
+                    ServiceEndpointOption.WindowsHttps, "BasicHttpContextBinding_IFileArchiveAssistantWindowsHttps"
                 }
             };
 
