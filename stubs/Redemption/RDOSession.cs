@@ -174,10 +174,16 @@ namespace Redemption
             get { return session.IDFromPath(path); }
         }
 
-        /// <summary>A store folder named "Public Folders" holds public folders; every other is a mailbox.</summary>
+        /// <summary>A store folder holding a file "StoreKind" is of the kind it names (e.g. skUnknown, a store of another
+        /// provider); one named "Public Folders" holds public folders; every other is a mailbox.</summary>
         public TxStoreKind StoreKind
         {
-            get { return Name == "Public Folders" ? TxStoreKind.skPublicFolders : TxStoreKind.skPrimaryExchangeMailbox; }
+            get
+            {
+                var kind = Path.Combine(path, "StoreKind");
+                return File.Exists(kind) ? (TxStoreKind)Enum.Parse(typeof(TxStoreKind), File.ReadAllText(kind).Trim())
+                    : Name == "Public Folders" ? TxStoreKind.skPublicFolders : TxStoreKind.skPrimaryExchangeMailbox;
+            }
         }
 
         public RDOFolder IPMRootFolder

@@ -133,9 +133,9 @@ namespace ArchiveAssistant.Tests
         /// Writes a message (an appointment when calendarStart is given); archivedOn/deleteOn stamp it as the add-in does.
         /// </summary>
         public string WriteMessage(string folder, string subject, DateTime received, string messageClass = "IPM.Note",
-            DateTime? archivedOn = null, DateTime? deleteOn = null, int bodySize = 0, DateTime? calendarStart = null)
+            DateTime? archivedOn = null, DateTime? deleteOn = null, int bodySize = 0, DateTime? calendarStart = null, string store = StoreName)
         {
-            var folderPath = Path.Combine(MailboxRoot, StoreName, folder);
+            var folderPath = Path.Combine(MailboxRoot, store, folder);
             Directory.CreateDirectory(folderPath);
             Func<DateTime, string> utc = d => d.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture);
             var path = Path.Combine(folderPath, subject + ".eml");
@@ -150,6 +150,16 @@ namespace ArchiveAssistant.Tests
                   "UID:" + subject + "\r\nDTSTART:" + calendarStart.Value.ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'") + "\r\nSUMMARY:" + subject +
                   "\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n"));
             return path;
+        }
+
+        /// <summary>
+        /// A second store, of a kind the add-in does not know (another provider's), with a message in its Inbox.
+        /// </summary>
+        public string WriteUnknownStoreMessage(string subject, DateTime received, DateTime? archivedOn = null)
+        {
+            var message = WriteMessage("Inbox", subject, received, archivedOn: archivedOn, store: "Personal Archive");
+            File.WriteAllText(Path.Combine(MailboxRoot, "Personal Archive", "StoreKind"), "skUnknown");
+            return message;
         }
 
         /// <summary>

@@ -198,6 +198,36 @@ namespace ArchiveAssistant.Tests
                 rig.WriteServerSettings(104857600);
             }
         }
+
+        [Fact]
+        public void StoreOfUnknownKindIsLeftOutUnlessItIsAccepted()
+        {
+            var known = rig.WriteMessage("Inbox", "store known", DateTime.Now.AddDays(-1));
+            var unknown = rig.WriteUnknownStoreMessage("store unknown", DateTime.Now.AddDays(-1));
+            SetLocalState(ArchiveAssistantState.Idle);
+
+            rig.Apply(AddinRig.OneTimeSettings("unknown store"));
+
+            Assert.True(AddinRig.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
+            Assert.Contains("store known", rig.ServerSubjects());
+            Assert.DoesNotContain("store unknown", rig.ServerSubjects());
+            Assert.Null(AddinRig.UserProperty(unknown, "LANDETRO Archived"));
+
+            Settings.Default["ArchiveAssistantAcceptedStoreUnknown"] = "Personal Archive";
+            try
+            {
+                SetLocalState(ArchiveAssistantState.Idle);
+                rig.Apply(AddinRig.OneTimeSettings("unknown store accepted"));
+
+                Assert.True(AddinRig.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
+                Assert.Contains("store unknown", rig.ServerSubjects());
+                Assert.Equal("True", AddinRig.UserProperty(unknown, "LANDETRO Archived"));
+            }
+            finally
+            {
+                Settings.Default["ArchiveAssistantAcceptedStoreUnknown"] = "";
+            }
+        }
     }
 
     [CollectionDefinition("Addin")]

@@ -36,6 +36,7 @@ namespace ArchiveAssistant.Tests
             var oldProject = rig.WriteMessage("Projects", "hk project archived 35 days ago", now.AddDays(-36), archivedOn: now.AddDays(-35));
             var recent = rig.WriteMessage("Inbox", "hk archived 5 days ago", now.AddDays(-6), archivedOn: now.AddDays(-5));
             var notArchived = rig.WriteMessage("Inbox", "hk never archived", now.AddDays(-100));
+            var otherStore = rig.WriteUnknownStoreMessage("hk other store archived 40 days ago", now.AddDays(-41), now.AddDays(-40));
             var deletedItems = Path.Combine(rig.MailboxRoot, AddinRig.StoreName, "Deleted Items");
             rig.Coordinator.ArchiveSettings.LocalDeletionPolicyEmails = new LocalDeletionPolicy { DeletionPolicy = DeletionPolicies.DeleteAfterDays, DeleteAfter = 30 };
             Settings.Default.UpdateFlagsState = UpdateFlagsState.Updated;
@@ -49,6 +50,7 @@ namespace ArchiveAssistant.Tests
             Assert.True(File.Exists(Path.Combine(deletedItems, Path.GetFileName(oldProject))));
             Assert.True(File.Exists(recent));
             Assert.True(File.Exists(notArchived));
+            Assert.True(File.Exists(otherStore));
             Assert.Equal(now.AddDays(25), DeleteOn(recent).Value, TimeSpan.FromSeconds(2));
         }
 
