@@ -73,7 +73,7 @@ namespace ArchiveAssistant.Tests
         [Fact]
         public void OnGoingRunArchivesOnItsTimerUntilStoppedAsOnQuit()
         {
-            var first = rig.WriteMessage("Inbox", "ongoing first", DateTime.Now.AddDays(-1));
+            rig.WriteMessage("Inbox", "ongoing first", DateTime.Now.AddDays(-1));
             SetLocalState(ArchiveAssistantState.Idle);
             var settings = AddinRig.OneTimeSettings("ongoing");
             settings.ArchivalType = ArchiveAssistant_ArchivalType.OnGoing;
@@ -120,7 +120,7 @@ namespace ArchiveAssistant.Tests
         [Fact]
         public void OneTimeRunWaitsForItsScheduleWindow()
         {
-            var mail = rig.WriteMessage("Inbox", "window mail", DateTime.Now.AddDays(-1));
+            rig.WriteMessage("Inbox", "window mail", DateTime.Now.AddDays(-1));
             SetLocalState(ArchiveAssistantState.Idle);
             var settings = AddinRig.OneTimeSettings("window");
             settings.Schedule.StartDate = DateTime.Now.AddSeconds(8);
@@ -136,7 +136,7 @@ namespace ArchiveAssistant.Tests
         [Fact]
         public void PausedByTheServerArchivesNothingUntilTheServerLiftsThePause()
         {
-            var mail = rig.WriteMessage("Inbox", "pause mail", DateTime.Now.AddDays(-1));
+            rig.WriteMessage("Inbox", "pause mail", DateTime.Now.AddDays(-1));
             SetLocalState(ArchiveAssistantState.Idle);
             var settings = AddinRig.OneTimeSettings("pause");
             settings.PauseEnabled = true;
