@@ -1,13 +1,18 @@
 // Stand-in for Outlook loading the add-in through Add-in Express (the host program): opens a
 // mailbox folder as the stand-in Outlook, creates the AddinModule and connects it (AddinInitialize),
 // shows the default store's Inbox with all its items selected, clicks the named control when one
-// is given, then quits (Quit, AddinFinalize). The add-in's trace output goes to the console until then.
+// is given, stays open for --wait seconds, then quits (Quit, AddinFinalize). The add-in's trace output
+// goes to the console until then. --server and --delete-after save the add-in's settings first, as its
+// settings dialog does on OK (kept for later runs).
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using AddinExpress.MSO;
 using BradaTro.Outlook.Addon;
+using BradaTro.Outlook.Addon.Core;
 using Microsoft.Office.Interop.Outlook;
 
 namespace OutlookHost
@@ -16,16 +21,30 @@ namespace OutlookHost
     {
         public static int Main(string[] args)
         {
-            if (args.Length < 1)
+            string Option(string name) => Array.IndexOf(args, name) is int i && i >= 0 && i + 1 < args.Length ? args[i + 1] : null;
+            var positional = args.Where((arg, i) => !arg.StartsWith("--") && (i == 0 || !args[i - 1].StartsWith("--"))).ToArray();
+            if (positional.Length < 1)
             {
-                Console.Error.WriteLine("Usage: OutlookHost <mailbox folder> [control name]");
+                Console.Error.WriteLine("Usage: OutlookHost <mailbox folder> [control name] [--server <URL>] [--delete-after <days>] [--wait <seconds>]");
                 return 2;
             }
             var console = new ConsoleTraceListener();
             Trace.Listeners.Add(console);
             Trace.AutoFlush = true;
 
-            var application = new Application(args[0]);
+            if (Option("--server") != null || Option("--delete-after") != null)
+            {
+                var settings = ArchiveSettings.Load();
+                if (Option("--server") != null)
+                {
+                    settings.ServerAddressCustom = Option("--server");
+                    settings.UseServerAddressGpo = false;
+                }
+                if (Option("--delete-after") != null)
+                    settings.LocalDeletionPolicyEmails = new LocalDeletionPolicy { DeletionPolicy = DeletionPolicies.DeleteAfterDays, DeleteAfter = int.Parse(Option("--delete-after")) };
+                settings.Save();
+            }
+            var application = new Application(positional[0]);
             var module = new AddinModule();
             module.Connect(application);
 
@@ -37,10 +56,11 @@ namespace OutlookHost
                 explorer.AddToSelection(items[i]);
             }
 
-            if (args.Length > 1)
+            if (positional.Length > 1)
             {
-                Click(module, application, args[1]);
+                Click(module, application, positional[1]);
             }
+            Thread.Sleep(TimeSpan.FromSeconds(double.Parse(Option("--wait") ?? "0", CultureInfo.InvariantCulture)));
 
             module.Disconnect();
             // What the runtime's shutdown does to threads still running is no longer the add-in's doing.
