@@ -2,17 +2,15 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
-using System.Threading;
 using AddinExpress.MSO;
 using BradaTro.Outlook.Addon;
 using BradaTro.Outlook.Addon.Core;
 using BradaTro.Web.Services.Base;
 using Microsoft.Office.Interop.Outlook;
+using Tests.Shared;
 using Xunit;
 
 namespace Addin.Tests
@@ -46,10 +44,7 @@ namespace Addin.Tests
                     EmailSettings = new ArchiveAssistant_EmailImportSettings { MinEmailDate = DateTime.Now.AddDays(-30), MaxEmailDate = DateTime.Now.AddDays(1), MaxEmailSize = 10, SizeType = ArchiveAssistant_SizeType.MBytes },
                     Schedule = new ArchiveAssistant_ScheduleSettings { Interval = 60, IntervalType = ArchiveAssistant_IntervalType.Minutes }
                 });
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = LocalSettings.FreePort();
             server = ArchiveServer.Program.Start(port.ToString(), data, "--windows");
             ((ArchiveServer.ArchiveService)server.SingletonInstance).Licensed = true;
             LogPath = Path.Combine(data, "messages.txt");
@@ -83,18 +78,6 @@ namespace Addin.Tests
         }
 
         public T Control<T>(string name) => (T)typeof(AddinModule).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Module);
-
-        public static bool WaitFor(Func<bool> condition, int seconds = 60)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!condition())
-            {
-                if (DateTime.Now > end)
-                    return false;
-                Thread.Sleep(200);
-            }
-            return true;
-        }
 
         /// <summary>Quits the host (once).</summary>
         public void Stop()
@@ -139,7 +122,7 @@ namespace Addin.Tests
         public void StartRunsTheArchiveAssistantAndHousekeepingAndQuitStopsHousekeeping()
         {
             Assert.NotNull(addin.Module.ProcessDeletion);
-            Assert.True(HostedAddin.WaitFor(() => File.Exists(addin.LogPath) && File.ReadAllLines(addin.LogPath).Any(line => line.Split('\t')[5] == "mail")));
+            Assert.True(LocalSettings.WaitFor(() => File.Exists(addin.LogPath) && File.ReadAllLines(addin.LogPath).Any(line => line.Split('\t')[5] == "mail")));
             Assert.DoesNotContain(File.ReadAllLines(addin.LogPath), line => line.Split('\t')[5] == "contact");
 
             addin.Stop();

@@ -121,7 +121,7 @@ namespace ArchiveAssistant.Tests
         /// </summary>
         public void ClearMailbox()
         {
-            WaitFor(() => !Coordinator.BackgroundArchivingOperations.Any() && Manager.CurrentState != ProcessState.Started, 30);
+            LocalSettings.WaitFor(() => !Coordinator.BackgroundArchivingOperations.Any() && Manager.CurrentState != ProcessState.Started, 30);
             Thread.Sleep(1000);
             if (Directory.Exists(MailboxRoot))
                 Directory.Delete(MailboxRoot, true);
@@ -196,18 +196,6 @@ namespace ArchiveAssistant.Tests
                     return ((User)new DataContractSerializer(typeof(User)).ReadObject(stream)).CurrentStatus;
             }
             catch (Exception) { return null; }
-        }
-
-        public static bool WaitFor(Func<bool> condition, int seconds = 60)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!condition())
-            {
-                if (DateTime.Now > end)
-                    return false;
-                Thread.Sleep(200);
-            }
-            return true;
         }
 
         public void Dispose()

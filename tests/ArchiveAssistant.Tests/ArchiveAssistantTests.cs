@@ -4,6 +4,7 @@ using System.Linq;
 using BradaTro.Outlook.Addon.Core;
 using BradaTro.Outlook.Addon.Core.Properties;
 using BradaTro.Web.Services.Base;
+using Tests.Shared;
 using Xunit;
 
 namespace ArchiveAssistant.Tests
@@ -53,8 +54,8 @@ namespace ArchiveAssistant.Tests
 
             rig.Apply(settings);
 
-            Assert.True(AddinRig.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
-            Assert.True(AddinRig.WaitFor(() => rig.ServerStatus() == User.ArchiveStatus.CompletedOneTime, 10));
+            Assert.True(LocalSettings.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
+            Assert.True(LocalSettings.WaitFor(() => rig.ServerStatus() == User.ArchiveStatus.CompletedOneTime, 10));
             Assert.Equal(new[] { "one-time last week", "one-time past meeting", "one-time recent", "one-time sent" },
                 rig.ServerSubjects().Where(s => s.StartsWith("one-time")).OrderBy(s => s));
             Assert.All(selected, m => Assert.Equal("True", AddinRig.UserProperty(m, "LANDETRO Archived")));
@@ -66,7 +67,7 @@ namespace ArchiveAssistant.Tests
             settings.Name = "one-time again";
             rig.Apply(settings);
 
-            Assert.True(AddinRig.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
+            Assert.True(LocalSettings.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
             Assert.Equal(logLength, File.ReadAllLines(Path.Combine(rig.DataFolder, "messages.txt")).Length);
         }
 
@@ -80,18 +81,18 @@ namespace ArchiveAssistant.Tests
 
             rig.Apply(settings);
 
-            Assert.True(AddinRig.WaitFor(() => rig.ServerSubjects().Contains("ongoing first") && rig.ServerStatus() == User.ArchiveStatus.CompletedOnGoing));
+            Assert.True(LocalSettings.WaitFor(() => rig.ServerSubjects().Contains("ongoing first") && rig.ServerStatus() == User.ArchiveStatus.CompletedOnGoing));
             Assert.Equal(ArchiveAssistantState.RunningOnGoing, Settings.Default.ArchiveAssistantState);
             var second = rig.WriteMessage("Sent Items", "ongoing second", DateTime.Now);
             // The next pass comes with the timer, one interval (a minute) after the first.
-            Assert.True(AddinRig.WaitFor(() => rig.ServerSubjects().Contains("ongoing second"), 90));
+            Assert.True(LocalSettings.WaitFor(() => rig.ServerSubjects().Contains("ongoing second"), 90));
             Assert.Equal("True", AddinRig.UserProperty(second, "LANDETRO Archived"));
 
             rig.Manager.Stop(3);
             var third = rig.WriteMessage("Inbox", "ongoing third", DateTime.Now);
 
             Assert.Equal(ProcessState.Stopped, rig.Manager.CurrentState);
-            Assert.False(AddinRig.WaitFor(() => rig.ServerSubjects().Contains("ongoing third"), 75));
+            Assert.False(LocalSettings.WaitFor(() => rig.ServerSubjects().Contains("ongoing third"), 75));
             Assert.Null(AddinRig.UserProperty(third, "LANDETRO Archived"));
         }
 
@@ -111,9 +112,9 @@ namespace ArchiveAssistant.Tests
 
             rig.Apply(settings);
 
-            Assert.True(AddinRig.WaitFor(() => rig.ServerSubjects().Contains("reimport inbox") && rig.ServerSubjects().Contains("reimport project")));
+            Assert.True(LocalSettings.WaitFor(() => rig.ServerSubjects().Contains("reimport inbox") && rig.ServerSubjects().Contains("reimport project")));
             Assert.False(rig.ServerSettings().ReImportEnabled);
-            Assert.True(AddinRig.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime, 20));
+            Assert.True(LocalSettings.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime, 20));
             Assert.All(messages, m => Assert.True(DateTime.Parse(AddinRig.UserProperty(m, "LANDETRO Archived On")) >= start));
         }
 
@@ -127,9 +128,9 @@ namespace ArchiveAssistant.Tests
 
             rig.Apply(settings);
 
-            Assert.False(AddinRig.WaitFor(() => rig.ServerSubjects().Contains("window mail"), 4));
+            Assert.False(LocalSettings.WaitFor(() => rig.ServerSubjects().Contains("window mail"), 4));
             Assert.Equal(ArchiveAssistantState.RunningOneTime, Settings.Default.ArchiveAssistantState);
-            Assert.True(AddinRig.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
+            Assert.True(LocalSettings.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
             Assert.Contains("window mail", rig.ServerSubjects());
         }
 
@@ -143,15 +144,15 @@ namespace ArchiveAssistant.Tests
 
             rig.Apply(settings);
 
-            Assert.True(AddinRig.WaitFor(() => rig.ServerStatus() == User.ArchiveStatus.Paused, 20));
+            Assert.True(LocalSettings.WaitFor(() => rig.ServerStatus() == User.ArchiveStatus.Paused, 20));
             Assert.Equal(ArchiveAssistantState.Paused, Settings.Default.ArchiveAssistantState);
-            Assert.False(AddinRig.WaitFor(() => rig.ServerSubjects().Contains("pause mail"), 5));
+            Assert.False(LocalSettings.WaitFor(() => rig.ServerSubjects().Contains("pause mail"), 5));
 
             settings.PauseEnabled = false;
             rig.WriteAssistantSettings(settings);
 
-            Assert.True(AddinRig.WaitFor(() => rig.ServerSubjects().Contains("pause mail")));
-            Assert.True(AddinRig.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime, 20));
+            Assert.True(LocalSettings.WaitFor(() => rig.ServerSubjects().Contains("pause mail")));
+            Assert.True(LocalSettings.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime, 20));
         }
 
         [Fact]
@@ -166,7 +167,7 @@ namespace ArchiveAssistant.Tests
                 Assert.Throws<LicenseExpiredException>(() => rig.Coordinator.ClientProxyArchiveAssistant.Initialize(true, null));
                 rig.Manager.Init();
 
-                Assert.False(AddinRig.WaitFor(() => Settings.Default.ArchiveAssistantState != ArchiveAssistantState.Idle, 8));
+                Assert.False(LocalSettings.WaitFor(() => Settings.Default.ArchiveAssistantState != ArchiveAssistantState.Idle, 8));
                 Assert.DoesNotContain("refused mail", rig.ServerSubjects());
                 Assert.Null(AddinRig.UserProperty(mail, "LANDETRO Archived"));
             }
@@ -187,7 +188,7 @@ namespace ArchiveAssistant.Tests
             {
                 rig.Apply(AddinRig.OneTimeSettings("size"));
 
-                Assert.True(AddinRig.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
+                Assert.True(LocalSettings.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
                 Assert.Contains("size small", rig.ServerSubjects());
                 Assert.DoesNotContain("size big", rig.ServerSubjects());
                 Assert.Equal("True", AddinRig.UserProperty(small, "LANDETRO Archived"));
@@ -208,7 +209,7 @@ namespace ArchiveAssistant.Tests
 
             rig.Apply(AddinRig.OneTimeSettings("unknown store"));
 
-            Assert.True(AddinRig.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
+            Assert.True(LocalSettings.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
             Assert.Contains("store known", rig.ServerSubjects());
             Assert.DoesNotContain("store unknown", rig.ServerSubjects());
             Assert.Null(AddinRig.UserProperty(unknown, "LANDETRO Archived"));
@@ -219,7 +220,7 @@ namespace ArchiveAssistant.Tests
                 SetLocalState(ArchiveAssistantState.Idle);
                 rig.Apply(AddinRig.OneTimeSettings("unknown store accepted"));
 
-                Assert.True(AddinRig.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
+                Assert.True(LocalSettings.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime));
                 Assert.Contains("store unknown", rig.ServerSubjects());
                 Assert.Equal("True", AddinRig.UserProperty(unknown, "LANDETRO Archived"));
             }

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using BradaTro.Outlook.Addon.Core;
 using BradaTro.Outlook.Addon.Core.Properties;
+using Tests.Shared;
 using Xunit;
 
 namespace ArchiveAssistant.Tests
@@ -44,7 +45,7 @@ namespace ArchiveAssistant.Tests
             var housekeeping = ProcessDeletion.CreateInstance();
             housekeeping.Start(rig.Coordinator);
 
-            Assert.True(AddinRig.WaitFor(() => !File.Exists(oldInbox) && !File.Exists(oldProject), 30));
+            Assert.True(LocalSettings.WaitFor(() => !File.Exists(oldInbox) && !File.Exists(oldProject), 30));
             Assert.True(housekeeping.Finish());
             Assert.True(File.Exists(Path.Combine(deletedItems, Path.GetFileName(oldInbox))));
             Assert.True(File.Exists(Path.Combine(deletedItems, Path.GetFileName(oldProject))));

@@ -2,12 +2,14 @@ using System;
 using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 
 namespace Tests.Shared
 {
     /// <summary>
-    /// Free loopback ports for the servers a test starts, and the settings that point the clients
-    /// at them (written to the test host's configuration file, which the clients read anew).
+    /// Free loopback ports for the servers a test starts, the settings that point the clients
+    /// at them (written to the test host's configuration file, which the clients read anew),
+    /// and a wait for what a server or a background job does meanwhile.
     /// </summary>
     public static class LocalSettings
     {
@@ -27,6 +29,18 @@ namespace Tests.Shared
             config.AppSettings.Settings.Remove(key);
             config.AppSettings.Settings.Add(key, value);
             config.Save();
+        }
+
+        public static bool WaitFor(Func<bool> condition, int seconds = 60)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end)
+                    return false;
+                Thread.Sleep(200);
+            }
+            return true;
         }
     }
 }
