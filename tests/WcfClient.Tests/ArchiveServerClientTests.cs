@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Security;
 using System.ServiceModel;
@@ -10,6 +8,7 @@ using System.Text;
 using BradaTro.Outlook.Addon.Core;
 using BradaTro.Outlook.Addon.WcfClient;
 using BradaTro.Web.Services.Base;
+using Tests.Shared;
 using Xunit;
 
 namespace WcfClient.Tests
@@ -31,10 +30,7 @@ namespace WcfClient.Tests
             File.WriteAllText(Path.Combine(dataFolder, "server.txt"), "HashEvaluationOnAttributes=63\nBytesThresholdForChunking=1048576\nEncodeMessages=false\n");
             File.WriteAllText(Path.Combine(dataFolder, "assistant.xml"),
                 "<ArchiveAssistant_ImportSettings xmlns=\"http://schemas.datacontract.org/2004/07/BradaTro.Web.Services.Base\" />");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = LocalSettings.FreePort();
             server = ArchiveServer.Program.Start(new[] { port.ToString(), dataFolder }.Concat(options).ToArray());
             ((ArchiveServer.ArchiveService)server.SingletonInstance).Licensed = licensed;
             serverAddress = "http://127.0.0.1:" + port + "/Archiver";
