@@ -1,6 +1,6 @@
 // Stand-in for Add-in Express's Outlook application events component: raises its events from the
 // stand-in Outlook (explorer selection and folder switch, items opened in an inspector, quit) and
-// the context menu events when the host shows or closes a context menu.
+// the context menu events when the host shows a context menu.
 using System;
 using System.ComponentModel;
 using Microsoft.Office.Interop.Outlook;
@@ -70,11 +70,6 @@ namespace AddinExpress.MSO
             var display = contextMenu == ADXOlContextMenu.ItemContextMenu ? ItemContextMenuDisplay
                 : contextMenu == ADXOlContextMenu.FolderContextMenu ? FolderContextMenuDisplay : StoreContextMenuDisplay;
             display?.Invoke(this, null, target);
-        }
-
-        public void RaiseContextMenuClose(ADXOlContextMenu contextMenu)
-        {
-            ContextMenuClose?.Invoke(this, contextMenu);
         }
     }
 }

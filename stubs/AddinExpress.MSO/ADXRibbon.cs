@@ -27,7 +27,6 @@ namespace AddinExpress.MSO
 
     public enum ADXRibbonXControlSize
     {
-        RibbonControlSizeRegular,
         RibbonControlSizeLarge
     }
 
