@@ -38,9 +38,6 @@ namespace BradaTro.Outlook.Addon.Core
         public static Action Wrap(Action action, bool traceOnly = false, string traceCategory = traceCatDefault)
             => () => Execute(action, traceCategory, traceOnly);
 
-        public static Action Wrap(Action action, string traceCategory)
-            => Wrap(action, false, traceCategory);
-
         public static Func<TResult> Wrap<TResult>(Func<TResult> function, bool traceOnly = false, string traceCategory = traceCatDefault)
             => () => Execute(function, traceCategory, traceOnly);
 

@@ -38,12 +38,6 @@ namespace BradaTro.Outlook.Addon.Core
             => comObject.UsingComObject(obj => function());
 
         /// <summary>
-        /// The object is fetched inside the wrapper, so a failing getter leaves nothing to release.
-        /// </summary>
-        public static TResult UsingComObject<T, TResult>(Func<T> getComObject, Func<T, TResult> function)
-            => getComObject().UsingComObject(function);
-
-        /// <summary>
         /// Calls function on first, then on next(current), until next gives null or function
         /// gives false; each object is released once its successor is fetched. The first object is
         /// released only when releaseFirst is set (it may belong to the caller).

@@ -15,7 +15,7 @@ namespace AddinCore.Tests
     /// <summary>
     /// The archive server as the tests need it, in process: the client factory the add-in core
     /// asks for clients, answering the version check and handshakes with a licensed user and the
-    /// archive assistant settings the test gives, and keeping the hashes it was sent.
+    /// archive assistant settings the test gives.
     /// </summary>
     public class TestServer : IClientFactory
     {
