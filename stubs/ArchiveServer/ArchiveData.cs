@@ -141,7 +141,7 @@ namespace ArchiveServer
         /// <summary>
         /// Keeps the message under a new MsgId in the mailbox's folder, logs it and adds its folder to the mailbox.
         /// </summary>
-        public ArchivedMessage Store(string mailboxId, string hash, string folderPath, byte[] data)
+        public void Store(string mailboxId, string hash, string folderPath, byte[] data)
         {
             var message = new ArchivedMessage
             {
@@ -154,7 +154,6 @@ namespace ArchiveServer
             var folders = ReadFolders(mailboxId);
             if (message.Folder.Length > 0 && !folders.Contains(message.Folder))
                 WriteFolders(mailboxId, folders.Concat(new[] { message.Folder }));
-            return message;
         }
 
         public void Delete(ArchivedMessage message)

@@ -40,15 +40,13 @@ namespace ArchiveAssistant.Tests
             File.WriteAllText(Path.Combine(DataFolder, "mailboxes.txt"), MailboxId + "\talice\tsecret\tAlice\talice@example.test\n");
             WriteServerSettings(104857600);
             WriteAssistantSettings(new ArchiveAssistant_ImportSettings { Name = "none" });
-            server = ArchiveServer.Program.Start(LocalSettings.FreePort().ToString(), DataFolder);
+            server = ArchiveServerRig.Start(DataFolder, true);
             Service = (ArchiveServer.ArchiveService)server.SingletonInstance;
-            Service.Licensed = true;
             var formsPassword = new SecureString();
-            foreach (var c in "secret") formsPassword.AppendChar(c);
+            formsPassword.SetString("secret");
             Coordinator = new ArchivingCoordinator(new Application(MailboxRoot), AssemblyMetadata.Load(Assembly.GetExecutingAssembly()),
                 null, new WcfClientFactoryArchiveAssistant(), new WcfClientFactoryCheckVersion(), true, false);
-            Coordinator.ArchiveSettings.UseServerAddressGpo = false;
-            Coordinator.ArchiveSettings.ServerAddressCustom = server.BaseAddresses[0].GetLeftPart(UriPartial.Authority) + "/Archiver";
+            Coordinator.ArchiveSettings.PointAt(server);
             Coordinator.ArchiveSettings.FormsUsername = "alice";
             Coordinator.ArchiveSettings.FormsPassword = formsPassword;
             Manager = ArchiveAssistantManager.CreateInstance(Coordinator);

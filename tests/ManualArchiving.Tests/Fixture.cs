@@ -34,15 +34,12 @@ namespace ManualArchiving.Tests
                 "mbx-alice\talice\tsecret\tAlice\talice@example.org\tmbx-bob\nmbx-bob\tbob\tbobsecret\tBob\tbob@example.org\n");
             File.WriteAllLines(Path.Combine(Root, "server", "server.txt"),
                 new[] { "HashEvaluationOnAttributes=127", "BytesThresholdForChunking=1048576" }.Concat(serverSettings));
-            var port = LocalSettings.FreePort();
-            Host = ArchiveServer.Program.Start(port.ToString(), Path.Combine(Root, "server"));
-            ((ArchiveServer.ArchiveService)Host.SingletonInstance).Licensed = true;
+            Host = ArchiveServerRig.Start(Path.Combine(Root, "server"), true);
             Outlook = new Application(Path.Combine(Root, "mailbox"));
             Coordinator = new ArchivingCoordinator(Outlook, AssemblyMetadata.Load(Assembly.GetExecutingAssembly()),
                 Dialogs, new WcfClientFactory(), new WcfClientFactoryCheckVersion());
             var settings = Coordinator.ArchiveSettings;
-            settings.UseServerAddressGpo = false;
-            settings.ServerAddressCustom = "http://127.0.0.1:" + port + "/Archiver";
+            settings.PointAt(Host);
             // What other tests may have saved for this user is set back as a new installation has it.
             settings.AllowFormsAuthentication = true;
             settings.FormsUsername = "";

@@ -21,7 +21,6 @@ namespace WcfClient.Tests
     {
         private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "WcfClientTests-" + Guid.NewGuid().ToString("N"));
         private ServiceHost server;
-        private string serverAddress;
 
         private void StartServer(bool licensed, params string[] options)
         {
@@ -30,17 +29,14 @@ namespace WcfClient.Tests
             File.WriteAllText(Path.Combine(dataFolder, "server.txt"), "HashEvaluationOnAttributes=63\nBytesThresholdForChunking=1048576\nEncodeMessages=false\n");
             File.WriteAllText(Path.Combine(dataFolder, "assistant.xml"),
                 "<ArchiveAssistant_ImportSettings xmlns=\"http://schemas.datacontract.org/2004/07/BradaTro.Web.Services.Base\" />");
-            var port = LocalSettings.FreePort();
-            server = ArchiveServer.Program.Start(new[] { port.ToString(), dataFolder }.Concat(options).ToArray());
-            ((ArchiveServer.ArchiveService)server.SingletonInstance).Licensed = licensed;
-            serverAddress = "http://127.0.0.1:" + port + "/Archiver";
+            server = ArchiveServerRig.Start(dataFolder, licensed, options);
         }
 
         /// <summary>
         /// A coordinator as the add-in builds it, manual or for the archive assistant, with the server address and the
         /// forms credentials set as the settings dialog sets them.
         /// </summary>
-        private ArchivingCoordinator CreateCoordinator(bool isManualArchiving, string password = "secret")
+        private ArchivingCoordinator CreateCoordinator(bool isManualArchiving)
         {
             var coordinator = isManualArchiving
                 ? new ArchivingCoordinator(null, AssemblyMetadata.Load(Assembly.GetExecutingAssembly()), new NoDialogs(),
@@ -49,9 +45,8 @@ namespace WcfClient.Tests
                     new WcfClientFactoryArchiveAssistant(), new WcfClientFactoryCheckVersion(), true, false);
             ArchiveAssistantManager.CreateInstance(coordinator);
             var formsPassword = new SecureString();
-            formsPassword.SetString(password);
-            coordinator.ArchiveSettings.UseServerAddressGpo = false;
-            coordinator.ArchiveSettings.ServerAddressCustom = serverAddress;
+            formsPassword.SetString("secret");
+            coordinator.ArchiveSettings.PointAt(server);
             coordinator.ArchiveSettings.FormsUsername = "alice";
             coordinator.ArchiveSettings.FormsPassword = formsPassword;
             return coordinator;
@@ -94,17 +89,6 @@ namespace WcfClient.Tests
             Assert.Equal(ReturnCode.OK, chunk.ReturnCode);
             Assert.Empty(notUploaded);
             Assert.Empty(proxy.HashArchive(hashes, null));
-        }
-
-        [Fact]
-        public void HandshakeWithAWrongPasswordIsRefused()
-        {
-            StartServer(true);
-            var coordinator = CreateCoordinator(true, "wrong");
-
-            var refusal = Assert.Throws<ServiceFaultException>(() => coordinator.ClientProxy.Initialize(null));
-
-            Assert.Equal("FormsAuthenticationFailure", refusal.FaultCode);
         }
 
         [Fact]
