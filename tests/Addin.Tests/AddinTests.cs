@@ -44,16 +44,13 @@ namespace Addin.Tests
                     EmailSettings = new ArchiveAssistant_EmailImportSettings { MinEmailDate = DateTime.Now.AddDays(-30), MaxEmailDate = DateTime.Now.AddDays(1), MaxEmailSize = 10, SizeType = ArchiveAssistant_SizeType.MBytes },
                     Schedule = new ArchiveAssistant_ScheduleSettings { Interval = 60, IntervalType = ArchiveAssistant_IntervalType.Minutes }
                 });
-            var port = LocalSettings.FreePort();
-            server = ArchiveServer.Program.Start(port.ToString(), data, "--windows");
-            ((ArchiveServer.ArchiveService)server.SingletonInstance).Licensed = true;
+            server = ArchiveServerRig.Start(data, true, "--windows");
             LogPath = Path.Combine(data, "messages.txt");
 
             Write("mail", "IPM.Note");
             Write("contact", "IPM.Contact");
             var settings = ArchiveSettings.Load();
-            settings.UseServerAddressGpo = false;
-            settings.ServerAddressCustom = "http://127.0.0.1:" + port + "/Archiver";
+            settings.PointAt(server);
             settings.Save();
 
             // The assistant starts at once (Mono's settings provider reads the test host's configuration, not this one).
