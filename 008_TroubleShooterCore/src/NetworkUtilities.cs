@@ -234,8 +234,8 @@ namespace TroubleShooter.Core
                 httpWebRequest.ContentType = "multipart/form-data; boundary=" + formDataBoundary;
                 // 1800000 ms is 30 minutes, enough for large archives.
                 httpWebRequest.Timeout = 1800000;
-                // With buffering off the body streams straight out; without a ContentLength the
-                // request uses chunked transfer encoding.
+                // With buffering off the body streams straight out, sent with chunked transfer
+                // encoding as no ContentLength is set.
                 httpWebRequest.AllowWriteStreamBuffering = false;
                 httpWebRequest.SendChunked = true;
                 httpWebRequest.MaximumResponseHeadersLength = int.MaxValue;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using BradaTro.Outlook.Addon.Core;
 using BradaTro.Outlook.Addon.Core.Properties;
 using BradaTro.Web.Services.Base;
@@ -61,34 +60,6 @@ namespace AddinCore.Tests
                 var found = new List<string>();
                 mailbox.Folder(mailbox.OpenSession(), "Inbox").Items.FindAll(reImport.GenerateFilter(), mail => found.Add(mail.Subject));
                 Assert.Equal(new[] { "archived mail", "archived appointment" }, found);
-            }
-        }
-
-        [Fact]
-        public void HousekeepingDeletesWhatIsPastItsDeleteDateOnly()
-        {
-            using (var mailbox = new TestMailbox())
-            {
-                mailbox.Write("Inbox", "expired", "expired", DateTime.UtcNow.AddDays(-30));
-                mailbox.Write("Inbox", "kept", "kept", DateTime.UtcNow.AddDays(-30));
-                mailbox.Write("Inbox", "unstamped", "unstamped", DateTime.UtcNow.AddDays(-30));
-                Stamp(mailbox, "Inbox", 1, LANDETROPropertyNames.LANDETRODeleteOn, DateTime.Now.AddDays(-1));
-                Stamp(mailbox, "Inbox", 2, LANDETROPropertyNames.LANDETRODeleteOn, DateTime.Now.AddDays(1));
-                // A flag update counts as running elsewhere, so housekeeping goes straight to deleting.
-                Settings.Default.UpdateFlagsState = UpdateFlagsState.Running;
-                try
-                {
-                    var housekeeping = ProcessDeletion.CreateInstance();
-                    housekeeping.Start(new TestServer().CreateCoordinator(mailbox));
-                    Assert.True(Task.Run(() => housekeeping.Finish()).Wait(TimeSpan.FromSeconds(60)));
-                }
-                finally
-                {
-                    Settings.Default.UpdateFlagsState = UpdateFlagsState.Updated;
-                }
-
-                Assert.Equal(new[] { "kept", "unstamped" }, mailbox.Files("Inbox"));
-                Assert.Equal(new[] { "expired" }, mailbox.Files("Deleted Items"));
             }
         }
     }

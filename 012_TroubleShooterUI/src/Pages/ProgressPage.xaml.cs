@@ -23,16 +23,6 @@ namespace TroubleShooter.UI.Pages
         {
             InitializeComponent();
             this.DataContext = this.vm = new ProgressPageViewModel();
-            WizardStatics.GENERATOR.ProgressChanged += new EventHandler(ProgressChanged);
-            WizardStatics.GENERATOR.ActionsCompleted += new EventHandler(ActionsCompleted);
-            WizardStatics.GENERATOR.CompressionCompleted += new EventHandler(CompressionCompleted);
-            WizardStatics.GENERATOR.UploadCompleted += new EventHandler(UploadCompleted);
-            WizardStatics.GENERATOR.ProcessCancelled += new EventHandler(ProcessCancelled);
-            WizardStatics.GENERATOR.ProcessCancelledCompleted += new EventHandler(ProcessFinish);
-            WizardStatics.GENERATOR.UploadCancelled += new EventHandler(ProcessFinish);
-            WizardStatics.GENERATOR.CompressionCancelled += new EventHandler(ProcessFinish);
-            WizardStatics.GENERATOR.ProcessFailed += new EventHandler(ProcessFinish);
-            WizardStatics.GENERATOR.ProcessCompleted += new EventHandler(ProcessFinish);
         }
 
         #region INavigateable Members
@@ -48,7 +38,7 @@ namespace TroubleShooter.UI.Pages
         }
 
         /// <summary>
-        /// The handlers are attached once, in the constructor, while UpdateToStatus runs on the
+        /// The handlers are attached straight away, while UpdateToStatus runs later on the
         /// dispatcher. So the page picks up both live events and any state that was reached before
         /// it was shown.
         /// </summary>
@@ -65,6 +55,17 @@ namespace TroubleShooter.UI.Pages
                 // Saving customer data runs last because it lets compression and upload go ahead.
                 SaveCustomerData();
             }));
+            
+            WizardStatics.GENERATOR.ProgressChanged += new EventHandler(ProgressChanged);
+            WizardStatics.GENERATOR.ActionsCompleted += new EventHandler(ActionsCompleted);
+            WizardStatics.GENERATOR.CompressionCompleted += new EventHandler(CompressionCompleted);
+            WizardStatics.GENERATOR.UploadCompleted += new EventHandler(UploadCompleted);
+            WizardStatics.GENERATOR.ProcessCancelled += new EventHandler(ProcessCancelled);
+            WizardStatics.GENERATOR.ProcessCancelledCompleted += new EventHandler(ProcessFinish);
+            WizardStatics.GENERATOR.UploadCancelled += new EventHandler(ProcessFinish);
+            WizardStatics.GENERATOR.CompressionCancelled += new EventHandler(ProcessFinish);            
+            WizardStatics.GENERATOR.ProcessFailed += new EventHandler(ProcessFinish);
+            WizardStatics.GENERATOR.ProcessCompleted += new EventHandler(ProcessFinish);            
         }
 
         #endregion
