@@ -12,9 +12,9 @@ namespace BradaTro.Search.Base
     public interface ISync
     {
         /// <summary>
-        /// Bulk reading of a database, in message id order: the cookie's Number is the last
-        /// message id handed out and its LocalTimestamp the store's stamp when the bulk read
-        /// began; only messages changed up to that stamp are handed out. The cookie comes back
+        /// Bulk reading of a database, in change order: the cookie's Number is the change stamp
+        /// (TimeStamp) of the last message handed out and its LocalTimestamp the store's stamp when
+        /// the bulk read began; only messages changed up to that stamp are handed out. The cookie comes back
         /// unchanged once there are none left. Null message ids or dates give no restriction.
         /// </summary>
         [OperationContract(Name = "GetBulkDetailedMessagesByCookie")]

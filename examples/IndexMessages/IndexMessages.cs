@@ -30,10 +30,14 @@ namespace IndexMessages
 
             Index index = new Index(DbGuid, "Example", args[1], false);
             index.Initialise(false);
-            // A new index reads the store in bulk until a pass finds nothing left.
-            for (int pass = 0; pass < 100 && !index.Synchronise(); pass++)
+            // A new index reads the store in bulk until a pass finds nothing left; later runs
+            // synchronise a batch a pass until a pass adds nothing.
+            uint count;
+            do
             {
+                count = index.Statistics.ItemCount;
             }
+            while (!index.Synchronise() || index.Statistics.ItemCount != count);
 
             IndexStatistics statistics = index.Statistics;
             Console.WriteLine("{0} messages indexed, index size {1} bytes", statistics.ItemCount, statistics.IndexSizeBytes);

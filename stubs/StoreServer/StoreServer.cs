@@ -1,8 +1,9 @@
 // Stand-in for the message store (a server this code does not hold): a console ServiceHost on
 // 127.0.0.1 serving the contracts the search core calls (ISync, IUpdates, IEmailMessageRetrieval,
 // IEmailRetrieval) from a folder with one subfolder per database, named by its guid, holding one
-// <message id>.eml file per message. A message's change stamp is its file's last write time (UTC
-// ticks); MIME parsing is handed on to MimeKit. Credentials are not checked.
+// <message id>.eml file per message. Ids are handed out as messages enter the store, so a message's
+// change stamp is its id, whatever its file's dates; MIME parsing is handed on to MimeKit.
+// Credentials are not checked.
 // Start: StoreServer <store folder> <port>
 using System;
 using System.Collections.Generic;
@@ -165,7 +166,7 @@ namespace StoreServer
 
         private static long Stamp(FileInfo file)
         {
-            return file.LastWriteTimeUtc.Ticks;
+            return Id(file);
         }
 
         public static ServiceHost Open(string root, int port)

@@ -75,7 +75,7 @@ namespace dtSearch.Engine
 
         /// <summary>
         /// Decodes the bytes (UTF-8 unless a byte order mark says otherwise); markup gives the text
-        /// of its elements, with HTML entities decoded.
+        /// of its elements and CDATA sections, with HTML entities decoded.
         /// </summary>
         internal static string ToText(byte[] bytes)
         {
@@ -96,7 +96,7 @@ namespace dtSearch.Engine
             }
             catch (System.Xml.XmlException)
             {
-                return WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", " "));
+                return WebUtility.HtmlDecode(Regex.Replace(text, @"<!\[CDATA\[|\]\]>|<[^>]*>", " "));
             }
         }
     }

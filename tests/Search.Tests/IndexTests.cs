@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.IO.Compression;
 using System.ServiceModel;
@@ -34,6 +35,9 @@ namespace Search.Tests
             }
             LocalSettings.SetAppSetting("WCFUserName", "indexer");
             LocalSettings.SetAppSetting("WCFPassword", "indexer");
+            // A batch a pass, so a bulk read takes a pass a message.
+            LocalSettings.SetAppSetting("BatchSize", "1");
+            ConfigurationManager.RefreshSection("appSettings");
         }
 
         public void Dispose()
@@ -43,7 +47,7 @@ namespace Search.Tests
         }
 
         [Fact]
-        public void RebuildIndexesEveryMessage()
+        public void RebuildIndexesEveryMessagePastTheBatchSize()
         {
             WriteMessage(1, "Budget", "The pelican budget is approved.");
             WriteMessage(2, "Travel", "Booked the heron trip.");
@@ -57,12 +61,12 @@ namespace Search.Tests
         }
 
         [Fact]
-        public void SynchroniseAddsNewMessage()
+        public void SynchroniseAddsNewMessageWhoseFileIsOlder()
         {
             WriteMessage(1, "Budget", "The pelican budget is approved.");
             Index index = RebuiltIndex();
 
-            WriteMessage(2, "Travel", "Booked the heron trip.");
+            File.SetLastWriteTimeUtc(WriteMessage(2, "Travel", "Booked the heron trip."), new DateTime(2001, 1, 1));
             Assert.True(index.Synchronise());
 
             Assert.Equal(2u, index.Statistics.ItemCount);
@@ -103,14 +107,15 @@ namespace Search.Tests
             Index index = new Index(DbGuid.ToString(), "Archive", Path.Combine(folder, "index"), false);
             index.Initialise(false);
             Assert.True(index.Rebuild());
-            // The first pass indexes the messages into the rebuilding index, the second finds
-            // nothing left and swaps it in.
-            Assert.False(index.Synchronise());
-            Assert.True(index.Synchronise());
+            // Each pass reads a batch into the rebuilding index; the one that finds nothing left
+            // swaps it in.
+            for (int pass = 0; pass < 20 && !index.Synchronise(); pass++)
+            {
+            }
             return index;
         }
 
-        private void WriteMessage(int id, string subject, string text, string attachmentName = null, byte[] attachment = null)
+        private string WriteMessage(int id, string subject, string text, string attachmentName = null, byte[] attachment = null)
         {
             MimeMessage message = new MimeMessage();
             message.From.Add(new MailboxAddress("Alice", "alice@example.com"));
@@ -124,8 +129,7 @@ namespace Search.Tests
             message.Body = body.ToMessageBody();
             string path = Path.Combine(databaseFolder, id + ".eml");
             message.WriteTo(path);
-            // Each message is a later change than the ones before it.
-            File.SetLastWriteTimeUtc(path, new DateTime(2026, 1, 1).AddMinutes(id));
+            return path;
         }
 
         private static int Hits(Index index, string word)
