@@ -353,13 +353,14 @@ namespace BradaTro.Outlook.Addon.Core
             TimeSpan interval = Settings.Default.ArchiveAssistantPauseInterval;
 
             // The first tick fires after one interval and repeats every interval. It only
-            // refreshes init data and never resumes archiving itself.
+            // refreshes init data and never resumes archiving itself; a refused handshake is
+            // traced as it is on start.
             this.pauseTimer = new System.Threading.Timer(
-             (obj) =>
+             (obj) => ErrorCatcher.WrapAndUpdateStatus(() =>
              {
                  this.initData = this.archivingCoordinator.ClientProxyArchiveAssistant
                         .Initialize(true, null) as ArchiveAssistantInitData;
-             },
+             }, traceCat)(),
              null,
              interval,
              interval);

@@ -780,14 +780,10 @@ namespace BradaTro.Outlook.Addon
                     {
                         Trace.WriteLine("Populating entries, with Outlook " + OutlookVersion.Major, traceCatButtons);
 
-                        // The context is cast to MAPIFolder even for a store menu. A context that
-                        // is not a MAPIFolder gives null here.
-                        var folder = control.Context as MAPIFolder;
-                        MarshalHelper.UsingComObject(folder, () =>
-                        {
-                            UpdateArchiveFolderContextMenuButtonsVisible(folder);
-                            archivingFolder = folderContextMenuTarget;
-                        });
+                        // The context is the store; its root folder is the target, as when the
+                        // store menu opens.
+                        UpdateArchiveStoreContextMenuButtonsVisible(control.Context);
+                        archivingFolder = folderContextMenuTarget;
                     }
 
                     if (archivingFolder != null)

@@ -256,8 +256,8 @@ namespace BradaTro.Outlook.Addon
 
         private void ArchiveActiveExplorerSelection()
         {
-            // The plain Archive buttons pass null as the extra argument. The Archive To variant
-            // below calls the overload without that argument.
+            // The plain Archive buttons pass null as the extra argument; the Archive To variant
+            // below calls ArchiveSelectionTo.
             OutlookApplication.UsingActiveExplorerSelection(selection =>
             {
                 ArchivingCoordinator.ArchiveSelection(FactoryOutlookArchivingEntry.CreateFrom(selection).ToList<ArchivingEntry>(), null);

@@ -2,7 +2,7 @@
 //   mailboxes.txt   one mailbox a line, tab separated: MailboxID, UserName, Password, DisplayName, MailboxEmail and
 //                   optionally the MailboxIDs (comma separated) of other mailboxes that user may archive to
 //   server.txt      Name=Value lines setting the InitialisationData members of the handshake (HashEvaluationOnAttributes,
-//                   BytesThresholdForChunking, MessageSizeLimit, SearchMode, ...) and ManualArchivingEnabled=false
+//                   63 unless set, BytesThresholdForChunking, MessageSizeLimit, SearchMode, ...) and ManualArchivingEnabled=false
 //   assistant.xml   ArchiveAssistant_ImportSettings (DataContract XML) of every user, <MailboxID>/assistant.xml of one user
 //   files.xml       FileArchiveAssistant_Settings (DataContract XML) for the file-sync agent
 // and what the server writes itself:
@@ -94,7 +94,7 @@ namespace ArchiveServer
         public Dictionary<string, string> ReadServerSettings()
         {
             var file = Combine("server.txt");
-            var settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            var settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { { "HashEvaluationOnAttributes", "63" } };
             if (File.Exists(file))
                 foreach (var line in File.ReadAllLines(file).Where(l => l.Contains("=")))
                     settings[line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();

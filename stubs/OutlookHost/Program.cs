@@ -71,26 +71,36 @@ namespace OutlookHost
         /// <summary>
         /// Clicks a command bar or ribbon button of the module by its field name, in the window or
         /// on the object its ribbon belongs to: the explorer, the first selected item opened in an
-        /// inspector, or the selection, folder or store of a context menu.
+        /// inspector, or the selection, folder or store of a context menu. A context menu's button
+        /// is clicked as Outlook does it: the menu is shown first (its display event, with the
+        /// right-clicked selection, folder or store), then the button is clicked.
         /// </summary>
         public static void Click(ADXAddinModule module, Application application, string controlName)
         {
-            var control = module.GetType().GetField(controlName, BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(module);
+            var fields = module.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic);
+            var control = fields.FirstOrDefault(field => field.Name == controlName)?.GetValue(module);
             var explorer = application.ActiveExplorer();
+            var components = module.GetContainer().Components;
+            // A command bar context menu is known by its field's name, a ribbon one by the menu's name.
+            var menuName = fields.FirstOrDefault(field => field.GetValue(module) is ADXContextMenu menu && menu.Controls.Contains(control as ADXCommandBarControl))?.Name
+                ?? components.OfType<ADXRibbonContextMenu>().FirstOrDefault(menu => menu.Controls.Contains(control as ADXRibbonCustomControl))?.ContextMenuNames[0];
+            object context = explorer;
+            if (menuName != null)
+            {
+                var kind = menuName.Contains("Folder") ? ADXOlContextMenu.FolderContextMenu : menuName.Contains("Store") ? ADXOlContextMenu.StoreContextMenu : ADXOlContextMenu.ItemContextMenu;
+                context = kind == ADXOlContextMenu.FolderContextMenu ? explorer.CurrentFolder : kind == ADXOlContextMenu.StoreContextMenu ? (object)explorer.CurrentFolder.Store : explorer.Selection;
+                foreach (var events in components.OfType<ADXOutlookAppEvents>())
+                {
+                    events.RaiseContextMenuDisplay(kind, context);
+                }
+            }
             if (control is ADXCommandBarButton button)
             {
                 button.RaiseClick();
                 return;
             }
             var ribbonButton = control as ADXRibbonButton ?? throw new ArgumentException("The add-in has no button named " + controlName);
-            var contextMenu = module.GetContainer().Components.OfType<ADXRibbonContextMenu>().FirstOrDefault(menu => menu.Controls.Contains(ribbonButton));
-            object context = explorer;
-            if (contextMenu != null)
-            {
-                var menuName = contextMenu.ContextMenuNames[0];
-                context = menuName.EndsWith("Folder") ? explorer.CurrentFolder : menuName.EndsWith("Store") ? (object)explorer.CurrentFolder.Store : explorer.Selection;
-            }
-            else if (!ribbonButton.Ribbons.HasFlag(ADXRibbons.msrOutlookExplorer))
+            if (menuName == null && !ribbonButton.Ribbons.HasFlag(ADXRibbons.msrOutlookExplorer))
             {
                 ((OutlookItem)explorer.Selection[1]).Display();
                 context = application.ActiveInspector();

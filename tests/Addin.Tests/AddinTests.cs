@@ -10,6 +10,7 @@ using BradaTro.Outlook.Addon;
 using BradaTro.Outlook.Addon.Core;
 using BradaTro.Web.Services.Base;
 using Microsoft.Office.Interop.Outlook;
+using ManualArchiving.Tests;
 using Tests.Shared;
 using Xunit;
 
@@ -32,7 +33,6 @@ namespace Addin.Tests
             var data = Path.Combine(root, "server");
             Directory.CreateDirectory(data);
             File.WriteAllText(Path.Combine(data, "mailboxes.txt"), "mbx-1\t" + Environment.UserName + "\tsecret\tAlice\talice@example.test\n");
-            File.WriteAllText(Path.Combine(data, "server.txt"), "HashEvaluationOnAttributes=63\n");
             using (var stream = File.Create(Path.Combine(data, "assistant.xml")))
                 new DataContractSerializer(typeof(ArchiveAssistant_ImportSettings)).WriteObject(stream, new ArchiveAssistant_ImportSettings
                 {
@@ -173,6 +173,21 @@ namespace Addin.Tests
             Assert.True(storeMenuArchive.Visible);
             events.RaiseContextMenuDisplay(ADXOlContextMenu.StoreContextMenu, null);
             Assert.False(storeMenuArchive.Visible);
+        }
+
+        [Fact]
+        public void StoreMenuArchiveFolderToOpensItsDialogForTheStoresRootFolder()
+        {
+            var events = addin.Module.GetContainer().Components.OfType<ADXOutlookAppEvents>().Single();
+            var dialogs = new TestDialogFactory { Coordinator = addin.Module.ArchivingCoordinator };
+            typeof(ArchivingCoordinator).GetProperty("DialogFactory").SetValue(addin.Module.ArchivingCoordinator, dialogs);
+            // No target is left from a menu shown before: the click resolves it from its store.
+            events.RaiseContextMenuDisplay(ADXOlContextMenu.FolderContextMenu, null);
+
+            addin.Control<ADXRibbonButton>("archiveStoreToRibbonContextButton").RaiseOnClick(inbox.Store);
+
+            Assert.Equal(new[] { "ArchiveTo Folder" }, dialogs.Launched);
+            Assert.Equal(inbox.Store.GetRootFolder().EntryID, addin.Control<ArchivingFolder>("folderContextMenuTarget").EntryID);
         }
     }
 }

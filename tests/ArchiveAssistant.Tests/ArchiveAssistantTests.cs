@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using BradaTro.Outlook.Addon.Core;
@@ -153,6 +154,38 @@ namespace ArchiveAssistant.Tests
 
             Assert.True(LocalSettings.WaitFor(() => rig.ServerSubjects().Contains("pause mail")));
             Assert.True(LocalSettings.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.CompletedOneTime, 20));
+        }
+
+        [Fact]
+        public void PausedAssistantRefusedByTheServerLeavesTheAddinRunning()
+        {
+            var mail = rig.WriteMessage("Inbox", "paused refused mail", DateTime.Now.AddDays(-1));
+            SetLocalState(ArchiveAssistantState.Idle);
+            var settings = AddinRig.OneTimeSettings("paused refused");
+            settings.PauseEnabled = true;
+            rig.Apply(settings);
+            Assert.True(LocalSettings.WaitFor(() => Settings.Default.ArchiveAssistantState == ArchiveAssistantState.Paused, 20));
+
+            // The test host outlives an exception that leaves a timer (its legacy policy), Outlook would not: the
+            // refusal must be caught, and traced, as it is on start.
+            var trace = new StringWriter();
+            var listener = new TextWriterTraceListener(trace);
+            Trace.Listeners.Add(listener);
+            rig.Service.Licensed = false;
+            try
+            {
+                // The pause timer's next handshake (every 2 s here) is refused.
+                var refusal = "Outlook.Addon.ArchiveAssistant.Manager: Error caught." + Environment.NewLine + typeof(LicenseExpiredException).FullName;
+                Assert.True(LocalSettings.WaitFor(() => trace.ToString().Contains(refusal), 10));
+                Assert.Throws<LicenseExpiredException>(() => rig.Coordinator.ClientProxyArchiveAssistant.Initialize(true, null));
+                Assert.Equal(ArchiveAssistantState.Paused, Settings.Default.ArchiveAssistantState);
+                Assert.Null(AddinRig.UserProperty(mail, "LANDETRO Archived"));
+            }
+            finally
+            {
+                rig.Service.Licensed = true;
+                Trace.Listeners.Remove(listener);
+            }
         }
 
         [Fact]
