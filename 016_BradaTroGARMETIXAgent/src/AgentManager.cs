@@ -39,8 +39,6 @@ namespace BradaTro.GARMETIX.Agent
         static AgentManager()
         {
             Settings = Settings.Load(null);
-            // The settings dialog saves its own copy; the one handed to the managers below follows each save.
-            Settings.SettingsSaved += (sender, e) => ((Settings)sender).CopyTo(Settings);
 
             ActivityInformationDataItem.ResourceManager = Properties.Resources.ResourceManager;
 

@@ -54,10 +54,7 @@ namespace Agent.Tests
             string serverData = Path.Combine(root, "server");
             Directory.CreateDirectory(serverData);
             File.WriteAllText(Path.Combine(serverData, "mailboxes.txt"), string.Join("\t", UserId, "user1", "secret", "User One", Email) + "\n");
-            using (var stream = File.Create(Path.Combine(serverData, "files.xml")))
-            {
-                new DataContractSerializer(typeof(FileArchiveAssistant_Settings)).WriteObject(stream, new FileArchiveAssistant_Settings { PollingIntervalMins = 60 });
-            }
+            WriteFilePolicy(new FileArchiveAssistant_Settings { PollingIntervalMins = 60, ExcludeMode = ExclMode.None });
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -116,6 +113,17 @@ namespace Agent.Tests
                 throw new InvalidOperationException("The stand-in server failed.", error);
             }
             return result;
+        }
+
+        /// <summary>
+        /// The server's file settings, which the next handshake hands the agent.
+        /// </summary>
+        private void WriteFilePolicy(FileArchiveAssistant_Settings policy)
+        {
+            using (var stream = File.Create(Path.Combine(root, "server", "files.xml")))
+            {
+                new DataContractSerializer(typeof(FileArchiveAssistant_Settings)).WriteObject(stream, policy);
+            }
         }
 
         private static SecureString Secure(string text)
@@ -274,6 +282,61 @@ namespace Agent.Tests
             Assert.Equal(Path.Combine(local, "a_theirs.txt"), Path.GetFullPath(conflict.TheirsFileName));
             Assert.Contains(pass.Activities, a => a.Code == ActivityCode.Conflict && a.Status == ActivityInformationStatus.Conflict);
             Assert.Equal(GARMETIXStatus.Conflicted, localDb.GetFileByPath(Email + "\\Files\\Docs\\", "a.txt").Status);
+        }
+
+        [Fact]
+        public void ResyncAndASecondComputer_AfterAChangeAndADeletion_EndInStepWithTheServer()
+        {
+            DateTime time = DateTime.Now.AddHours(-1);
+            WriteLocal("a.txt", "alpha", time);
+            string gone = WriteLocal("b.txt", "beta", time);
+            AddSyncFolder();
+            Synchronize();
+            WriteLocal("a.txt", "alpha, changed", time.AddMinutes(10));
+            File.Delete(gone);
+            Synchronize();
+
+            // "Resync files": the next pass compares every file again.
+            synchronization.ResetState();
+            SynchronizationProgressEventArgs resync = Synchronize();
+
+            Assert.Equal(SynchronizationStatus.NoUpdates, resync.Status);
+            Assert.Equal(new[] { "a.txt" }, Directory.GetFiles(local).Select(Path.GetFileName));
+
+            // A second computer: a Data folder of its own, the same server folder in an empty local folder.
+            Directory.Move(local, local + "-first");
+            Directory.CreateDirectory(local);
+            foreach (string file in new[] { "SyncFolders.xml", "SyncStatus.xml", "GARMETIXCache.sdf" })
+            {
+                File.Delete(Path.Combine(DataDir, file));
+            }
+            BuildAgent();
+            AddSyncFolder();
+            SynchronizationProgressEventArgs second = Synchronize();
+
+            Assert.Equal(ActivityCode.FileDownloaded, Assert.Single(second.Activities).Code);
+            Assert.Equal(new[] { "a.txt" }, Directory.GetFiles(local).Select(Path.GetFileName));
+            Assert.Equal("alpha, changed", File.ReadAllText(Path.Combine(local, "a.txt")));
+        }
+
+        [Fact]
+        public void FilePolicy_AnExcludedExtensionAndAFileOverTheSizeLimit_AreReportedAndNotUploaded()
+        {
+            WriteFilePolicy(new FileArchiveAssistant_Settings
+            {
+                PollingIntervalMins = 60, ExcludeMode = ExclMode.Exclude, Extensions = new List<string> { "tmp" }, MaxEmailSizeMB = 1
+            });
+            DateTime time = DateTime.Now.AddHours(-1);
+            WriteLocal("a.txt", "alpha", time);
+            WriteLocal("scratch.tmp", "scratch", time);
+            WriteLocal("big.txt", new string('x', 1024 * 1024 + 1), time);
+            AddSyncFolder();
+
+            SynchronizationProgressEventArgs pass = Synchronize();
+
+            Assert.Equal(new[] { "Files|Docs|a.txt" }, Live(ServerFiles()));
+            Assert.Equal(ActivityCode.ExcludedExtension, pass.Activities.Single(a => a.ItemName == "scratch.tmp").Code);
+            Assert.Equal(ActivityCode.FileTooBig, pass.Activities.Single(a => a.ItemName == "big.txt").Code);
         }
 
         [Fact]

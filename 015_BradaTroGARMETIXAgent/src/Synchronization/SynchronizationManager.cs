@@ -131,7 +131,7 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
 
                     foreach (SyncFolder syncFolder in syncFolders)
                     {
-                        SynchronizeFolder(syncFolder, cache, activities, counters);
+                        SynchronizeFolder(syncFolder, initData.FileSettings, cache, activities, counters);
                     }
                     archivingProcessor.Process(new ArchivingAction { Type = ArchivingActionType.EndOfSync });
 
@@ -210,7 +210,8 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
         /// <summary>
         /// Takes each archive's changes since the position kept in SyncStatus, mailbox by mailbox,
         /// and moves the position on. New versions are taken before deletions, so the deletion of a
-        /// version this agent replaced doesn't touch the file.
+        /// version this agent replaced doesn't touch the file; a version deleted, or replaced by a
+        /// newer one, later in the same batch is not fetched.
         /// </summary>
         private void ApplyServerUpdates(IClientWrapper client, List<SyncFolder> syncFolders, List<GARMETIXFile> cache, List<ActivityInformationDataItem> activities, List<ConflictsDataItem> conflicts)
         {
@@ -236,7 +237,9 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
                         DeletedFile[] deletedFiles = updates.DeletedFiles ?? new DeletedFile[0];
                         foreach (NewFile newFile in newFiles)
                         {
-                            ApplyNewFile(client, mailboxFolders, dbGuid, newFile, cache, activities, conflicts);
+                            bool current = !deletedFiles.Any(d => d.MsgId == newFile.MsgId) && !newFiles.Any(n => n.TimeStamp > newFile.TimeStamp
+                                && n.Filename == newFile.Filename && string.Equals(n.Path, newFile.Path, StringComparison.OrdinalIgnoreCase));
+                            ApplyNewFile(client, mailboxFolders, dbGuid, newFile, current, cache, activities, conflicts);
                         }
                         foreach (DeletedFile deletedFile in deletedFiles)
                         {
@@ -256,7 +259,7 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
             }
         }
 
-        private void ApplyNewFile(IClientWrapper client, IEnumerable<SyncFolder> syncFolders, Guid dbGuid, NewFile newFile, List<GARMETIXFile> cache,
+        private void ApplyNewFile(IClientWrapper client, IEnumerable<SyncFolder> syncFolders, Guid dbGuid, NewFile newFile, bool current, List<GARMETIXFile> cache,
             List<ActivityInformationDataItem> activities, List<ConflictsDataItem> conflicts)
         {
             SyncFolder syncFolder = syncFolders.FirstOrDefault(f => string.Equals(newFile.Path, f.BradaTroPath, StringComparison.OrdinalIgnoreCase)
@@ -282,10 +285,17 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
             {
                 // This agent's own upload, or a file deleted here since: only the server copy is recorded.
             }
+            else if (!current)
+            {
+                return;
+            }
             else if (localExists && (entry == null || entry.LastModified != File.GetLastWriteTime(path.LocalPath)))
             {
                 // Changed on both sides: the server's version is kept beside the local one.
-                Download(client, dbGuid, newFile.MsgId, path, path.TheirsLocalPath);
+                if (!Download(client, dbGuid, newFile.MsgId, path, path.TheirsLocalPath, activity, activities))
+                {
+                    return;
+                }
                 status = GARMETIXStatus.Conflicted;
                 activity.Status = ActivityInformationStatus.Conflict;
                 activity.Code = ActivityCode.Conflict;
@@ -294,7 +304,10 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
             }
             else
             {
-                Download(client, dbGuid, newFile.MsgId, path, path.LocalPath);
+                if (!Download(client, dbGuid, newFile.MsgId, path, path.LocalPath, activity, activities))
+                {
+                    return;
+                }
                 downloaded = true;
                 activity.Code = ActivityCode.FileDownloaded;
                 activities.Add(activity);
@@ -345,25 +358,67 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
 
         /// <summary>
         /// Fetches the server copy into the download file first, so an interrupted transfer never
-        /// replaces the target.
+        /// replaces the target. A transfer that fails is reported as the file not downloaded, and
+        /// the pass goes on.
         /// </summary>
-        private static void Download(IClientWrapper client, Guid dbGuid, int msgId, GARMETIXPath path, string target)
+        private bool Download(IClientWrapper client, Guid dbGuid, int msgId, GARMETIXPath path, string target,
+            ActivityInformationDataItem activity, List<ActivityInformationDataItem> activities)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(path.TempDownloadFile));
-            using (var stream = new FileStream(path.TempDownloadFile, FileMode.Create))
+            try
             {
-                byte[] data;
-                do
+                Directory.CreateDirectory(Path.GetDirectoryName(path.TempDownloadFile));
+                using (var stream = new FileStream(path.TempDownloadFile, FileMode.Create))
                 {
-                    int size = DownloadChunkSize;
-                    string fileName;
-                    data = client.GetAttachment(dbGuid, msgId, 0, (int)stream.Length, ref size, out fileName) ?? new byte[0];
-                    stream.Write(data, 0, data.Length);
+                    byte[] data;
+                    do
+                    {
+                        int size = DownloadChunkSize;
+                        string fileName;
+                        data = client.GetAttachment(dbGuid, msgId, 0, (int)stream.Length, ref size, out fileName) ?? new byte[0];
+                        stream.Write(data, 0, data.Length);
+                    }
+                    while (data.Length == DownloadChunkSize);
                 }
-                while (data.Length == DownloadChunkSize);
+                File.Delete(target);
+                File.Move(path.TempDownloadFile, target);
+                return true;
             }
-            File.Delete(target);
-            File.Move(path.TempDownloadFile, target);
+            catch (Exception ex)
+            {
+                logger.Error("Could not download {0}: {1}", target, ex);
+                if (File.Exists(path.TempDownloadFile))
+                {
+                    File.Delete(path.TempDownloadFile);
+                }
+                activity.Status = ActivityInformationStatus.Warning;
+                activity.Code = ActivityCode.CannotDownloadFile;
+                activities.Add(activity);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Why the server's file policy refuses the file: its extension is excluded (Exclude: one of
+        /// the extensions; Include: none of them), or it is larger than MaxEmailSizeMB (no limit
+        /// when 0). Null when the file may be archived.
+        /// </summary>
+        private static ActivityCode? Refused(FileArchiveAssistant_Settings policy, string file)
+        {
+            if (policy == null)
+            {
+                return null;
+            }
+            string extension = Path.GetExtension(file).TrimStart('.');
+            bool listed = policy.Extensions != null && policy.Extensions.Any(e => string.Equals(e.TrimStart('.'), extension, StringComparison.OrdinalIgnoreCase));
+            if (policy.ExcludeMode == ExclMode.Exclude ? listed : policy.ExcludeMode == ExclMode.Include && !listed)
+            {
+                return ActivityCode.ExcludedExtension;
+            }
+            if (policy.MaxEmailSizeMB > 0 && new FileInfo(file).Length > policy.MaxEmailSizeMB * 1024 * 1024)
+            {
+                return ActivityCode.FileTooBig;
+            }
+            return null;
         }
 
         private static GARMETIXFile Find(List<GARMETIXFile> cache, GARMETIXPath path)
@@ -374,9 +429,10 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
         /// <summary>
         /// Compares one sync folder with the cache: files not cached are uploaded as new, files
         /// changed since (or whose upload failed, or whose conflict the user resolved) again, and
-        /// cached files no longer there are deleted from the server.
+        /// cached files no longer there are deleted from the server. A file the server's file policy
+        /// refuses (its extension, its size) is not uploaded, and reported.
         /// </summary>
-        private void SynchronizeFolder(SyncFolder syncFolder, List<GARMETIXFile> cache, List<ActivityInformationDataItem> activities, SynchronizationCounters counters)
+        private void SynchronizeFolder(SyncFolder syncFolder, FileArchiveAssistant_Settings policy, List<GARMETIXFile> cache, List<ActivityInformationDataItem> activities, SynchronizationCounters counters)
         {
             List<GARMETIXFile> folderFiles = cache.SearchByFolder(syncFolder.Path).ToList();
             var present = new HashSet<GARMETIXFile>();
@@ -408,6 +464,12 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
                         continue;
                     }
                     type = ArchivingActionType.UploadChanged;
+                }
+                ActivityCode? refused = Refused(policy, file);
+                if (refused != null)
+                {
+                    activities.Add(new ActivityInformationDataItem { DateTimeActivity = DateTime.Now, Status = ActivityInformationStatus.Warning, Code = refused.Value, ItemName = path.Filename, DestinationFolder = path.BradaTroPath.Replace('|', '\\'), MailboxActivity = path.MailboxEmail });
+                    continue;
                 }
                 ArchivingActionResult result = archivingProcessor.Process(new CommitArchivingAction { Type = type, Path = path, LastModified = lastModified, LocalCacheItem = entry });
                 if (result != null)
