@@ -168,15 +168,17 @@ namespace ArchiveAssistant.Tests
 
             // The test host outlives an exception that leaves a timer (its legacy policy), Outlook would not: the
             // refusal must be caught, and traced, as it is on start.
+            // The timers write through the synchronized writer, which locks itself; the read takes the same lock.
             var trace = new StringWriter();
-            var listener = new TextWriterTraceListener(trace);
+            var synchronizedTrace = TextWriter.Synchronized(trace);
+            var listener = new TextWriterTraceListener(synchronizedTrace);
             Trace.Listeners.Add(listener);
             rig.Service.Licensed = false;
             try
             {
                 // The pause timer's next handshake (every 2 s here) is refused.
                 var refusal = "Outlook.Addon.ArchiveAssistant.Manager: Error caught." + Environment.NewLine + typeof(LicenseExpiredException).FullName;
-                Assert.True(LocalSettings.WaitFor(() => trace.ToString().Contains(refusal), 10));
+                Assert.True(LocalSettings.WaitFor(() => { lock (synchronizedTrace) return trace.ToString().Contains(refusal); }, 10));
                 Assert.Throws<LicenseExpiredException>(() => rig.Coordinator.ClientProxyArchiveAssistant.Initialize(true, null));
                 Assert.Equal(ArchiveAssistantState.Paused, Settings.Default.ArchiveAssistantState);
                 Assert.Null(AddinRig.UserProperty(mail, "LANDETRO Archived"));
