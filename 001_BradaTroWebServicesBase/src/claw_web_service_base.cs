@@ -190,6 +190,7 @@ namespace BradaTro.Web.Services.Base
         /// </summary>
         public FileArchiveAssistantInitData(InitialisationData baseInitData)
         {
+            this.TokenID = baseInitData.TokenID;
             this.BytesThresholdForChunking = baseInitData.BytesThresholdForChunking;
             this.CompressIfGreaterThanBytes = baseInitData.CompressIfGreaterThanBytes;
             this.CurrentUserMailbox = baseInitData.CurrentUserMailbox;
@@ -224,6 +225,7 @@ namespace BradaTro.Web.Services.Base
         /// </summary>
         public ArchiveAssistantInitData(InitialisationData baseInitData)
         {
+            this.TokenID = baseInitData.TokenID;
             this.BytesThresholdForChunking = baseInitData.BytesThresholdForChunking;
             this.CompressIfGreaterThanBytes = baseInitData.CompressIfGreaterThanBytes;
             this.CurrentUserMailbox = baseInitData.CurrentUserMailbox;
@@ -288,6 +290,7 @@ namespace BradaTro.Web.Services.Base
         /// </summary>
         public FaxArchiveAssistantInitData(InitialisationData baseInitData)
         {
+            this.TokenID = baseInitData.TokenID;
             this.BytesThresholdForChunking = baseInitData.BytesThresholdForChunking;
             this.CompressIfGreaterThanBytes = baseInitData.CompressIfGreaterThanBytes;
             this.CurrentUserMailbox = baseInitData.CurrentUserMailbox;
