@@ -54,6 +54,8 @@ namespace LANDETRO.Common.Localization
 				  	// The placeholder source is swapped once for the assembly's file name plus
 				  	// ".strings", so "App.exe" gives "App.strings". Because LocRM is then cached,
 				  	// later changes to Source have no effect.
+				  	if (m_assembly == null)
+				  		m_assembly = System.Reflection.Assembly.GetCallingAssembly();
 				  	if (Source == strDefSource)
                         Source = Path.GetFileNameWithoutExtension(m_assembly.Location) + ".strings";
 
