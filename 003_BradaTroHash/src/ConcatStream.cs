@@ -276,7 +276,7 @@ namespace BradaTro.Hash
             // Works out which base stream holds the logical position, and the offset within it.
             // Example: lengths 10 and 5 at position 12 skip the first stream (12 >= 10) and land
             // at offset 2 in the second.
-            var curPosition = (int)this.Position;
+            var curPosition = this.Position;
 
             Stream curStream = null;
             foreach (var baseStream in this.baseStreams)
@@ -288,7 +288,7 @@ namespace BradaTro.Hash
                     curStream = baseStream;
                     break;
                 }
-                curPosition -= (int)baseStream.Length;
+                curPosition -= baseStream.Length;
             }
 
             // The position lies at or past the combined length, so this is end of stream.
@@ -306,7 +306,7 @@ namespace BradaTro.Hash
 
             // A single call never crosses into the next stream; callers loop until 0 is returned.
             // Example: offset 8 in a 10-byte stream with count 4 reads at most 2 bytes.
-            count = Math.Min(count, (int)curStream.Length - curPosition);
+            count = (int)Math.Min(count, curStream.Length - curPosition);
 
             var read = curStream.Read(buffer, offset, count);
             // Advances by the bytes actually read, through the Position setter, so the open check
