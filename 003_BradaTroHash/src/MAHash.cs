@@ -455,7 +455,9 @@ namespace BradaTro.Hash
                     Trace.WriteLine(string.Format("ComputeSISHashCalendarB: Found [{0}] at index [{1}]", calendarIgnoreFields[i], index), _CAT);
                     int endIndex = vCalContent.IndexOf(Environment.NewLine, index);
 
-                    vCalContent = vCalContent.Remove(index, endIndex - index + 2);
+                    vCalContent = endIndex == -1
+                        ? vCalContent.Remove(index)
+                        : vCalContent.Remove(index, endIndex - index + 2);
                     Trace.WriteLine("ComputeSISHashCalendarB: Removed", _CAT);
                 }
             }
