@@ -327,6 +327,11 @@ namespace BradaTro.Search.Core
                 string subindexPath = this.GetSubindexPath(i);
                 if (!Directory.Exists(subindexPath))
                 {
+                    if (i == -1)
+                    {
+                        continue;
+                    }
+
                     break;
                 }
 
