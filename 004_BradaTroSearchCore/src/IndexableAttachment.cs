@@ -267,6 +267,7 @@ namespace BradaTro.Search.Core
                                 bool binaryOK = attachmentStream is MemoryStream;
 
                                 GetAttachmentData( storeEmailRetrievalProxy, dbGuid, messageId, attachmentId, attachmentStream );
+                                attachmentStream.Flush();
 
                                 // Convert to HTML, in memory or through temporary files
                                 using ( dtSearch.Engine.FileConverter converter = new dtSearch.Engine.FileConverter() )
@@ -293,11 +294,9 @@ namespace BradaTro.Search.Core
                                     else
                                     {
                                         converter.InputFile = ( attachmentStream as FileStream ).Name;
-                                        // Prefixing a full path gives a name like
-                                        // "converted-C:\...", so the output location is whatever
-                                        // that string resolves to relative to the working
-                                        // directory.
-                                        converter.OutputFile = "converted-" + converter.InputFile;
+                                        // The output is written next to the input file, with the
+                                        // file name prefixed by "converted-".
+                                        converter.OutputFile = Path.Combine( Path.GetDirectoryName( converter.InputFile ), "converted-" + Path.GetFileName( converter.InputFile ) );
                                     }
 
                                     converter.Execute();
