@@ -265,6 +265,14 @@ namespace BradaTro.Search.Core
                 // list so a ProcessFailedMessages pass can pick it up again.
                 int messageId = Messages[Id].MessageId;
 
+                DocName = String.Empty;
+                DocDisplayName = String.Empty;
+                DocText = String.Empty;
+                DocIsFile = false;
+                HaveDocBytes = false;
+                DocBytes = null;
+                DocFields = String.Empty;
+
                 logger.Error("GetNextDoc failed on Message Id {0}: {1}", messageId, ex.ToString());
                 loggerFailed.Error("Failed to Index Message id: {0}, DB: {1}, Error: {2}", messageId, this.dbGuid.ToString(), ex.ToString());
 
