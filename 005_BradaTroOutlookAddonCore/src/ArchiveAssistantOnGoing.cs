@@ -78,16 +78,15 @@ namespace BradaTro.Outlook.Addon.Core
             switch (this.initData.ImportSettings.Schedule.IntervalType)
             {
                 case ArchiveAssistant_IntervalType.Days:
-                    // The multiplication is done in the type of Interval before widening to long,
-                    // so a large day count can overflow. The negative check below catches some of
-                    // these cases.
-                    milliseconds = this.initData.ImportSettings.Schedule.Interval * 24 * 60 * 60 * 1000;
+                    // The interval is widened to long before the multiplication. The negative check
+                    // below guards against an invalid result.
+                    milliseconds = (long)this.initData.ImportSettings.Schedule.Interval * 24 * 60 * 60 * 1000;
                     break;
                 case ArchiveAssistant_IntervalType.Hours:
-                    milliseconds = this.initData.ImportSettings.Schedule.Interval * 60 * 60 * 1000;
+                    milliseconds = (long)this.initData.ImportSettings.Schedule.Interval * 60 * 60 * 1000;
                     break;
                 case ArchiveAssistant_IntervalType.Minutes:
-                    milliseconds = this.initData.ImportSettings.Schedule.Interval * 60 * 1000;
+                    milliseconds = (long)this.initData.ImportSettings.Schedule.Interval * 60 * 1000;
                     break;
                 default:
                     throw new ApplicationException(string.Format("Unrecognized interval type {0}", this.initData.ImportSettings.Schedule.IntervalType.ToString()));
