@@ -40,6 +40,7 @@ namespace BradaTro.Outlook.Addon.Core
         /// </summary>
         public void Start(bool oneTime = false)
         {
+            this.isStopped = false;
             System.Threading.Tasks.Task.Factory.StartNew(ErrorCatcher.WrapAndUpdateStatus(() =>
                     {
                         this.Process(oneTime);
