@@ -505,6 +505,11 @@ namespace BradaTro.Outlook.Addon.Core
 			// The loop retries only after ReinitializeBounded has succeeded. The per-cause
 			// counters stop it from running forever. A null ownerDialog disables re-initialization
 			// entirely, so the first exception always propagates.
+			lock (this.initializationLock)
+			{
+				if (!this.isReinitializing)
+					this.ResetReinitializationCounts();
+			}
 			for (; ;)
 			{
 				try
@@ -525,6 +530,11 @@ namespace BradaTro.Outlook.Addon.Core
 
 		private TResult UsingClient<TResult>(IOwnerDialog ownerDialog, Func<ICheckVersion, TResult> function)
 		{
+			lock (this.initializationLock)
+			{
+				if (!this.isReinitializing)
+					this.ResetReinitializationCounts();
+			}
 			for (; ; )
 			{
 				try
@@ -564,7 +574,7 @@ namespace BradaTro.Outlook.Addon.Core
 					Boolean refreshFormsAuthentication;
 					if (this.ShouldReinitialize(exception, out refreshFormsAuthentication, ownerDialog))
 					{
-						// While this flag is set, nested calls to ShouldReinitialize skip
+						// While this flag is set, nested calls to UsingClient skip
 						// resetting the counters. The per-cause limits therefore hold across a
 						// whole chain of nested retries and are not restarted at each level.
 						this.isReinitializing = true;
@@ -588,12 +598,8 @@ namespace BradaTro.Outlook.Addon.Core
 		private Boolean ShouldReinitialize(Exception exception, out Boolean forceFormsAuthentication, IOwnerDialog ownerDialog)
 		{
 			Trace.WriteLine("Determining whether to reinitialize client proxy following exception...", traceCat);
-			// Counters restart only at the outermost failure. Each new top-level operation gets
-			// the full retry allowance again.
-			if (!this.isReinitializing)
-			{
-				this.ResetReinitializationCounts();
-			}
+			// Counters restart only when an outermost UsingClient call begins. Each new top-level
+			// operation gets the full retry allowance again, and its own retries share it.
 			forceFormsAuthentication = false;
 
 			// ServiceAuthorizationException: Try force falling back to Forms Authentication.
