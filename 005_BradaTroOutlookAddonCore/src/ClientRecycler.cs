@@ -267,6 +267,16 @@ namespace BradaTro.Outlook.Addon.Core
                             var client = inactiveClients.Dequeue();
                             CloseClient(client);
                         }
+                        foreach (var client in activeClientsCheckVersion)
+                            CloseClient(client);
+                        activeClientsCheckVersion.Clear();
+                        while (inactiveClientsCheckVersion.Any())
+                            CloseClient(inactiveClientsCheckVersion.Dequeue());
+                        foreach (var client in activeClientsArchiveAssistant)
+                            CloseClient(client);
+                        activeClientsArchiveAssistant.Clear();
+                        while (inactiveClientsArchiveAssistant.Any())
+                            CloseClient(inactiveClientsArchiveAssistant.Dequeue());
                         // Set inside the lock after closing, so a concurrent Acquire either gets a
                         // client before shutdown or sees the flag.
                         isDisposed = true;
