@@ -138,9 +138,9 @@ namespace BradaTro.Outlook.Addon.Core
         bool isPrimaryOwner = DeterminePrimaryOwnership(mailItem);
 
         // For a sent item this is SentOn as set above, which for file archiving with attachments
-        // is the first attachment's modification time. An unsent item falls back to
-        // mailItem.SentOn.
-        DateTime messageDate = mailItem.Sent ? SentOn.Value : mailItem.SentOn;
+        // is the first attachment's modification time. When SentOn was left null above, this
+        // falls back to mailItem.SentOn.
+        DateTime messageDate = SentOn.HasValue ? SentOn.Value : mailItem.SentOn;
 
         ConstructMessageHash(folderPath, messageHash, isPrimaryOwner, messageDate);
       });
