@@ -39,7 +39,7 @@ namespace BradaTro.Outlook.Addon.Core.Properties {
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool IgnoreSslPolicyErrors {
             get {
                 return ((bool)(this["IgnoreSslPolicyErrors"]));
