@@ -54,6 +54,8 @@ namespace BradaTro.Outlook.Addon.WpfDialogs
                     Files[i].Path = filename;
                     ++i;
                 }
+                for(; i < Files.Length; ++i)
+                    Files[i].Path = null;
 
                 // Only slots with a path are listed.
                 this.filesListBox.ItemsSource = this.Files.Where(f => !string.IsNullOrEmpty(f.Path));
