@@ -52,9 +52,11 @@ namespace TroubleShooter.Core.Actions
                        {
                            foreach (string instanceName in registryData.GetValueNames())
                            {
-                               // Formed as MACHINE\INSTANCE, for example SRV01\MSSQLSERVER, which
-                               // serves as the connection Data Source.
-                               instances.Add(string.Format(@"{0}\{1}", Environment.MachineName, instanceName));
+                               // Formed as MACHINE\INSTANCE, for example SRV01\SQLEXPRESS, or MACHINE
+                               // alone for the default instance, which serves as the connection Data Source.
+                               instances.Add(string.Equals(instanceName, "MSSQLSERVER", StringComparison.OrdinalIgnoreCase)
+                                   ? Environment.MachineName
+                                   : string.Format(@"{0}\{1}", Environment.MachineName, instanceName));
                            }
                        }
                    }
