@@ -44,9 +44,8 @@ namespace TroubleShooter.Core.Actions
                     {
                         try
                         {
-                            // The cancel check is inside the per-service try, but the bare catch
-                            // below also catches OperationCanceledException, so a cancel is
-                            // written into the message and the loop goes on instead of stopping.
+                            // The cancel check is inside the per-service try; OperationCanceledException
+                            // is rethrown below, so a cancel stops the loop.
                             ct.ThrowIfCancellationRequested();
 
                             // Set first so that a failure reading Status or ServiceType can be
@@ -59,6 +58,10 @@ namespace TroubleShooter.Core.Actions
                             sw.WriteLine(StringExt.InfoLine("Type", s.ServiceType));
 
                             sw.WriteLine();
+                        }
+                        catch (OperationCanceledException)
+                        {
+                            throw;
                         }
                         catch
                         {
