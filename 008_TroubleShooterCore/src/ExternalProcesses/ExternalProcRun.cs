@@ -81,8 +81,12 @@ namespace TroubleShooter.Core.ExternalProcesses
                                 sw.WriteLine(externalProc.Command.ToString());
                                 sw.WriteLine("==============================================================================");
                                 sw.WriteLine();
-                                // Reads all of stdout before stderr, so a child that fills the
-                                // stderr buffer first can block both sides.
+                                // Stderr is drained on a separate thread so that a full stderr
+                                // buffer cannot block the child while stdout is read.
+                                string errors = null;
+                                Thread errThread = new Thread(() => errors = p.StandardError.ReadToEnd());
+                                errThread.IsBackground = true;
+                                errThread.Start();
                                 while ((output = p.StandardOutput.ReadLine()) != null)
                                 {
                                     sw.WriteLine(output);
@@ -90,10 +94,8 @@ namespace TroubleShooter.Core.ExternalProcesses
                                 sw.Flush();
                                 ct.ThrowIfCancellationRequested();
 
-                                while ((output = p.StandardError.ReadLine()) != null)
-                                {
-                                    sw.WriteLine(output);
-                                }
+                                errThread.Join();
+                                sw.Write(errors);
                                 sw.Flush();
                                 ct.ThrowIfCancellationRequested();
                     }
@@ -104,6 +106,18 @@ namespace TroubleShooter.Core.ExternalProcesses
                 // Returns once Process_Exited fires; a cancel throws here, and the catch below
                 // kills the child.
                 MRES.Wait(ct);
+
+                if (p.ExitCode != 0)
+                {
+                    externalProc.Message = string.Format(Resources.Msg_ExternalProc, Resources.Name_ExternalProc, externalProc.Command);
+                    externalProc.Status = TASK_STATUS.Failed;
+                    Log.Error(string.Format("External process failed with exit code: {0}", p.ExitCode));
+                }
+                else
+                {
+                    externalProc.Status = TASK_STATUS.Done;
+                    Log.Info("External process marked as Done >>>");
+                }
             }
             catch (OperationCanceledException)
             {
@@ -138,15 +152,11 @@ namespace TroubleShooter.Core.ExternalProcesses
         #endregion
 
         /// <summary>
-        /// Runs on a thread-pool thread. Done is set even for a non-zero exit code, and this can
-        /// overwrite a status set on the calling thread.
+        /// Runs on a thread-pool thread. It only signals the exit; the status is set on the
+        /// calling thread.
         /// </summary>
         private void Process_Exited(Object sender, EventArgs e)
         {
-            Log.Info("External process marked as Done >>>");
-
-            ExternalProc.Status = TASK_STATUS.Done;
-
             MRES.Set();
         }
 
