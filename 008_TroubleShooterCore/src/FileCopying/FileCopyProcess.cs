@@ -43,9 +43,11 @@ namespace TroubleShooter.Core.FileCopying
 
                 if (fileCopy.CreateSourceFolderStructure)
                 {
-                    // Here SourceFolder is used before it is expanded or joined to InstallPath
-                    // below, so the folder name is taken from the configured value as written.
-                    targetFolder = Path.Combine(targetFolder, fileCopy.SourceFolder);
+                    // Here SourceFolder is used before it is joined to InstallPath below. It is
+                    // expanded, and a drive or leading separator is dropped, so the structure lands
+                    // inside the target folder.
+                    targetFolder = Path.Combine(targetFolder, Environment.ExpandEnvironmentVariables(fileCopy.SourceFolder)
+                                                        .Replace(":", string.Empty).TrimStart('\\', '/'));
                 }
 
                 if (!Directory.Exists(targetFolder))
@@ -127,9 +129,9 @@ namespace TroubleShooter.Core.FileCopying
 
                         if (IsFileValid(f, fileCopy))
                         {
-                            // Overwrites existing files. Without the folder structure, a file from
-                            // a subfolder goes to a folder that may not exist, and the failure is
-                            // recorded per file.
+                            // Overwrites existing files. The folder for a file from a subfolder is
+                            // created first, and a failure is recorded per file.
+                            Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(fileCopy.SourceFolder, targetFolder)));
                             File.Copy(file, file.Replace(fileCopy.SourceFolder, targetFolder), true);
                         }
                     }
