@@ -43,7 +43,9 @@ namespace TroubleShooter.Core.FileCopying
 
                 if (installLogCopy.CreateSourceFolderStructure)
                 {
-                    targetFolder = Path.Combine(targetFolder, installLogCopy.SourceFolder);
+                    string sourceStructure = Environment.ExpandEnvironmentVariables(installLogCopy.SourceFolder)
+                                                        .Replace(":", string.Empty).TrimStart('\\', '/');
+                    targetFolder = Path.Combine(targetFolder, sourceStructure);
                 }
 
                 if (!Directory.Exists(targetFolder))
@@ -51,7 +53,7 @@ namespace TroubleShooter.Core.FileCopying
                     Directory.CreateDirectory(targetFolder);
                 }
 
-                // Expanded only here, whereas the target path above used the raw SourceFolder.
+                // Expanded here as well for the search location.
                 string sourceFolder = Environment.ExpandEnvironmentVariables(installLogCopy.SourceFolder);
 
                 DirectoryInfo di = new DirectoryInfo(sourceFolder);
@@ -85,6 +87,10 @@ namespace TroubleShooter.Core.FileCopying
                          // All files land in a single folder by name only, so files from different
                          // subfolders with the same name overwrite each other.
                          File.Copy(file, Path.Combine(targetFolder, Path.GetFileName(file)), true);
+                     }
+                     catch (OperationCanceledException)
+                     {
+                         throw;
                      }
                      catch
                      {
