@@ -68,11 +68,13 @@ namespace BradaTro.ArchiveAssistant.Elements
         public int? TotalMbxs { get; set; }
 
         /// <summary>
-        /// Orders users by Guid using culture-sensitive string comparison; a user whose other side
-        /// has a null Guid sorts first.
+        /// Orders users by Guid using culture-sensitive string comparison; users with a null Guid
+        /// sort after all others.
         /// </summary>
         int IComparable<User>.CompareTo(User other)
         {
+            if (this.Guid == null)
+                return other.Guid == null ? 0 : 1;
             if (other.Guid == null)
                 return -1;
             return this.Guid.CompareTo(other.Guid);
