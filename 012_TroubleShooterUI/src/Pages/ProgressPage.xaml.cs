@@ -205,24 +205,31 @@ namespace TroubleShooter.UI.Pages
 
         private void LaunchSaveCustomerData()
         {
-            // info.xml is written into the generator's target folder, so ProductModel must be set
-            // by now.
-            string customerDatafile = System.IO.Path.Combine(WizardStatics.GENERATOR.ProductModel.TargetFolder, "info.xml");
-
-            Archive.CUSTOMER = WizardStatics.CUSTOMER.Email;
-
-            // The prefix is added only when a case number is present. This changes CUSTOMER
-            // itself, so each further call adds it again.
-            if (!String.IsNullOrWhiteSpace(WizardStatics.CUSTOMER.CaseNumber))
+            try
             {
-                WizardStatics.CUSTOMER.CaseNumber = string.Format("LANDETRO-{0}", WizardStatics.CUSTOMER.CaseNumber); 
+                // info.xml is written into the generator's target folder, so ProductModel must be set
+                // by now.
+                string customerDatafile = System.IO.Path.Combine(WizardStatics.GENERATOR.ProductModel.TargetFolder, "info.xml");
+
+                Archive.CUSTOMER = WizardStatics.CUSTOMER.Email;
+
+                // The prefix is added only when a case number is present. This changes CUSTOMER
+                // itself, so each further call adds it again.
+                if (!String.IsNullOrWhiteSpace(WizardStatics.CUSTOMER.CaseNumber))
+                {
+                    WizardStatics.CUSTOMER.CaseNumber = string.Format("LANDETRO-{0}", WizardStatics.CUSTOMER.CaseNumber); 
+                }
+
+                WizardStatics.CUSTOMER.ProductID = WizardStatics.GENERATOR.ProductModel.ProductID;
+                WizardStatics.CUSTOMER.Language = Languages.EN;
+
+                WizardStatics.GENERATOR.SaveInfoXml(WizardStatics.CUSTOMER, typeof(CustomerData), customerDatafile);
             }
-
-            WizardStatics.CUSTOMER.ProductID = WizardStatics.GENERATOR.ProductModel.ProductID;
-            WizardStatics.CUSTOMER.Language = Languages.EN;
-
-            WizardStatics.GENERATOR.SaveInfoXml(WizardStatics.CUSTOMER, typeof(CustomerData), customerDatafile);
-            // Runs only after info.xml has been saved, so the file ends up in the archive.
+            catch (Exception ex)
+            {
+                Log.Error(string.Format("Failure when saving customer data: {0}", ex));
+            }
+            // Runs after the attempt to save info.xml, so a saved file ends up in the archive.
             WizardStatics.GENERATOR.AllowCompressUpload();
         }
 
