@@ -46,7 +46,7 @@ namespace BradaTro.Common.Utilities.Database {
         /// and returns in ascending order by version
         /// </summary>
         public SchemaFile[] GetUpgradeSchemata(int currentVersion) {
-            var ordered = upgradeSchemata
+            var ordered = UpgradeSchemata
                 .Where(schema => currentVersion < schema.Version)
                 .OrderBy(schema => schema.Version);
             return ordered.ToArray();
@@ -58,7 +58,7 @@ namespace BradaTro.Common.Utilities.Database {
         /// multiple schemata matching the indicated reference.
         /// </summary>
         public SchemaFile GetOtherSchema(string reference) {
-            var matching = otherSchemata.Where(schema => schema.Reference == reference);
+            var matching = OtherSchemata.Where(schema => schema.Reference == reference);
             var list = matching.ToList();
             if (list.Count == 0) return null;
             if (list.Count == 1) return list[0];
@@ -86,7 +86,7 @@ namespace BradaTro.Common.Utilities.Database {
         /// </summary>
         public static SchemaConfig Load(string filePath) {
             var serializer = new DataContractSerializer(typeof(SchemaConfig));
-            using (var stream = new FileStream(filePath, FileMode.Open)) {
+            using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read)) {
                 var schemaConfig = (SchemaConfig) serializer.ReadObject(stream);
                 return schemaConfig;
             }
