@@ -173,7 +173,7 @@ namespace BradaTro.GARMETIX.Agent.Core
                 // protected under another Windows user.
                 try
                 {
-                    using (FileStream stream = new FileStream(filepath, FileMode.Open))
+                    using (FileStream stream = new FileStream(filepath, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
                         configObj = (Configuration)serializer.ReadObject(stream);
                         formsPassword = DecryptPassword(configObj.FormsPassword);
