@@ -102,7 +102,7 @@ namespace BradaTro.GARMETIX.Agent.LocalCache
                        paramValue = string.Format("'{0}'", param.Value);
                        break;
                    default:
-                       paramValue = param.Value.ToString();
+                       paramValue = Convert.ToString(param.Value);
                        break;
                }
                // A plain text replace, so every occurrence of the parameter name is substituted,
