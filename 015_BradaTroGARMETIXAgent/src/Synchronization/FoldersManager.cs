@@ -62,19 +62,16 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
             Mailbox mbx = null;
             // Lowercasing the key makes cache lookups case-insensitive.
             emailAddress = emailAddress.ToLowerInvariant();
-            if (!mailboxes.TryGetValue(emailAddress, out mbx))
+            lock (mailboxes)
             {
-                // The lock is only taken on a miss; the second lookup stops two threads from both
-                // calling the service for the same address. A null search result is cached as
+                // Every lookup runs under the lock, so no read meets a write, and two threads never
+                // both call the service for the same address. A null search result is cached as
                 // well.
-                lock (mailboxes)
+                if (!mailboxes.TryGetValue(emailAddress, out mbx))
                 {
-                    if (!mailboxes.TryGetValue(emailAddress, out mbx))
-                    {
-                        mbx = cacheClient.SearchUserMailboxFromEmail(emailAddress);
+                    mbx = cacheClient.SearchUserMailboxFromEmail(emailAddress);
 
-                        mailboxes[emailAddress] = mbx;
-                    }
+                    mailboxes[emailAddress] = mbx;
                 }
             }
             return mbx;
