@@ -148,8 +148,8 @@ namespace BradaTro.GARMETIX.Agent.Synchronization
                     if (thr.thread.IsAlive)
                         thr.thread.Abort();
                 }
-                else
-                    thr.thread.Join(waitFor);
+                else if (!thr.thread.Join(waitFor))
+                    thr.thread.Abort();
             }
         }
     }
