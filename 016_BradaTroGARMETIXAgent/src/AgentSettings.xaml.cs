@@ -424,6 +424,7 @@ namespace BradaTro.GARMETIX.Agent
                 },
                 token).ContinueWith(x =>
                     {
+                        Mouse.OverrideCursor = null;
                         if (!token.IsCancellationRequested)
                         {
                             if (exc != null)
@@ -435,7 +436,6 @@ namespace BradaTro.GARMETIX.Agent
                             fldsGrid.ItemsSource = SyncFolders.GetSyncFolders(_defaultSyncFolder);
 
                             mainGrid.IsEnabled = true;
-                            Mouse.OverrideCursor = null;
                             //if the user is not logged in, then disable the toolbar
                             if (string.IsNullOrEmpty(_userGuid))
                                 tlbSyncFlds.IsEnabled = false;
@@ -565,7 +565,9 @@ namespace BradaTro.GARMETIX.Agent
 
 
                     // Closing cancels the token. The continuation still runs, but it then skips
-                    // all UI work on the closing window.
+                    // all UI work on the closing window apart from restoring the cursor.
+                    if (token.IsCancellationRequested)
+                        Mouse.OverrideCursor = null;
                     if (!token.IsCancellationRequested)
                     {
                         if (exc != null)
