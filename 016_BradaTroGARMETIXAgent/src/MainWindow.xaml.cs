@@ -349,11 +349,9 @@ namespace BradaTro.GARMETIX.Agent
                     _conflicts.AddRange(e.Conflicts);
                 }
 
-                // Only a visible window is sorted and refreshed. A hidden one is refreshed when it
-                // is reopened from the tray.
-                if (Visibility == Visibility.Visible &&
-                    (e.Status == SynchronizationStatus.NoUpdates || e.Activities.Count > 0 || e.Conflicts.Count > 0)
-                    )
+                // The list is sorted here, and only a visible window is refreshed. A hidden one is
+                // refreshed when it is reopened from the tray.
+                if (e.Status == SynchronizationStatus.NoUpdates || e.Activities.Count > 0 || e.Conflicts.Count > 0)
                 {
                     try
                     {
@@ -365,7 +363,10 @@ namespace BradaTro.GARMETIX.Agent
                     }
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        SetSummaryInfo();
+                        if (Visibility == Visibility.Visible)
+                        {
+                            SetSummaryInfo();
+                        }
                     }), null);
 
                 }
@@ -675,7 +676,10 @@ namespace BradaTro.GARMETIX.Agent
                 try
                 {
                     //need to sort activity here when the client is opened.
-                    _activity.AllActivity.Sort((x, y) => DateTime.Compare(y.DateTimeActivity, x.DateTimeActivity));
+                    lock (_lockObj)
+                    {
+                        _activity.AllActivity.Sort((x, y) => DateTime.Compare(y.DateTimeActivity, x.DateTimeActivity));
+                    }
                 }
                 catch (Exception ex)
                 {
