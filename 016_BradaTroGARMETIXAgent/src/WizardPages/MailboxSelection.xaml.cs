@@ -165,7 +165,7 @@ namespace BradaTro.GARMETIX.Agent.WizardPages
 
                 if (fld != null)
                 {
-                    if (_folderViewModel.RemoveMailbox(fld))
+                    if (_folderViewModel != null && _folderViewModel.RemoveMailbox(fld))
                     {
                         treeMailbox.Items.Refresh();
                     }
@@ -192,7 +192,7 @@ namespace BradaTro.GARMETIX.Agent.WizardPages
 
             if (mb != null)
             {
-                if (_folderViewModel.AddMailbox(mb))
+                if (_folderViewModel != null && _folderViewModel.AddMailbox(mb))
                 {
                     treeMailbox.Items.Refresh();
                 }
