@@ -47,7 +47,7 @@ namespace BradaTro.Outlook.Addon.WcfClient {
         public ArchivingCoordinator ArchivingCoordinator { get; protected set; }
 
         internal static bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) {
-            return ((sslPolicyErrors == SslPolicyErrors.None) || WcfClientFactory.IgnoreSslPolicyErrors);
+            return ((sslPolicyErrors == SslPolicyErrors.None) || (WcfClientFactory.IgnoreSslPolicyErrors && WcfClientFactory.IsServiceRequest(sender)));
         }
 
         protected virtual void VerifyOpen() {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
@@ -47,7 +48,26 @@ namespace BradaTro.Outlook.Addon.WcfClient {
         public ArchivingCoordinator ArchivingCoordinator { get; protected set; }
 
         internal static bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) {
-            return ((sslPolicyErrors == SslPolicyErrors.None) || IgnoreSslPolicyErrors);
+            return ((sslPolicyErrors == SslPolicyErrors.None) || (IgnoreSslPolicyErrors && IsServiceRequest(sender)));
+        }
+
+        /// <summary>
+        /// Whether the request goes to one of the add-in's services. All three factories' handlers ask this, so
+        /// they give the same answer whichever of them is called last.
+        /// </summary>
+        internal static Boolean IsServiceRequest(object sender) {
+            var request = sender as HttpWebRequest;
+            if (request == null) {
+                return false;
+            }
+            var path = request.RequestUri.AbsolutePath;
+            foreach (var relativeAddress in ServiceRelativeAddresses.Values.Concat(WcfClientFactoryCheckVersion.ServiceRelativeAddresses.Values)
+                .Concat(WcfClientFactoryArchiveAssistant.ServiceRelativeAddresses.Values)) {
+                if (path.EndsWith(relativeAddress, StringComparison.OrdinalIgnoreCase)) {
+                    return true;
+                }
+            }
+            return false;
         }
 
         protected virtual void VerifyOpen() {

@@ -64,7 +64,7 @@ namespace BradaTro.Outlook.Addon.WcfClient
 		/// <summary>
 		/// Validates the server certificate.
 		/// </summary>
-		/// <param name="sender">Not used.</param>
+		/// <param name="sender">The request; only one to the add-in's services may ignore the errors.</param>
 		/// <param name="certificate">Not used.</param>
 		/// <param name="chain">Not used.</param>
 		/// <param name="sslPolicyErrors">SSL policy errors.</param>
@@ -74,7 +74,7 @@ namespace BradaTro.Outlook.Addon.WcfClient
 			if (SslPolicyErrors.None == sslPolicyErrors)
 				return true;
 
-			return WcfClientFactory.IgnoreSslPolicyErrors;
+			return WcfClientFactory.IgnoreSslPolicyErrors && WcfClientFactory.IsServiceRequest(sender);
 		}
 
 		public ArchivingCoordinator ArchivingCoordinator { get; protected set; }
