@@ -45,7 +45,7 @@ namespace TroubleShooter.Core
                 // Initialize the serializer object.
                 XmlSerializer serializer = new XmlSerializer(typeof(ProductModel));
                 // Start reading the XML file specified.
-                using (FileStream file = new FileStream(configPath, FileMode.Open))
+                using (FileStream file = new FileStream(configPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     // A missing or invalid file, or a null list in the file, throws; the catch
                     // logs the error and the caller receives null.
@@ -173,7 +173,7 @@ namespace TroubleShooter.Core
                 // Initialize the serializer object.
                 XmlSerializer serializer = new XmlSerializer(type);
                 // Start reading the XML file specified.
-                using (FileStream file = new FileStream(FinalPath, FileMode.Open))
+                using (FileStream file = new FileStream(FinalPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     obj = serializer.Deserialize(file);
                 }
@@ -385,7 +385,7 @@ namespace TroubleShooter.Core
                 // Initialize the serializer object.
                 XmlSerializer serializer = new XmlSerializer(typeof(ProductModel));
                 // Start reading the XML file specified.
-                using (FileStream file = new FileStream(configPath, FileMode.Open))
+                using (FileStream file = new FileStream(configPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     model = (ProductModel)serializer.Deserialize(file);
                 }
