@@ -47,8 +47,9 @@ namespace TroubleShooter.Tests
         public void RunCollectsPacksAndUploadsAndGoesOnPastAFailedTask()
         {
             string source = Path.Combine(work, "source");
-            Directory.CreateDirectory(source);
+            Directory.CreateDirectory(Path.Combine(source, "sub"));
             File.WriteAllText(Path.Combine(work, "source", "app.log"), "log line");
+            File.WriteAllText(Path.Combine(work, "source", "sub", "old.log"), "old line");
             int port = LocalSettings.FreePort();
             var server = new UploadServer.UploadServer(port, Path.Combine(work, "uploaded"));
             server.Start();
@@ -62,10 +63,11 @@ namespace TroubleShooter.Tests
                 ExternalProcesses = new List<ExternalProcess>
                 {
                     new ExternalProcess { IsEnabled = true, ExternalProcessType = "ExternalProcRun", Command = "uname", Parameters = "-a", IsOutputStreamed = true, File = "uname.txt" },
+                    new ExternalProcess { IsEnabled = true, ExternalProcessType = "ExternalProcRun", Command = "false" },
                 },
                 FileCopyProcesses = new List<FileCopy>
                 {
-                    new FileCopy { IsEnabled = true, FileCopyType = "FileCopyProcess", SourceFolder = source, IncludeFiles = new List<string> { "*.log" }, Folder = "Logs" },
+                    new FileCopy { IsEnabled = true, FileCopyType = "FileCopyProcess", SourceFolder = source, IncludeFiles = new List<string> { "*.log" }, Folder = "Logs", Recursive = true },
                 },
                 Upload = new Upload { HTTP = new HTTP { Scheme = "http", Server = "127.0.0.1", Port = port, Path = "/upload" } },
             };
@@ -83,7 +85,7 @@ namespace TroubleShooter.Tests
 
                 Assert.Equal(STATUS.ADD_END, Statics.GLOBAL_STATUS);
                 Assert.Equal(new[] { TASK_STATUS.Failed, TASK_STATUS.Done }, generator.ProductModel.Actions.Select(a => a.Status).ToArray());
-                Assert.Equal(TASK_STATUS.Done, generator.ProductModel.ExternalProcesses[0].Status);
+                Assert.Equal(new[] { TASK_STATUS.Done, TASK_STATUS.Failed }, generator.ProductModel.ExternalProcesses.Select(p => p.Status).ToArray());
                 Assert.Equal(TASK_STATUS.Done, generator.ProductModel.FileCopyProcesses[0].Status);
                 Assert.Equal(100, generator.Progress);
                 Assert.Contains("jane@example.com", File.ReadAllText(Path.Combine(target, "info.xml")));
@@ -97,6 +99,7 @@ namespace TroubleShooter.Tests
                     Assert.Contains("RunningProcesses.txt", names);
                     Assert.Contains("uname.txt", names);
                     Assert.Contains("Logs/app.log", names);
+                    Assert.Contains("Logs/sub/old.log", names);
                     Assert.Contains("info.xml", names);
                 }
             }
