@@ -98,6 +98,22 @@ namespace ArchiveAssistant.Tests
         }
 
         [Fact]
+        public void OnGoingRunOnAMonthlyIntervalArchivesAtOnce()
+        {
+            rig.WriteMessage("Inbox", "monthly first", DateTime.Now.AddDays(-1));
+            SetLocalState(ArchiveAssistantState.Idle);
+            var settings = AddinRig.OneTimeSettings("monthly");
+            settings.ArchivalType = ArchiveAssistant_ArchivalType.OnGoing;
+            settings.Schedule.Interval = 30;
+            settings.Schedule.IntervalType = ArchiveAssistant_IntervalType.Days;
+
+            rig.Apply(settings);
+
+            Assert.True(LocalSettings.WaitFor(() => rig.ServerSubjects().Contains("monthly first") && rig.ServerStatus() == User.ArchiveStatus.CompletedOnGoing));
+            rig.Manager.Stop(3);
+        }
+
+        [Fact]
         public void ReImportResendsWhatWasArchivedAndResetsTheServersReImportState()
         {
             var stampedBefore = DateTime.Now.AddDays(-2);
