@@ -36,8 +36,6 @@ namespace TroubleShooter.Core.ExternalProcesses
 
             try
             {
-                ExternalProc = externalProc;
-
                 ct.ThrowIfCancellationRequested();
 
                 p = new Process();
@@ -161,8 +159,6 @@ namespace TroubleShooter.Core.ExternalProcesses
         }
 
         #region Properties
-
-        private ExternalProcess ExternalProc { get; set; }
 
         private Process Process { get; set; }
 
