@@ -123,6 +123,19 @@ namespace BradaTro.Search.Core
         /// </summary>
         public override bool Rewind()
         {
+            ClearDocProperties();
+
+            this.ProcessedMessages.Clear();
+            Id = 0;
+
+            return true;
+        }
+
+        /// <summary>
+        /// Empties the document properties, so nothing of an earlier document is handed over again.
+        /// </summary>
+        private void ClearDocProperties()
+        {
             DocName = String.Empty;
             DocDisplayName = String.Empty;
             DocModifiedDate = DateTime.Now;
@@ -132,11 +145,6 @@ namespace BradaTro.Search.Core
             HaveDocBytes = false;
             DocBytes = null;
             DocFields = String.Empty;
-
-            this.ProcessedMessages.Clear();
-            Id = 0;
-
-            return true;
         }
 
         /// <summary>
@@ -265,13 +273,7 @@ namespace BradaTro.Search.Core
                 // list so a ProcessFailedMessages pass can pick it up again.
                 int messageId = Messages[Id].MessageId;
 
-                DocName = String.Empty;
-                DocDisplayName = String.Empty;
-                DocText = String.Empty;
-                DocIsFile = false;
-                HaveDocBytes = false;
-                DocBytes = null;
-                DocFields = String.Empty;
+                ClearDocProperties();
 
                 logger.Error("GetNextDoc failed on Message Id {0}: {1}", messageId, ex.ToString());
                 loggerFailed.Error("Failed to Index Message id: {0}, DB: {1}, Error: {2}", messageId, this.dbGuid.ToString(), ex.ToString());
