@@ -74,12 +74,9 @@ namespace BradaTro.Outlook.Addon.WpfDialogs {
                     errorPanel.ReportError(ex);
                     return false;
                 } finally {
-                    // Runs whether the work failed or not, so disabled elements are re-enabled and
-                    // the count goes down. It is skipped once the panel is unloaded.
+                    // Runs whether the work failed or not, and whether the panel is still loaded or
+                    // not, so disabled elements are re-enabled and the count goes down.
                     Dispatcher.SafeInvoke(() => {
-                        if (!IsLoaded) {
-                            return;
-                        }
                         isEnabledReversals();
                         ConcludeAsyncTask();
                     });
@@ -96,9 +93,6 @@ namespace BradaTro.Outlook.Addon.WpfDialogs {
                 Dispatcher.SafeInvoke(IntroduceAsyncTask);
                 return;
             }
-            if (!IsLoaded) {
-                return;
-            }
 
             asyncTaskCount++;
             activityProgressBar.IsIndeterminate = true;
@@ -107,9 +101,6 @@ namespace BradaTro.Outlook.Addon.WpfDialogs {
         void ConcludeAsyncTask() {
             if (!Dispatcher.CheckAccess()) {
                 Dispatcher.SafeInvoke(ConcludeAsyncTask);
-                return;
-            }
-            if (!IsLoaded) {
                 return;
             }
 
