@@ -99,6 +99,9 @@ namespace TroubleShooter.Core
                 FTPRequest.UsePassive = false;
                 using (BinaryReader sourceStream = new BinaryReader(File.OpenRead(archiveFilePath)))
                 {
+                    // ContentLength can be set only before the request stream is opened;
+                    // FtpWebRequest does not use it for uploads.
+                    FTPRequest.ContentLength = sourceStream.BaseStream.Length;
                     using (Stream targetStream = FTPRequest.GetRequestStream())
                     {
                         int buffersize = 1024 * 80;
@@ -108,9 +111,6 @@ namespace TroubleShooter.Core
                         {
                             ct.ThrowIfCancellationRequested();
                             byte[] buffer = sourceStream.ReadBytes(buffersize);
-                            // ContentLength is not used by FtpWebRequest for uploads, so the value
-                            // set here has no effect on the transfer.
-                            FTPRequest.ContentLength = buffer.Length;
                             targetStream.Write(buffer, 0, buffer.Length);
                         }
                     }
@@ -176,6 +176,7 @@ namespace TroubleShooter.Core
 
                 using (BinaryReader sourceStream = new BinaryReader(File.OpenRead(archiveFilePath)))
                 {
+                    FTPRequest.ContentLength = sourceStream.BaseStream.Length;
                     using (Stream targetStream = FTPRequest.GetRequestStream())
                     {
                         int buffersize = 1024 * 80;
@@ -183,7 +184,6 @@ namespace TroubleShooter.Core
                         {
                             ct.ThrowIfCancellationRequested();
                             byte[] buffer = sourceStream.ReadBytes(buffersize);
-                            FTPRequest.ContentLength = buffer.Length;
                             targetStream.Write(buffer, 0, buffer.Length);
                         }
                     }
