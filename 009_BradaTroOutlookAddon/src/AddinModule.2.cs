@@ -155,9 +155,21 @@ namespace BradaTro.Outlook.Addon
                 {
                     Trace.WriteLine("Clicked on “Archive To…” button in item context menu (Ribbon-based) of Outlook explorer window.", traceCatButtons);
 
-                    // Unlike the plain "Archive" item button, this path has no version 15 refresh.
-                    // It uses whatever itemContextMenuTarget held when the menu opened.
                     var archivingEntries = itemContextMenuTarget; // Updated before opening the ctx menu by UpdateArchiveItemContextMenuButtonsVisible
+
+                    // As with the plain "Archive" item button, version 15 and later rebuild the
+                    // target from the active explorer selection.
+                    if (OutlookVersion.Major >= 15)
+                    {
+                        Trace.WriteLine("Populating entries using Outlook " + OutlookVersion.Major, traceCatButtons);
+
+                        OutlookApplication.UsingActiveExplorerSelection(selection =>
+                        {
+                            UpdateArchiveItemContextMenuButtonsVisible(selection);
+                            archivingEntries = itemContextMenuTarget;
+                        });
+                    }
+
                     // When the target is null, nothing is archived and nothing is traced.
                     if (archivingEntries != null)
                     {
@@ -579,9 +591,18 @@ namespace BradaTro.Outlook.Addon
                     Trace.WriteLine("Clicked on “Archive Folder” button in store context menu (Ribbon-based) of Outlook explorer window.", traceCatButtons);
 
 
-                    // This handler does not refresh on version 15 or later. It uses only
-                    // folderContextMenuTarget as it was cached when the menu opened.
                     var archivingFolder = folderContextMenuTarget;
+
+                    // As with the store "Archive Folder To…" button, version 15 and later resolve
+                    // the target from the clicked store.
+                    if (OutlookVersion.Major >= 15)
+                    {
+                        Trace.WriteLine("Populating entries, with Outlook " + OutlookVersion.Major, traceCatButtons);
+
+                        UpdateArchiveStoreContextMenuButtonsVisible(control.Context);
+                        archivingFolder = folderContextMenuTarget;
+                    }
+
                     if (archivingFolder != null)
                     {
                         //Archive without storing the mailbox used, if any
@@ -773,8 +794,8 @@ namespace BradaTro.Outlook.Addon
 
                     var archivingFolder = folderContextMenuTarget;
 
-                    // This store button refreshes the target on version 15 and later, but the
-                    // plain "Archive" store ribbon button above does not. Any change to how the
+                    // This store button refreshes the target on version 15 and later, as the
+                    // plain "Archive" store ribbon button above does. Any change to how the
                     // target is resolved should take both into account.
                     if (OutlookVersion.Major >= 15)
                     {

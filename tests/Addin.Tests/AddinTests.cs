@@ -176,10 +176,10 @@ namespace Addin.Tests
         }
 
         [Fact]
-        public void StoreMenuArchiveFolderToOpensItsDialogForTheStoresRootFolder()
+        public void ContextMenuButtonsResolveTheirTargetWhenClicked()
         {
             var events = addin.Module.GetContainer().Components.OfType<ADXOutlookAppEvents>().Single();
-            var dialogs = new TestDialogFactory { Coordinator = addin.Module.ArchivingCoordinator };
+            var dialogs = new TestDialogFactory { Coordinator = addin.Module.ArchivingCoordinator, IncludeSubfolders = IncludeSubfoldersResult.No };
             typeof(ArchivingCoordinator).GetProperty("DialogFactory").SetValue(addin.Module.ArchivingCoordinator, dialogs);
             // No target is left from a menu shown before: the click resolves it from its store.
             events.RaiseContextMenuDisplay(ADXOlContextMenu.FolderContextMenu, null);
@@ -188,6 +188,17 @@ namespace Addin.Tests
 
             Assert.Equal(new[] { "ArchiveTo Folder" }, dialogs.Launched);
             Assert.Equal(inbox.Store.GetRootFolder().EntryID, addin.Control<ArchivingFolder>("folderContextMenuTarget").EntryID);
+
+            // The store's Archive Folder button, and the item menu's Archive To with the explorer's selection.
+            events.RaiseContextMenuDisplay(ADXOlContextMenu.FolderContextMenu, null);
+            addin.Control<ADXRibbonButton>("archiveStoreRibbonContextButton").RaiseOnClick(inbox.Store);
+            Assert.True(LocalSettings.WaitFor(() => dialogs.Launched.Contains("IncludeSubfolders")));
+            Assert.Equal(inbox.Store.GetRootFolder().EntryID, addin.Control<ArchivingFolder>("folderContextMenuTarget").EntryID);
+
+            Select("IPM.Note");
+            events.RaiseContextMenuDisplay(ADXOlContextMenu.ItemContextMenu, null);
+            addin.Control<ADXRibbonButton>("archiveToItemRibbonContextButton").RaiseOnClick(explorer.Selection);
+            Assert.Equal("ArchiveTo Items", dialogs.Launched.Last());
         }
     }
 }
