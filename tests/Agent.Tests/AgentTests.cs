@@ -220,6 +220,11 @@ namespace Agent.Tests
             Assert.Equal(SynchronizationStatus.NoUpdates, Synchronize().Status);
             Assert.All(localDb.GetFiles(), f => Assert.Equal(GARMETIXStatus.Synced, f.Status));
             Assert.All(localDb.GetFiles(), f => Assert.NotEqual(string.Empty, f.DbGuid));
+
+            // A record edited without the archive's hash still reads back.
+            cached.BradatroHash = null;
+            Assert.True(localDb.EditFile(cached.Path, cached.Name, cached));
+            Assert.Equal(3, localDb.GetFiles().Count);
         }
 
         [Fact]

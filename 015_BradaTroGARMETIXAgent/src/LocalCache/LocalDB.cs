@@ -704,8 +704,8 @@ namespace BradaTro.GARMETIX.Agent.LocalCache
 						DbParameter param_lastModified = SqlHelper.CreateParamDate(metaDbFactory, "@LASTMODIFIED", file.LastModified);
 						DbParameter param_dbGuid = SqlHelper.CreateParamString(metaDbFactory, "@DBGUID", 100, file.DbGuid);
 						DbParameter param_bradatroId = SqlHelper.CreateParamInt32(metaDbFactory, "@MARCID", file.BradatroId);
-						DbParameter param_archivedDate = SqlHelper.CreateParamDate(metaDbFactory, "@ARCHIVEDDATE", file.ArchivedDate);
-						DbParameter param_bradatroHash = SqlHelper.CreateParamString(metaDbFactory, "@MARCHASH", 100, file.BradatroHash);
+						DbParameter param_archivedDate = SqlHelper.CreateParamDate(metaDbFactory, "@ARCHIVEDDATE", file.ArchivedDate == DateTime.MinValue ? SqlDateTime.MinValue : (SqlDateTime)file.ArchivedDate);
+						DbParameter param_bradatroHash = SqlHelper.CreateParamString(metaDbFactory, "@MARCHASH", 100, file.BradatroHash ?? string.Empty);
 
 						cmd.CommandText = commandText;
 						cmd.Parameters.Add(param_id);
@@ -1033,7 +1033,7 @@ namespace BradaTro.GARMETIX.Agent.LocalCache
 						cmd.Parameters.Add(param_value2);	
 					}
 
-					DbParameter param_value = SqlHelper.CreateParamString(metaDbFactory, "@VALUEPARAM", property == StringProperty.FileName ? 350 : 100, propertyValue);
+					DbParameter param_value = SqlHelper.CreateParamString(metaDbFactory, "@VALUEPARAM", property == StringProperty.FilePath ? 350 : 100, propertyValue);
 
 					cmd.CommandText = commandText;
 					cmd.Parameters.Add(param_value);
