@@ -124,12 +124,13 @@ namespace BradaTro.Search.Core
                     {
                         if ( binaryOK )
                         {
-                            // The converted text is re-encoded to the body charset only for
-                            // language detection; an unknown charset name throws here.
-                            WriteLanguage( body.Charset , System.Text.Encoding.GetEncoding( body.Charset ).GetBytes( converter.OutputString ), writer );
+                            // The converted text is already decoded, so it is handed to language
+                            // detection as UTF-8; the body charset may be one the runtime lacks.
+                            WriteLanguage( "utf-8" , System.Text.Encoding.UTF8.GetBytes( converter.OutputString ), writer );
 
                             writer.Write( "<messagebody><![CDATA[ " );
-                            writer.Write( converter.OutputString );
+                            // "]]>" is split so that the text cannot end the CDATA section.
+                            writer.Write( converter.OutputString.Replace( "]]>", "]]]]><![CDATA[>" ) );
                             writer.WriteLine( " ]]></messagebody>" );
                             writer.Flush();
                         }

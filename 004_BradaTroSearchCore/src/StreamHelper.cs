@@ -56,12 +56,21 @@ namespace BradaTro.Search.Core
         }
 
         /// <summary>
-        /// Decodes the source's bytes in charset and writes the text. With inCData set, "]]&gt;"
-        /// is split so that the text cannot end the CDATA section it is written into.
+        /// Decodes the source's bytes in charset, or in UTF-8 when the runtime does not know the
+        /// charset, and writes the text. With inCData set, "]]&gt;" is split so that the text
+        /// cannot end the CDATA section it is written into.
         /// </summary>
         public void WriteInChunks(Stream source, StreamWriter writer, string charset, bool inCData)
         {
-            Encoding encoding = Encoding.GetEncoding(charset);
+            Encoding encoding;
+            try
+            {
+                encoding = Encoding.GetEncoding(charset);
+            }
+            catch (ArgumentException)
+            {
+                encoding = Encoding.UTF8;
+            }
             Decoder decoder = encoding.GetDecoder();
             byte[] buffer = new byte[ChunkSize];
             char[] chars = new char[encoding.GetMaxCharCount(ChunkSize)];
