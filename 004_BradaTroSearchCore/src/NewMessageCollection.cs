@@ -399,6 +399,12 @@ namespace BradaTro.Search.Core
 
                 if (bodyType != null && bodyType.Type == BodyType.BodyUnavailable)
                 {
+                    // No MessageBody takes the stream, so its temporary file goes here.
+                    bodyStream.Close();
+                    if (bodyStream is FileStream)
+                    {
+                        File.Delete((bodyStream as FileStream).Name);
+                    }
                     return null;
                 }
 

@@ -88,6 +88,17 @@ namespace Search.Tests
         }
 
         [Fact]
+        public void AMessageWithoutABodyLeavesNoTemporaryFile()
+        {
+            // Larger than the memory limit, so what the store sends of its body goes to a file.
+            WriteMessage(1, "Scan", null, "scan.bin", new byte[IndexingSettings.Instance.MaxMessageMemoryMb]);
+            string[] before = Directory.GetFiles(IndexingSettings.Instance.TempPath);
+
+            Assert.Equal(1u, RebuiltIndex().Statistics.ItemCount);
+            Assert.Equal(before, Directory.GetFiles(IndexingSettings.Instance.TempPath));
+        }
+
+        [Fact]
         public void SynchroniseRetriesFailedMessagesAndDropsThoseGoneFromStore()
         {
             WriteMessage(1, "Budget", "The pelican budget is approved.");
