@@ -657,7 +657,8 @@ namespace BradaTro.Outlook.Addon.Core
             lock (initializationLock)
             {
                 // Cleared first so other threads cannot take the fast path while re-initialization
-                // is pending.
+                // is pending; whether it was set still decides on a connection failure.
+                bool wasInitialized = isInitialized;
                 isInitialized = false;
 
                 // Both flags are saved and restored because Initialize(true) below can fail again
@@ -670,7 +671,7 @@ namespace BradaTro.Outlook.Addon.Core
                 try
                 {
                     bool forceFormsAuthentication;
-                    if (ShouldReinitialize(exception, out forceFormsAuthentication))
+                    if (ShouldReinitialize(exception, wasInitialized, out forceFormsAuthentication))
                     {
                         isReinitializing = true;
                         // OR-ed in so a nested re-initialization never clears a forced Forms mode
@@ -693,7 +694,7 @@ namespace BradaTro.Outlook.Addon.Core
             return false;
         }
 
-        private bool ShouldReinitialize(Exception exception, out bool forceFormsAuthentication)
+        private bool ShouldReinitialize(Exception exception, bool wasInitialized, out bool forceFormsAuthentication)
         {
             Trace.WriteLine("Determining whether to reinitialize client proxy following exception...", traceCat);
 
@@ -720,7 +721,7 @@ namespace BradaTro.Outlook.Addon.Core
                 }
             }
 
-            if (exception is ServiceConnectException && !(exception is ServiceAuthorizationException) && isInitialized)
+            if (exception is ServiceConnectException && !(exception is ServiceAuthorizationException) && wasInitialized)
             {
                 if (++reinitializationsForServiceConnectException <= MaxReinitializationsForServiceConnectException)
                 {

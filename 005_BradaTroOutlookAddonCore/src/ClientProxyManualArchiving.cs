@@ -565,6 +565,7 @@ namespace BradaTro.Outlook.Addon.Core
 			// attempt.
 			lock (this.initializationLock)
 			{
+				Boolean wasInitialized = this.isInitialized;
 				this.isInitialized = false;
 
 				Boolean isReinitializingOriginal = this.isReinitializing;
@@ -572,7 +573,7 @@ namespace BradaTro.Outlook.Addon.Core
 				try
 				{
 					Boolean refreshFormsAuthentication;
-					if (this.ShouldReinitialize(exception, out refreshFormsAuthentication, ownerDialog))
+					if (this.ShouldReinitialize(exception, wasInitialized, out refreshFormsAuthentication, ownerDialog))
 					{
 						// While this flag is set, nested calls to UsingClient skip
 						// resetting the counters. The per-cause limits therefore hold across a
@@ -595,7 +596,7 @@ namespace BradaTro.Outlook.Addon.Core
 			}
 		}
 
-		private Boolean ShouldReinitialize(Exception exception, out Boolean forceFormsAuthentication, IOwnerDialog ownerDialog)
+		private Boolean ShouldReinitialize(Exception exception, Boolean wasInitialized, out Boolean forceFormsAuthentication, IOwnerDialog ownerDialog)
 		{
 			Trace.WriteLine("Determining whether to reinitialize client proxy following exception...", traceCat);
 			// Counters restart only when an outermost UsingClient call begins. Each new top-level
@@ -622,7 +623,7 @@ namespace BradaTro.Outlook.Addon.Core
 			}
 
 			// ServiceConnectException. Service may be down temporarily.
-			if (exception is ServiceConnectException && !(exception is ServiceAuthorizationException) && this.isInitialized)
+			if (exception is ServiceConnectException && !(exception is ServiceAuthorizationException) && wasInitialized)
 			{
 				if (++this.reinitializationsForServiceConnectException <= MaxReinitializationsForServiceConnectException)
 				{
